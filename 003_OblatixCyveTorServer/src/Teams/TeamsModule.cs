@@ -1,0 +1,16 @@
+using Autofac;
+using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Web;
+
+namespace Oblatix.CyveTor.Server.Teams
+{
+    public class TeamsModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            // Single instances so the updater's lock is shared by all callers.
+            builder.RegisterType<TeamDeviceMemberUpdater>().SingleInstance();
+            builder.RegisterType<DeviceNameChangeWatcher>().SingleInstance();
+        }
+    }
+}
