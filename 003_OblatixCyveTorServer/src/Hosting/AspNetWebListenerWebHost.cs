@@ -16,7 +16,7 @@ using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource;
 using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
-using Oblatix.CyveTor.Shared.ConsoleWriting;
+using CyveTor.Server.Migrator.Infrastructure.ConsoleLogging;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Logging;
 using Microsoft.AspNetCore;
