@@ -1,10 +1,57 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Autofac;
+using Oblatix.CyveTor.Server.AppSettings;
+using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
+
 namespace Oblatix.CyveTor.Server
 {
     public static class Program
     {
         public static int Main(string[] args)
         {
+            var webHost = Start(args);
+            if (webHost == null)
+                return 1;
+
+            using var stopped = new ManualResetEventSlim();
+            using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stopped.Set(); });
+            Console.CancelKeyPress += (sender, eventArgs) => { eventArgs.Cancel = true; stopped.Set(); };
+            stopped.Wait();
+            webHost.Stop();
             return 0;
+        }
+
+        /// <summary>
+        /// Builds the settings and the container and starts the web host; null when it could not
+        /// start.
+        /// </summary>
+        public static IWebHost Start(string[] args)
+        {
+            var startupArguments = new ServerStartupArguments(args);
+            var globalAppSettings = new GlobalAppSettings();
+            globalAppSettings.SetSharedDefaults();
+            globalAppSettings.AddReadOnlySource(new MemorySettingsSource(startupArguments.Settings));
+            var snapshot = globalAppSettings.GetSnapshotForGlobalScope();
+
+            IContainer container = null;
+            var builder = new ContainerBuilder();
+            builder.Register(c => container).As<IContainer>().ExternallyOwned();
+            builder.RegisterInstance(startupArguments);
+            builder.RegisterInstance(globalAppSettings);
+            builder.Register(c => c.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
+            builder.RegisterInstance(new WebHostConfiguration(snapshot.GetWebUrl()));
+            builder.RegisterModule<HostingModule>();
+            builder.RegisterModule<SettingsScopeModule>();
+            container = builder.Build();
+
+            var webHost = container.Resolve<IWebHost>();
+            webHost.Initialize<Startup>(new[] { typeof(Program).Assembly }, Array.Empty<string>());
+            return webHost.Start() ? webHost : null;
         }
     }
 }

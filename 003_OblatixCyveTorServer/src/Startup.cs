@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Oblatix.CyveTor.Server
+{
+    /// <summary>
+    /// The request pipeline. AspNetWebListenerWebHost sets the container and the controller
+    /// assemblies before the host is built; the framework's services join the container in a
+    /// child scope, so controllers and middleware get the program's classes.
+    /// </summary>
+    public class Startup
+    {
+        public static IContainer Container { get; set; }
+
+        public static List<Assembly> ApplicationParts { get; } = new List<Assembly>();
+
+        public IServiceProvider ConfigureServices(IServiceCollection services)
+        {
+            services.AddHttpContextAccessor();
+            var mvc = services.AddControllers().AddNewtonsoftJson();
+            ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
+
+            var scope = Container.BeginLifetimeScope(builder => builder.Populate(services));
+            return new AutofacServiceProvider(scope);
+        }
+
+        public void Configure(IApplicationBuilder app)
+        {
+            app.UseRouting();
+            app.UseEndpoints(endpoints => endpoints.MapControllers());
+        }
+    }
+}
