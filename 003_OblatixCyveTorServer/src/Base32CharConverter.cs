@@ -4,11 +4,13 @@ using System.Linq;
 
 internal static class Base32CharConverter
 {
+    private const string Alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
+
     /// <summary>
     /// Each letter maps to its position in the alphabet string, so 'A' is 0, 'Z' is 25, '2' is 26
     /// and '7' is 31.
     /// </summary>
-    private static readonly Dictionary<char, byte> CharValues = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567"
+    private static readonly Dictionary<char, byte> CharValues = Alphabet
         .Select((character, index) => new { Char = character, Value = (byte)index })
         .ToDictionary(a => a.Char, a => a.Value);
 
@@ -23,6 +25,8 @@ internal static class Base32CharConverter
             values[i] = ToValue(input[i]);
         return values;
     }
+
+    public static char ToChar(byte value) => Alphabet[value];
 
     private static byte ToValue(char value)
     {

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Shared;
 using CyveTor.Server.Migrator.Infrastructure.Database;
 using System;
 

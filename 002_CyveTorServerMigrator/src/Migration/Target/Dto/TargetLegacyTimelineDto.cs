@@ -1,0 +1,7 @@
+namespace CyveTor.Server.Migrator.Migration.Target.Dto
+{
+    public class TargetLegacyTimelineDto
+    {
+        public string PublishKey { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CyveTor.Server.Migrator.Migration.Target.Dto
+{
+    public class TargetTimelineLastUpdateDto
+    {
+        public SystemEnvironment Environment { get; set; }
+    }
+}

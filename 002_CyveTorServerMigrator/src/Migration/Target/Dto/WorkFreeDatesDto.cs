@@ -1,0 +1,9 @@
+using System;
+
+namespace CyveTor.Server.Migrator.Migration.Target.Dto
+{
+    public class WorkFreeDatesDto
+    {
+        public DateTime[] WorkFreeDates { get; set; }
+    }
+}
