@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Autofac;
+using CyveTor.Server.Migrator;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Web;
@@ -14,6 +16,12 @@ namespace Oblatix.CyveTor.Server
     {
         public static int Main(string[] args)
         {
+            if (args.Contains("--migration-example"))
+            {
+                MigrationExample.Run();
+                return 0;
+            }
+
             var webHost = Start(args);
             if (webHost == null)
                 return 1;
