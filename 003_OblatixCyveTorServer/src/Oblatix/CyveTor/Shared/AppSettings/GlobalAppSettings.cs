@@ -1,18 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Oblatix.CyveTor.Shared.AppSettings
 {
     /// <summary>
-    /// The program's settings: defaults, overlaid by the read-only sources (the command line, the
-    /// listening URL); snapshots see the scopes of the current call.
+    /// The program's settings: defaults, overlaid by what is stored for each scope (global, then
+    /// user), overlaid by the read-only sources (the command line, the listening URL); snapshots
+    /// see the scopes of the current call.
     /// </summary>
     public class GlobalAppSettings
     {
         private readonly object _syncRoot = new object();
         private readonly List<MemorySettingsSource> _readOnlySources = new List<MemorySettingsSource>();
         private readonly List<Action<IGlobalAppSettingsSnapshot>> _subscribers = new List<Action<IGlobalAppSettingsSnapshot>>();
+        private readonly SemaphoreSlim _updateLock = new SemaphoreSlim(1, 1);
+        private Dictionary<SettingsScope, DynamicSettings> _stored = new Dictionary<SettingsScope, DynamicSettings>();
+        private IAppSettingsStore _store;
 
         public DynamicSettings Defaults { get; set; } = new DynamicSettings();
 
@@ -47,9 +53,51 @@ namespace Oblatix.CyveTor.Shared.AppSettings
                 _subscribers.Add(onChanged);
         }
 
-        protected virtual DynamicSettings GetScopeSettings(SettingsScope scope) => null;
+        /// <summary>
+        /// Reads what the store holds and keeps it there from now on.
+        /// </summary>
+        public async Task LoadAsync(IAppSettingsStore store, CancellationToken cancellationToken)
+        {
+            var stored = await store.LoadAllAsync(cancellationToken);
+            lock (_syncRoot)
+            {
+                _store = store;
+                _stored = stored;
+            }
+            Publish();
+        }
 
-        protected void Publish()
+        /// <summary>
+        /// An updater for the most specific scope of the current call.
+        /// </summary>
+        public Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(CancellationToken cancellationToken) =>
+            GetUpdaterAsync(ScopesAccessor?.Scopes ?? SettingsScope.GlobalScopes, cancellationToken);
+
+        public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken = default) =>
+            GetUpdaterAsync(SettingsScope.GlobalScopes, cancellationToken);
+
+        public async Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(SettingsScope[] scopes, CancellationToken cancellationToken)
+        {
+            await _updateLock.WaitAsync(cancellationToken);
+            return new Updater(this, scopes.Last());
+        }
+
+        private DynamicSettings GetScopeSettings(SettingsScope scope)
+        {
+            lock (_syncRoot)
+                return _stored.TryGetValue(scope, out var settings) ? settings : null;
+        }
+
+        private async Task SaveAsync(SettingsScope scope, DynamicSettings settings, CancellationToken cancellationToken)
+        {
+            if (_store != null)
+                await _store.SaveAsync(scope, settings, cancellationToken);
+            lock (_syncRoot)
+                _stored = new Dictionary<SettingsScope, DynamicSettings>(_stored) { [scope] = settings };
+            Publish();
+        }
+
+        private void Publish()
         {
             Action<IGlobalAppSettingsSnapshot>[] subscribers;
             lock (_syncRoot)
@@ -68,6 +116,44 @@ namespace Oblatix.CyveTor.Shared.AppSettings
                 settings = settings.Merge(scopeSettings);
             lock (_syncRoot)
                 return _readOnlySources.Aggregate(settings, (r, c) => r.Merge(c.Settings));
+        }
+
+        private class Updater : IGlobalAppSettingsUpdater
+        {
+            private readonly GlobalAppSettings _owner;
+            private readonly SettingsScope _scope;
+            private DynamicSettings _settings;
+            private bool _disposed;
+
+            public Updater(GlobalAppSettings owner, SettingsScope scope)
+            {
+                _owner = owner;
+                _scope = scope;
+                _settings = owner.GetScopeSettings(scope) ?? new DynamicSettings();
+            }
+
+            public T Get<T>(string key) => _owner.Defaults.Merge(_settings).Get<T>(key);
+
+            public void Set(string key, object value) => _settings = _settings.Update(key, value);
+
+            public void Delete(string rootKey)
+            {
+                var root = _settings.ToJObject();
+                root.Remove(rootKey);
+                _settings = new DynamicSettings(root.ToString());
+            }
+
+            public IEnumerable<string> GetAllRootKeys() => _settings.ToJObject().Properties().Select(i => i.Name).ToArray();
+
+            public Task CommitAsync(CancellationToken cancellationToken = default) => _owner.SaveAsync(_scope, _settings, cancellationToken);
+
+            public void Dispose()
+            {
+                if (_disposed)
+                    return;
+                _disposed = true;
+                _owner._updateLock.Release();
+            }
         }
 
         private class Snapshot : IGlobalAppSettingsSnapshot
