@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Autofac;
 using CyveTor.Server.Migrator;
-using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -53,8 +52,7 @@ namespace Oblatix.CyveTor.Server
             builder.RegisterInstance(globalAppSettings);
             builder.Register(c => c.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
             builder.RegisterInstance(new WebHostConfiguration(snapshot.GetWebUrl()));
-            builder.RegisterModule<HostingModule>();
-            builder.RegisterModule<SettingsScopeModule>();
+            builder.RegisterAssemblyModules(typeof(Program).Assembly);
             container = builder.Build();
 
             var webHost = container.Resolve<IWebHost>();
