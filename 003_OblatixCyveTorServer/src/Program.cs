@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Autofac;
 using Oblatix.CyveTor.Server.AppSettings;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Settings.General.CachedTranslation;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -47,6 +48,7 @@ namespace Oblatix.CyveTor.Server
             builder.RegisterInstance(new WebHostConfiguration(snapshot.GetWebUrl()));
             builder.RegisterModule<HostingModule>();
             builder.RegisterModule<SettingsScopeModule>();
+            builder.RegisterModule<TranslationCacheModule>();
             container = builder.Build();
 
             var webHost = container.Resolve<IWebHost>();

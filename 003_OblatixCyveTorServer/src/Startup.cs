@@ -4,7 +4,11 @@ using System.Reflection;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.SpaFileServing;
+using Oblatix.CyveTor.Shared;
 
 namespace Oblatix.CyveTor.Server
 {
@@ -22,6 +26,8 @@ namespace Oblatix.CyveTor.Server
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
             services.AddHttpContextAccessor();
+            services.AddApplicationInsightsTelemetry();
+            services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             var mvc = services.AddControllers().AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
@@ -31,8 +37,11 @@ namespace Oblatix.CyveTor.Server
 
         public void Configure(IApplicationBuilder app)
         {
+            app.ConfigureAppInsights();
             app.UseRouting();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
+            app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
+                spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));
         }
     }
 }

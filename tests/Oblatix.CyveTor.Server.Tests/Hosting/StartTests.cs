@@ -18,7 +18,7 @@ namespace Oblatix.CyveTor.Server.Tests.Hosting
         public async Task Started_server_answers_over_http()
         {
             Assert.StartsWith("http://127.0.0.1:", _server.WebHost.Url);
-            var response = await _server.Client.GetAsync("no/such/route");
+            var response = await _server.Client.GetAsync("api/no/such/route");
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         }
     }

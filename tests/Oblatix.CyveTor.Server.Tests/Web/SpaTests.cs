@@ -1,0 +1,38 @@
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.SpaFileServing;
+using Oblatix.CyveTor.Shared;
+using Xunit;
+
+namespace Oblatix.CyveTor.Server.Tests.Web
+{
+    [Collection(ServerCollection.Name)]
+    public class SpaTests
+    {
+        private readonly ServerFixture _server;
+
+        public SpaTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public async Task Root_and_client_routes_get_index_html()
+        {
+            foreach (var path in new[] { "", "some/client/route" })
+                Assert.Contains("<base href=\"/\">", await _server.Client.GetStringAsync(path));
+        }
+
+        [Fact]
+        public void Index_html_gets_the_path_base_with_a_trailing_slash()
+        {
+            var accessor = new HttpContextAccessor { HttpContext = new DefaultHttpContext { Request = { PathBase = "/app" } } };
+            var file = new SpaFileProvider(FileServer.ContentFolder, accessor).GetFileInfo("index.html");
+            using var reader = new StreamReader(file.CreateReadStream());
+            var content = reader.ReadToEnd();
+            Assert.Contains("<base href=\"/app/\">", content);
+            Assert.Equal(file.Length, reader.CurrentEncoding.GetByteCount(content));
+        }
+    }
+}
