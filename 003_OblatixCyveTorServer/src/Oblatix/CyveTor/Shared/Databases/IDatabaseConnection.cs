@@ -1,0 +1,8 @@
+using System;
+
+namespace Oblatix.CyveTor.Shared.Databases
+{
+    public interface IDatabaseConnection : IDatabaseQueryable, IDisposable
+    {
+    }
+}
