@@ -160,6 +160,29 @@ namespace Oblatix.CyveTor.Server.Tests.Storage
             }
         }
 
+        [Fact]
+        public async Task CachedDocumentsAreReadAgainWhenChangedElsewhere()
+        {
+            using (var container = StartContainer())
+            {
+                var configuration = DocumentConfiguration.Create<NoteDto>().SetDocumentType("Note")
+                    .SetId(a => a.Id, false).SetComputedTimestamp(a => a.Timestamp, a => RandomSequence.Parse(a).Next().Format())
+                    .SetUpdateDocumentMetadata((a, m) =>
+                    {
+                        a.Timestamp = m.Timestamp;
+                        return a;
+                    });
+                var cached = container.Resolve<DocumentDatabaseWithCachingFactory>().Create(DocumentDatabaseWithCachingConfiguration.Create<NoteDto, int, NoteDto>(
+                    configuration, Convert.ToInt32, a => a, a => a, Convert.ToString, a => a.Id, a => RandomSequence.Parse(a.Timestamp), a => a.UpdatedUtcTime, TimeSpan.Zero));
+                var created = await cached.CreateAsync(new NoteDto { Text = "cached" }, None);
+                Assert.Equal("cached", (await cached.GetSingleAsync(created.Id, None)).Text);
+
+                await container.Resolve<DocumentDatabase>().UpdateAsync(new NoteDto { Id = created.Id, Text = "elsewhere", Timestamp = created.Timestamp }, None);
+
+                Assert.Equal("elsewhere", (await cached.GetAllAsync(None)).Single().Text);
+            }
+        }
+
         public class NoteDto
         {
             public int Id { get; set; }
