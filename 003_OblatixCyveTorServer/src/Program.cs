@@ -7,6 +7,7 @@ using CyveTor.Server.Migrator;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DatabaseInitialization;
 using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
 
 namespace Oblatix.CyveTor.Server
@@ -52,8 +53,10 @@ namespace Oblatix.CyveTor.Server
             builder.RegisterInstance(globalAppSettings);
             builder.Register(c => c.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
             builder.RegisterInstance(new WebHostConfiguration(snapshot.GetWebUrl()));
+            builder.RegisterSource<FrameworkServicesSource>();
             builder.RegisterAssemblyModules(typeof(Program).Assembly);
             container = builder.Build();
+            container.Resolve<DatabaseInitializer>().InitializeAsync(CancellationToken.None).GetAwaiter().GetResult();
 
             var webHost = container.Resolve<IWebHost>();
             webHost.Initialize<Startup>(new[] { typeof(Program).Assembly }, Array.Empty<string>());

@@ -15,13 +15,19 @@ namespace Oblatix.CyveTor.Server
     /// <summary>
     /// The request pipeline. AspNetWebListenerWebHost sets the container and the controller
     /// assemblies before the host is built; the framework's services join the container in a
-    /// child scope, so controllers and middleware get the program's classes.
+    /// child scope, so controllers and middleware get the program's classes, and the program's
+    /// classes get the framework's services through FrameworkServicesSource.
     /// </summary>
     public class Startup
     {
         public static IContainer Container { get; set; }
 
         public static List<Assembly> ApplicationParts { get; } = new List<Assembly>();
+
+        /// <summary>
+        /// The scope that holds the framework's services; FrameworkServicesSource reads them here.
+        /// </summary>
+        public static IServiceProvider HostServices { get; private set; }
 
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
@@ -31,8 +37,8 @@ namespace Oblatix.CyveTor.Server
             var mvc = services.AddControllers().AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
-            var scope = Container.BeginLifetimeScope(builder => builder.Populate(services));
-            return new AutofacServiceProvider(scope);
+            HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));
+            return HostServices;
         }
 
         public void Configure(IApplicationBuilder app)
