@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
 
@@ -43,6 +45,9 @@ namespace Oblatix.CyveTor.Server
 
         public void Configure(IApplicationBuilder app)
         {
+            var virtualDir = Container.Resolve<WebHostConfiguration>().VirtualDir;
+            if (virtualDir != string.Empty && !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                app.UsePathBase("/" + virtualDir);
             app.ConfigureAppInsights();
             app.UseRouting();
             app.UseEndpoints(endpoints => endpoints.MapControllers());

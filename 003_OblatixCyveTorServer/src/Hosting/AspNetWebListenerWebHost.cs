@@ -128,10 +128,11 @@ namespace Oblatix.CyveTor.Server.Hosting
             }
 
             // In Docker the listening address is left to the container's own settings rather than
-            // the configured host and port.
+            // the configured host and port. Kestrel takes no path in its address: Startup sets the
+            // virtual directory as the path base there.
             if (HostEnvironment.Type != HostEnvironmentType.Docker) {
                 webHostBuilder.UseUrls($"{_configuration.Protocol}://{_configuration.HostName}:{_configuration.PortNumber}/" +
-                                       (_configuration.VirtualDir == string.Empty ? string.Empty : $"{_configuration.VirtualDir}/"));
+                                       (_configuration.VirtualDir == string.Empty || !RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? string.Empty : $"{_configuration.VirtualDir}/"));
             }
 
             // The global settings source is inserted at index 0, the lowest precedence, so JSON
