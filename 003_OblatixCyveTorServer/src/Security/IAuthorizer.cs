@@ -15,7 +15,7 @@ public interface IAuthorizer
 	/// <summary>
 	/// This returns a plain Task, so a denial is never reported as a return value.
 	/// </summary>
-	Task AssertAuthorizationAsync(Operation operation, CancellationToken cancellationToken);
+	Task AssertAuthorizationAsync(Operation operation, CancellationToken cancellationToken = default);
 
 	Task AssertAuthorizationAsync(ResourceKey resourceKey, Operation operation, CancellationToken cancellationToken);
 

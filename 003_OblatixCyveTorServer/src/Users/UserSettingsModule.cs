@@ -1,4 +1,9 @@
 using Autofac;
+using Oblatix.CyveTor.Server.Authentication.CookieAuthentication;
+using Oblatix.CyveTor.Server.Host;
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.Users;
+using Oblatix.CyveTor.Shared.Users.Caching;
 
 namespace Oblatix.CyveTor.Server.Users
 {
@@ -13,6 +18,11 @@ namespace Oblatix.CyveTor.Server.Users
             builder.RegisterType<WindowsUserFinder>()
                 .As<IWindowsUserFinder>()
                 .SingleInstance();
+            builder.RegisterType<RequestStore>().InstancePerLifetimeScope();
+            builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
+            builder.RegisterType<UserCache>().SingleInstance();
+            builder.RegisterType<PasswordHasher>().SingleInstance();
+            builder.RegisterType<CookieValidator>().InstancePerLifetimeScope();
         }
     }
 }
