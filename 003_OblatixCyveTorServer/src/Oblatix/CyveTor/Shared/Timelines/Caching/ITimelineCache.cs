@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Timelines.Caching
+{
+    public interface ITimelineCache
+    {
+        Timeline[] Timelines { get; }
+    }
+}
