@@ -26,10 +26,13 @@ namespace Oblatix.CyveTor.Shared
 
         public string Format() => Random.ToString("N") + ":" + Sequence.ToString(CultureInfo.InvariantCulture);
 
+        /// <summary>
+        /// Null for null: a timeline without changes has no last change id.
+        /// </summary>
         public static RandomSequence Parse(string value)
         {
             if (value == null)
-                throw new ArgumentNullException(nameof(value));
+                return null;
             var separator = value.IndexOf(':');
             if (separator < 0)
                 throw new FormatException($"Invalid random sequence '{value}'.");
