@@ -1,4 +1,7 @@
   using Autofac;
+using Oblatix.CyveTor.Shared.Screenshots.Caching.DayCache;
+using Oblatix.CyveTor.Shared.Screenshots.Caching.StorageCache;
+using Oblatix.CyveTor.Shared.Screenshots.Storage;
 
 namespace Oblatix.CyveTor.Server.Screenshots
 {
@@ -15,6 +18,11 @@ namespace Oblatix.CyveTor.Server.Screenshots
 			builder.RegisterType<ScreenshotsDeleteService>().SingleInstance();
 			builder.RegisterType<ScreenshotsDiagnosticsService>().InstancePerLifetimeScope();
 			builder.RegisterType<ScreenshotUrlProvider>().As<IScreenshotUrlProvider>().SingleInstance();
+			builder.RegisterType<ScreenshotDeviceService>().SingleInstance();
+			builder.RegisterType<ScreenshotUserService>().SingleInstance();
+			builder.RegisterType<ScreenshotStorageCacheService>().SingleInstance();
+			builder.RegisterType<ScreenshotCacheReader>().SingleInstance();
+			builder.RegisterType<ScreenshotCaptureFileService>().SingleInstance();
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using Autofac;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared.Teams;
 
 namespace Oblatix.CyveTor.Server.Teams
 {
@@ -11,6 +12,8 @@ namespace Oblatix.CyveTor.Server.Teams
             // Single instances so the updater's lock is shared by all callers.
             builder.RegisterType<TeamDeviceMemberUpdater>().SingleInstance();
             builder.RegisterType<DeviceNameChangeWatcher>().SingleInstance();
+            builder.RegisterType<TeamDatabase>().SingleInstance();
+            builder.RegisterType<TeamResourceNameProvider>().Keyed<IResourceNameProvider>(ResourceType.Team).SingleInstance();
         }
     }
 }
