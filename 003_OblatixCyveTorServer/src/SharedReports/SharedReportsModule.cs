@@ -1,3 +1,4 @@
+using System;
 using Autofac;
 
 namespace Oblatix.CyveTor.Server.SharedReports;
@@ -11,5 +12,6 @@ public class SharedReportsModule : Module
     protected override void Load(ContainerBuilder builder)
     {
         builder.RegisterType<SharedReportsDatabase>().SingleInstance();
+        builder.RegisterType<SharedReportSavedObserver>().As<IObserver<SharedReportSaved>>().SingleInstance();
     }
 }
