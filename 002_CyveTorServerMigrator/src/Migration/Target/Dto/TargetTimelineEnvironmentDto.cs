@@ -1,3 +1,6 @@
+using Oblatix.CyveTor.Shared.SystemInformation;
+using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
+
 namespace CyveTor.Server.Migrator.Migration.Target.Dto
 {
     public class TargetTimelineEnvironmentDto
