@@ -4,10 +4,14 @@ using System.Reflection;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.SpaFileServing;
+using Oblatix.CyveTor.Shared;
 
 namespace Oblatix.CyveTor.Server
 {
@@ -25,6 +29,8 @@ namespace Oblatix.CyveTor.Server
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
             services.AddHttpContextAccessor();
+            services.AddApplicationInsightsTelemetry();
+            services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             services.AddServerAuthentication();
             services.AddServerAuthorization();
             var mvc = services.AddControllers().AddNewtonsoftJson();
@@ -36,11 +42,14 @@ namespace Oblatix.CyveTor.Server
 
         public void Configure(IApplicationBuilder app)
         {
+            app.ConfigureAppInsights();
             app.UseRouting();
             app.UseAuthentication();
             app.UseMiddleware<SettingsScopeMiddleware>();
             app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
+            app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
+                spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));
         }
     }
 }
