@@ -5,6 +5,9 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.AppSettings;
+using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.SpaFileServing;
@@ -28,6 +31,8 @@ namespace Oblatix.CyveTor.Server
             services.AddHttpContextAccessor();
             services.AddApplicationInsightsTelemetry();
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
+            services.AddServerAuthentication();
+            services.AddServerAuthorization();
             var mvc = services.AddControllers().AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
@@ -39,6 +44,9 @@ namespace Oblatix.CyveTor.Server
         {
             app.ConfigureAppInsights();
             app.UseRouting();
+            app.UseAuthentication();
+            app.UseMiddleware<SettingsScopeMiddleware>();
+            app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
             app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
                 spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));
