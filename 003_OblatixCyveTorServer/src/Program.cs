@@ -5,8 +5,10 @@ using System.Threading;
 using Autofac;
 using CyveTor.Server.Migrator;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DatabaseInitialization;
 using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
 
 namespace Oblatix.CyveTor.Server
@@ -41,7 +43,7 @@ namespace Oblatix.CyveTor.Server
         {
             var startupArguments = new ServerStartupArguments(args);
             var globalAppSettings = new GlobalAppSettings();
-            globalAppSettings.SetSharedDefaults();
+            globalAppSettings.SetServerDefaults();
             globalAppSettings.AddReadOnlySource(new MemorySettingsSource(startupArguments.Settings));
             var snapshot = globalAppSettings.GetSnapshotForGlobalScope();
 
@@ -54,6 +56,8 @@ namespace Oblatix.CyveTor.Server
             builder.RegisterInstance(new WebHostConfiguration(snapshot.GetWebUrl()));
             builder.RegisterAssemblyModules(typeof(Program).Assembly);
             container = builder.Build();
+            container.Resolve<DatabaseInitializer>().InitializeAsync(CancellationToken.None).GetAwaiter().GetResult();
+            globalAppSettings.LoadAsync(container.Resolve<IAppSettingsStore>(), CancellationToken.None).GetAwaiter().GetResult();
 
             var webHost = container.Resolve<IWebHost>();
             webHost.Initialize<Startup>(new[] { typeof(Program).Assembly }, Array.Empty<string>());

@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
 
@@ -43,6 +44,7 @@ namespace Oblatix.CyveTor.Server
         public void Configure(IApplicationBuilder app)
         {
             app.ConfigureAppInsights();
+            app.UseMiddleware<AddClientSettingsEtagMiddleware>();
             app.UseRouting();
             app.UseAuthentication();
             app.UseMiddleware<SettingsScopeMiddleware>();

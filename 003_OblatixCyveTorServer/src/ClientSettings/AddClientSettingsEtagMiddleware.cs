@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Autofac;
 using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.Dependencies;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 

@@ -1,6 +1,5 @@
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Setup;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Users;
 using Oblatix.CyveTor.Server.Handlers.WebSite.Settings;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared;
@@ -79,7 +78,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
 
                     var user = users.Where(a => a.LockSecret == null).SingleOrDefault();
 
-                    return user == null ? ClientValidStatus.Locked : ClientValidStatus.Success;
+                    return user == null ? ClientValidStatus.UserNotActive : ClientValidStatus.Success;
                 }
                 else
                 {

@@ -252,7 +252,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings
             setting.CaptureModeOverride = clientSettingsContent?.Tracking?.Screenshots?.Settings?.CaptureMode != null;
             setting.Interval = clientSettingsContent?.Tracking?.Screenshots?.Settings?.Interval ?? 60;
             setting.IntervalOverride = clientSettingsContent?.Tracking?.Screenshots?.Settings?.Interval != null;
-            setting.Format = clientSettingsContent?.Tracking?.Screenshots?.Settings?.Format ?? ImageFormat.Jpeg;
+            setting.Format = clientSettingsContent?.Tracking?.Screenshots?.Settings?.Format ?? ImageFormat.Jpg;
             setting.FormatOverride = clientSettingsContent?.Tracking?.Screenshots?.Settings?.Format != null;
             setting.ResolutionScale = clientSettingsContent?.Tracking?.Screenshots?.Settings?.ResolutionScale ?? 100;
             setting.ResolutionScaleOverride = clientSettingsContent?.Tracking?.Screenshots?.Settings?.ResolutionScale != null;

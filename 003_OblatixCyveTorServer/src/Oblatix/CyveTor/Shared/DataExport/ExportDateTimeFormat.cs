@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Shared.DataExport
+{
+    public enum ExportDateTimeFormat
+    {
+        Utc,
+        Local
+    }
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Multitenancy
+{
+    public interface IMultitenancySettings
+    {
+        bool Enabled { get; }
+    }
+}
