@@ -6,9 +6,13 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.AppSettings;
+using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
 
@@ -36,6 +40,8 @@ namespace Oblatix.CyveTor.Server
             services.AddHttpContextAccessor();
             services.AddApplicationInsightsTelemetry();
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
+            services.AddServerAuthentication();
+            services.AddServerAuthorization();
             var mvc = services.AddControllers().AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
@@ -49,7 +55,11 @@ namespace Oblatix.CyveTor.Server
             if (virtualDir != string.Empty && !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 app.UsePathBase("/" + virtualDir);
             app.ConfigureAppInsights();
+            app.UseMiddleware<AddClientSettingsEtagMiddleware>();
             app.UseRouting();
+            app.UseAuthentication();
+            app.UseMiddleware<SettingsScopeMiddleware>();
+            app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
             app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
                 spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));

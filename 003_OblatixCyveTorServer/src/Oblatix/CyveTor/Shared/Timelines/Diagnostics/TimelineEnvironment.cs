@@ -1,7 +1,8 @@
 using System;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.SystemInformation;
 
-namespace CyveTor.Server.Migrator.Migration.Target
+namespace Oblatix.CyveTor.Shared.Timelines.Diagnostics
 {
     public class TimelineEnvironment
     {

@@ -4,7 +4,7 @@ using System.Dynamic;
 using System.Linq;
 using CyveTor.Server.Migrator.Infrastructure;
 
-namespace CyveTor.Server.Migrator.Migration.Target
+namespace Oblatix.CyveTor.Shared.SystemInformation
 {
     /// <summary>
     /// Each value is a flat string under a fixed key; composite values join their parts with ';',
