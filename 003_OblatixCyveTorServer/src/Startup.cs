@@ -4,6 +4,9 @@ using System.Reflection;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Oblatix.CyveTor.Server
@@ -22,7 +25,7 @@ namespace Oblatix.CyveTor.Server
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
             services.AddHttpContextAccessor();
-            var mvc = services.AddControllers().AddNewtonsoftJson();
+            var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
             var scope = Container.BeginLifetimeScope(builder => builder.Populate(services));
@@ -31,6 +34,9 @@ namespace Oblatix.CyveTor.Server
 
         public void Configure(IApplicationBuilder app)
         {
+            app.UseWhen(a => a.Request.Path.StartsWithSegments("/api"), a => a
+                .UseMiddleware<RequestDecompressionMiddleware>()
+                .UseMiddleware<ContentFormatSelectorMiddleware>());
             app.UseRouting();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
         }

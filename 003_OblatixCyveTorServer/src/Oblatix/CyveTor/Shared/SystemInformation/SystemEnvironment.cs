@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using CyveTor.Server.Migrator.Infrastructure;
+using Microsoft.Extensions.Primitives;
 
 namespace Oblatix.CyveTor.Shared.SystemInformation
 {
@@ -135,6 +136,21 @@ namespace Oblatix.CyveTor.Shared.SystemInformation
             return runtimeName + ";" + version + (moreInfo == string.Empty ? null : ";" + moreInfo);
         }
 
+
+        public Dictionary<string, string> ToDictionary() => new Dictionary<string, string>(this);
+
+        /// <summary>
+        /// The environment that a client reports in its CyveTor-Env-Xxx request headers (as the
+        /// server reports its own), under the key xxx; null when there is none.
+        /// </summary>
+        public static SystemEnvironment CreateFromHeaders(IEnumerable<KeyValuePair<string, StringValues>> headers)
+        {
+            const string prefix = "CyveTor-Env-";
+            var result = new SystemEnvironment();
+            foreach (var header in headers.Where(a => a.Key.Length > prefix.Length && a.Key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
+                result.Set(char.ToLowerInvariant(header.Key[prefix.Length]) + header.Key.Substring(prefix.Length + 1), header.Value.ToString());
+            return result.Count == 0 ? null : result;
+        }
 
         /// <summary>
         /// A null value removes the key instead of storing null, so getters never see a present key
