@@ -4,9 +4,11 @@ using System.Reflection;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.AppSettings;
+using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Oblatix.CyveTor.Server
@@ -25,6 +27,8 @@ namespace Oblatix.CyveTor.Server
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
             services.AddHttpContextAccessor();
+            services.AddServerAuthentication();
+            services.AddServerAuthorization();
             var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
@@ -34,10 +38,13 @@ namespace Oblatix.CyveTor.Server
 
         public void Configure(IApplicationBuilder app)
         {
-            app.UseWhen(a => a.Request.Path.StartsWithSegments("/api"), a => a
+            app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
                 .UseMiddleware<ContentFormatSelectorMiddleware>());
             app.UseRouting();
+            app.UseAuthentication();
+            app.UseMiddleware<SettingsScopeMiddleware>();
+            app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
         }
     }
