@@ -4,19 +4,24 @@ using System.Reflection;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.SpaFileServing;
+using Oblatix.CyveTor.Shared;
 
 namespace Oblatix.CyveTor.Server
 {
     /// <summary>
     /// The request pipeline. AspNetWebListenerWebHost sets the container and the controller
     /// assemblies before the host is built; the framework's services join the container in a
-    /// child scope, so controllers and middleware get the program's classes.
+    /// child scope, so controllers and middleware get the program's classes, and the program's
+    /// classes get the framework's services through FrameworkServicesSource.
     /// </summary>
     public class Startup
     {
@@ -24,20 +29,28 @@ namespace Oblatix.CyveTor.Server
 
         public static List<Assembly> ApplicationParts { get; } = new List<Assembly>();
 
+        /// <summary>
+        /// The scope that holds the framework's services; FrameworkServicesSource reads them here.
+        /// </summary>
+        public static IServiceProvider HostServices { get; private set; }
+
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
             services.AddHttpContextAccessor();
+            services.AddApplicationInsightsTelemetry();
+            services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             services.AddServerAuthentication();
             services.AddServerAuthorization();
             var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
-            var scope = Container.BeginLifetimeScope(builder => builder.Populate(services));
-            return new AutofacServiceProvider(scope);
+            HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));
+            return HostServices;
         }
 
         public void Configure(IApplicationBuilder app)
         {
+            app.ConfigureAppInsights();
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
                 .UseMiddleware<ContentFormatSelectorMiddleware>());
@@ -46,6 +59,8 @@ namespace Oblatix.CyveTor.Server
             app.UseMiddleware<SettingsScopeMiddleware>();
             app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
+            app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
+                spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));
         }
     }
 }

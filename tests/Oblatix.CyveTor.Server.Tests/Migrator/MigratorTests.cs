@@ -89,7 +89,7 @@ namespace Oblatix.CyveTor.Server.Tests.Migrator
             var ex = Assert.Throws<InvalidOperationException>(() => change.CreateChange(new Dictionary<int, Change>(), RandomSequence.CreateNew()));
 
             Assert.Contains("ChangeId: 9", ex.Message);
-            Assert.Contains("Folder: {\"Name\":\"Projects\"", ex.Message);
+            Assert.Contains("Folder: {\"name\":\"Projects\"", ex.Message);
             Assert.Contains("Invalid change type: 99", ex.InnerException.Message);
         }
 

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DatabaseInitialization;
 using Oblatix.CyveTor.Shared.DatabaseInitialization.Sql;
 using Oblatix.CyveTor.Shared.DatabaseRegistry;
@@ -42,7 +43,8 @@ namespace Oblatix.CyveTor.Server.Tests.Storage
         private IContainer BuildContainer()
         {
             var builder = new ContainerBuilder();
-            builder.RegisterModule(new DatabaseModule(_connectionInfo));
+            builder.RegisterInstance(new GlobalAppSettings { Defaults = new DynamicSettings().Update("paths.dataDir", _folder) });
+            builder.RegisterModule<DatabaseModule>();
             return builder.Build();
         }
 
@@ -157,6 +159,29 @@ namespace Oblatix.CyveTor.Server.Tests.Storage
 
                 await documents.DeleteAsync<NoteDto>(DocumentQuery.All.WithIds(updated.Id.ToString()), None);
                 Assert.Equal(new[] { "u2" }, (await documents.GetAsync<NoteDto>(DocumentQuery.All, None)).Select(a => a.Owner));
+            }
+        }
+
+        [Fact]
+        public async Task CachedDocumentsAreReadAgainWhenChangedElsewhere()
+        {
+            using (var container = StartContainer())
+            {
+                var configuration = DocumentConfiguration.Create<NoteDto>().SetDocumentType("Note")
+                    .SetId(a => a.Id, false).SetComputedTimestamp(a => a.Timestamp, a => RandomSequence.Parse(a).Next().Format())
+                    .SetUpdateDocumentMetadata((a, m) =>
+                    {
+                        a.Timestamp = m.Timestamp;
+                        return a;
+                    });
+                var cached = container.Resolve<DocumentDatabaseWithCachingFactory>().Create(DocumentDatabaseWithCachingConfiguration.Create<NoteDto, int, NoteDto>(
+                    configuration, Convert.ToInt32, a => a, a => a, Convert.ToString, a => a.Id, a => RandomSequence.Parse(a.Timestamp), a => a.UpdatedUtcTime, TimeSpan.Zero));
+                var created = await cached.CreateAsync(new NoteDto { Text = "cached" }, None);
+                Assert.Equal("cached", (await cached.GetSingleAsync(created.Id, None)).Text);
+
+                await container.Resolve<DocumentDatabase>().UpdateAsync(new NoteDto { Id = created.Id, Text = "elsewhere", Timestamp = created.Timestamp }, None);
+
+                Assert.Equal("elsewhere", (await cached.GetAllAsync(None)).Single().Text);
             }
         }
 
