@@ -6,6 +6,7 @@ using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Host;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
@@ -14,6 +15,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.SystemInformation;
 
 namespace Oblatix.CyveTor.Server
 {
@@ -53,7 +55,12 @@ namespace Oblatix.CyveTor.Server
             app.ConfigureAppInsights();
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
-                .UseMiddleware<ContentFormatSelectorMiddleware>());
+                .UseMiddleware<ContentFormatSelectorMiddleware>()
+                .Use(async (context, next) =>
+                {
+                    context.RequestServices.GetRequiredService<RequestStore>().Environment = SystemEnvironment.CreateFromHeaders(context.Request.Headers);
+                    await next();
+                }));
             app.UseRouting();
             app.UseAuthentication();
             app.UseMiddleware<SettingsScopeMiddleware>();

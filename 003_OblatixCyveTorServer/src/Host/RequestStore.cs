@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Shared.SystemInformation;
 using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.Host
@@ -9,5 +10,11 @@ namespace Oblatix.CyveTor.Server.Host
     public class RequestStore
     {
         public ServerUser User { get; set; }
+
+        /// <summary>
+        /// The environment the client reports in its CyveTor-Env-Xxx headers on api/ requests;
+        /// null when it reports none.
+        /// </summary>
+        public SystemEnvironment Environment { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using Autofac;
 using Oblatix.CyveTor.Server.Links;
+using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
@@ -18,6 +19,10 @@ namespace Oblatix.CyveTor.Server.Timelines
             builder.RegisterType<TimelineEnvironmentDatabase>().SingleInstance();
             builder.RegisterType<TimelineService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<TimelineLockService>().SingleInstance();
+            builder.RegisterType<TimelineServiceHelper>().InstancePerLifetimeScope();
+            builder.RegisterType<TimelineHandlerHelper>().InstancePerLifetimeScope();
+            builder.RegisterType<TimelinesHandlerHelper>().InstancePerLifetimeScope();
+            builder.RegisterType<ServerTagTimelineService>().SingleInstance();
             builder.RegisterType<Uris>().As<IUris>().InstancePerLifetimeScope();
             builder.RegisterType<UrlHelper>().InstancePerLifetimeScope();
         }
