@@ -6,6 +6,8 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Host;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Security;
@@ -15,6 +17,7 @@ using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.SystemInformation;
 
 namespace Oblatix.CyveTor.Server
 {
@@ -42,7 +45,7 @@ namespace Oblatix.CyveTor.Server
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             services.AddServerAuthentication();
             services.AddServerAuthorization();
-            var mvc = services.AddControllers().AddNewtonsoftJson();
+            var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
             HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));
@@ -55,6 +58,14 @@ namespace Oblatix.CyveTor.Server
             if (virtualDir != string.Empty && !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 app.UsePathBase("/" + virtualDir);
             app.ConfigureAppInsights();
+            app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
+                .UseMiddleware<RequestDecompressionMiddleware>()
+                .UseMiddleware<ContentFormatSelectorMiddleware>()
+                .Use(async (context, next) =>
+                {
+                    context.RequestServices.GetRequiredService<RequestStore>().Environment = SystemEnvironment.CreateFromHeaders(context.Request.Headers);
+                    await next();
+                }));
             app.UseMiddleware<AddClientSettingsEtagMiddleware>();
             app.UseRouting();
             app.UseAuthentication();
