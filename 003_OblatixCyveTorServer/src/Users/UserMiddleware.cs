@@ -7,6 +7,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Server.Host;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Users.Caching;
 using Microsoft.AspNetCore.Authentication;
@@ -101,13 +102,13 @@ namespace Oblatix.CyveTor.Server.Users
                 requestStore.User = userCache.GetByUserKey(user.UserKey);
                 if (requestStore.User == null)
                 {
-                    var result = await userService.GetOrCreateUserAsync(user);
+                    var result = await userService.GetOrCreateUserAsync(user, context.RequestAborted);
                     requestStore.User = result.ServerUser;
                     // Duplicate usernames are reconciled only when a new user was just created. An
                     // existing user cannot have introduced a new clash.
                     if (!result.ExistingUserFound)
                     {
-                        await userService.RenameDuplicateUsernamesAsync();
+                        await userService.RenameDuplicateUsernamesAsync(context.RequestAborted);
                     }
                 }
 

@@ -1,34 +1,20 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
-using System.DirectoryServices;
 using System.Linq;
-using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
-using Oblatix.CyveTor.Server.DataAccess.Users;
-using Oblatix.CyveTor.Server.Handlers.WebSite.Teams.Json;
-using Oblatix.CyveTor.Server.Handlers.WebSite.Timelines.Json;
-using Oblatix.CyveTor.Server.Handlers.WebSite.Timelines.Query;
-using Oblatix.CyveTor.Server.Handlers.WebSite.Users.Diagnostics;
-using Oblatix.CyveTor.Server.Handlers.WebSite.Users.Login;
-using Oblatix.CyveTor.Server.Handlers.WebSite.Users.Search;
 using Oblatix.CyveTor.Server.Screenshots;
-using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
-using Oblatix.CyveTor.Server.Security.Tokens;
-using Oblatix.CyveTor.Server.Serializing;
-using Oblatix.CyveTor.Server.Users.Diagnostics;
+using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.AppSettings.Models;
 using Oblatix.CyveTor.Shared.AsyncHelpers;
+using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
-using Oblatix.CyveTor.Shared.Utilities;
+using WorkTimeCustomWorkTime = Oblatix.CyveTor.Server.Settings.CustomWorkTimeSettings;
 
 namespace Oblatix.CyveTor.Server.Users
 {
@@ -69,216 +55,508 @@ namespace Oblatix.CyveTor.Server.Users
 			// The user row is deleted first, then diagnostic files and cached credentials are
 			// cleared; if the database delete throws, files and cache are left as they were.
 			await _userDatabase.DeleteAsync(userId, cancellationToken);
-			await _screenshotsDiagnosticsService.ClearFolderAsync(userId, cancellationToken);
+			await _screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(userId.ToString(), cancellationToken);
 			CredentialsCache.DeleteAll(userId);
 		}
 
-		public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
-		{
-			await _userDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
-		}
+        public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
+        {
+            using (Profiler.Task("UserService.RemoveAllDeletedUserReferences"))
+            {
+                var users = await _userDatabase.GetAsync(UserDatabaseQuery.AllMarkedAsDeleted, cancellationToken)
+                    .ConfigureAwait(false);
+
+                // Users are cleared one at a time. A failure stops the loop, leaving later users
+                // untouched.
+                foreach (var user in users)
+                {
+                    await RemoveAllUserReferencesAsync(user.UserId, cancellationToken);
+                }
+            }
+        }
 
 		private readonly AsyncLockWithKey _getOrCreateUserLock = new AsyncLockWithKey(true);
 
-		[SupportedOSPlatform("windows")]
-		public async Task UpdateNamesFromActiveDirectoryAsync(
-			IEnumerable<ServerUser> users,
-			CancellationToken cancellationToken)
+        public async Task UpdateNamesFromActiveDirectoryAsync(IEnumerable<ServerUser> users, CancellationToken cancellationToken)
+        {
+            using (Profiler.Task("UserService.UpdateNamesFromActiveDirectory"))
+            {
+                foreach (var user in users)
+                {
+                    await UpdateNameFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
+                }
+            }
+        }
+
+		[System.Runtime.Versioning.SupportedOSPlatform("windows")]
+    public async Task UpdateNameFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
+    {
+        using var profiler = Profiler.Task("UserService.UpdateNameFromActiveDirectory");
+
+        var windowsUser = this._windowsUserFinder.FindBySecurityId(user.UserKey);
+
+        // A user not found by security id is left unchanged rather than treated as an error.
+        if (windowsUser == null)
+        {
+            return;
+        }
+
+        // The directory lookup is given at most 30 seconds; details may come back null.
+        var details = await windowsUser.GetUserDetailsAsync(TimeSpan.FromSeconds(30), cancellationToken);
+        var displayName = details?.Name;
+
+        // Skip the save when nothing changed: a missing or unchanged display name and an unchanged
+        // username leave the record as is.
+        if ((displayName == null || user.DisplayName == displayName) && user.Username == windowsUser.Username)
+        {
+            return;
+        }
+
+        // When the directory returns no name, the stored display name is kept and only the
+        // username is refreshed.
+        await this._userDatabase.SaveAsync(user.Update(windowsUser.Username, displayName ?? user.DisplayName), cancellationToken).ConfigureAwait(false);
+    }
+
+        public async Task RenameDuplicateUsernamesAsync(CancellationToken cancellationToken)
+        {
+            using (Profiler.Task("UserService.RenameDuplicateUsernames"))
+            {
+                var users = await _userDatabase.GetAllUsersAsync(cancellationToken)
+                    .ConfigureAwait(false);
+
+                // Only Windows accounts are compared, and names differing only in case count as
+                // duplicates. Groups with a single account are dropped.
+                var duplicates = users
+                    .Where(a => a.UserType == "Windows")
+                    .GroupBy(a => a.Username, StringComparer.InvariantCultureIgnoreCase)
+                    .ToDictionary(a => a.Key, a => a.ToArray())
+                    .Where(a => a.Value.Length > 1);
+
+                foreach (var duplicate in duplicates)
+                {
+                    var windowsUser = _windowsUserFinder.Find(duplicate.Key);
+                    // If the live Windows account's key matches one row, that row keeps the name.
+                    // Otherwise the first row in the group does. SingleOrDefault throws if two
+                    // rows in a group share that key.
+                    var activeUser = windowsUser != null ? duplicate.Value.SingleOrDefault(a => a.UserKey == windowsUser.UserKey) ?? duplicate.Value[0] : duplicate.Value[0];
+
+                    int duplicateCount = 0;
+                    // Every account in the group except the one kept is renamed, so the name is
+                    // unique afterwards.
+                    foreach (var user in duplicate.Value.Where(a => a.UserId != activeUser.UserId))
+                    {
+                        // Each extra account gets a distinct name: the first becomes "name_old",
+                        // then "name_old1", "name_old2", and so on. The counter restarts for each
+                        // duplicate group.
+                        var newName = user.Username + "_old" + (duplicateCount == 0 ? "" : duplicateCount.ToString());
+
+                        await _userDatabase.SaveAsync(user.Update(newName, user.DisplayName), cancellationToken).ConfigureAwait(false);
+
+                        ApplicationLog.WriteInfo($"User with id {user.UserId} renamed from {user.Username} to {newName}.");
+                        ++duplicateCount;
+                    }
+                }
+            }
+        }
+
+	public async Task<ServerUser[]> GetOrCreateUsersAsync(IEnumerable<IUserSource> userSources, CancellationToken cancellationToken)
+	{
+		using(Profiler.Task("UserService.GetOrCreateUsersAsync"))
 		{
-			foreach(var user in users)
+			var users = new List<ServerUser>();
+			foreach(var userSource in userSources)
 			{
-				if(user.Source is not AccountManagementUser amUser || !amUser.AccountType.IsActiveDirectory())
-					continue;
+				var result = await GetOrCreateUserAsync(userSource, cancellationToken).ConfigureAwait(false);
+				users.Add(result.ServerUser);
+			}
 
-				var name = _windowsUserFinder.GetInformation(amUser.Sid, out var directoryName);
-				// A lookup that yields neither a name nor a directory name leaves stored values
-				// untouched; if only one is found, the other is written as null.
-				if(name is null && directoryName is null)
-					continue;
+			return users.ToArray();
+		}
+	}
 
-				// Every sub user of a merged server user gets the same names.
-				foreach(var subUser in user.Users)
+	public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
+	{
+		using(Profiler.Task("UserService.GetOrCreateUserAsync"))
+		{
+			IDisposable lockDisposable = await _getOrCreateUserLock.LockAsync(UserTypeAndKey.Format(userSource.UserType, userSource.UserKey), cancellationToken).ConfigureAwait(false);
+			using(lockDisposable)
+			{
+				ServerUser[] users = await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(userSource.UserType, userSource.UserKey), cancellationToken).ConfigureAwait(false);
+				var user = users.SingleOrDefault();
+				if(user == null)
 				{
-					await _userDatabase.UpdateNameAndDirectoryNameAsync(
-						subUser.UserId,
-						name,
-						directoryName,
-						cancellationToken);
+					if(userSource.GetType() == typeof(CyveTorUser))
+						throw new UserNotFoundException();
+
+					using(Profiler.Task("CreateUser"))
+					{
+						UserDetails userDetails = await userSource.GetUserDetailsAsync(TimeSpan.FromSeconds(10), cancellationToken);
+						user = ServerUser.CreateNew(
+							userSource.UserType,
+							userSource.UserKey,
+							userSource.Username ?? "",
+							userDetails.Name ?? "",
+							null,
+							null,
+							null,
+							null,
+							null,
+							null
+						);
+						user = await _userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
+					}
+					return new GetOrCreateUserResult(user, false);
 				}
+				else if(user.Username != (userSource.Username ?? ""))
+				{
+					user = await _userDatabase.SaveAsync(user.Update(userSource.Username ?? "", user.DisplayName), cancellationToken).ConfigureAwait(false);
+				}
+
+				return new GetOrCreateUserResult(user, true);
 			}
 		}
+	}
 
-		[SupportedOSPlatform("windows")]
-		public async Task RenameDuplicateUsernamesAsync(CancellationToken cancellationToken)
+	public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
+	{
+		using(Profiler.Task("UserService.GetAsync"))
 		{
-			var allUsers = await _userDatabase.GetAllUsersAsync(cancellationToken);
-			// Username and directory name are grouped as a tuple with default equality, so
-			// grouping is case-sensitive while the sync check below ignores case.
-			var duplicates = allUsers
-				.GroupBy(x => (x.Username, x.DirectoryName))
-				.Where(x => x.Count() > 1)
-				.SelectMany(x => x);
-
-			foreach(var user in duplicates)
+			ServerUser[] result = await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(userSource.UserType, userSource.UserKey), cancellationToken).ConfigureAwait(false);
+			return result.SingleOrDefault();
+		}
+	}
+	
+	public async Task<ServerUser> CreateUserAsync(IUserSource user, CancellationToken cancellationToken)
+	{
+		using(Profiler.Task("UserService.CreateUserAsync"))
+		{
+			var cyveTorUser = (CyveTorUser)user;
+			if (string.IsNullOrEmpty(cyveTorUser.LockSecret) || string.IsNullOrEmpty(cyveTorUser.Username) || !cyveTorUser.ValidateEmail()) 
 			{
-				if(user.Source is not AccountManagementUser accountUser)
-					continue;
-
-				// Missing values on the source become null, so the update can clear the stored
-				// name or directory name.
-				var name = accountUser.HasUsername ? accountUser.Username : null;
-				var directoryName = accountUser.HasDirectoryName ? accountUser.DirectoryName : null;
-
-				// When the stored names already match the account source, writing them again
-				// cannot resolve the duplicate, so the user is skipped.
-				if(string.Equals(name, user.Username, StringComparison.InvariantCultureIgnoreCase)
-					&& string.Equals(directoryName, user.DirectoryName, StringComparison.InvariantCultureIgnoreCase))
-				{
-					// Data is in sync, so why are there users with duplicate username/directory name?
-					continue;
-				}
-
-				await _userDatabase.UpdateNameAndDirectoryNameAsync(
-					user.UserId,
-					name,
-					directoryName,
-					cancellationToken);
+				throw new System.ArgumentException("CreateUser arguments are invalid or misssing.");
 			}
+			
+			var securedSecret = Crypto.Sha256Hash(cyveTorUser.LockSecret);
+			var newUser = ServerUser.CreateNew("CyveTor", cyveTorUser.UserKey, cyveTorUser.Username, 
+				cyveTorUser.DisplayName, null, null, null, securedSecret, 1, null);
+			var saveResult = await _userDatabase.SaveAsync(newUser, cancellationToken).ConfigureAwait(false);
+			return saveResult;
+		}
+	}
 
-			var teamUsers = await _userDatabase.GetUsersTeamsAndTopUsersAsync(cancellationToken);
-			// Groups team memberships per user and keeps only users that appear in more than one
-			// team row.
-			var usersWithManyHits = teamUsers.ToLookup(x => x.User.UserId)
-				.Select(x => (User: x.First().User, TeamUsers: x.ToList()))
-				.Where(x => x.TeamUsers.Count > 1)
-				.ToList();
-
-			foreach(var user in usersWithManyHits)
+	/// <summary>
+	/// Casts without checking, so a non-CyveTorUser source throws InvalidCastException.
+	/// </summary>
+	public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
+	{
+		using IDisposable disposable = Profiler.Task("UserService.LockUserAsync");
+		CyveTorUser cyveTorUser = (CyveTorUser)user;
+		if (!string.IsNullOrEmpty(cyveTorUser.LockSecret))
+		{
+			// SingleOrDefault throws if more than one undeleted user shares the type and key, so
+			// the pair must stay unique among undeleted users.
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			if (serverUser != null)
 			{
-				// Only the membership without a top user is kept; users with no such row, or with
-				// several (SingleOrDefault throws then), are not repaired.
-				var topLevelUser = user.TeamUsers.SingleOrDefault(x => x.TopUser is null);
-				if(topLevelUser is null)
-					continue;
-
-				// Removing the kept row from the list leaves exactly the memberships to drop.
-				user.TeamUsers.Remove(topLevelUser);
-
-				foreach(var user2 in user.TeamUsers)
-				{
-					await _userDatabase.RemoveFromTeamAsync(
-						user2.TeamId,
-						user.User.UserId,
-						cancellationToken);
-				}
+				// The secret is stored only as its SHA-256, as CreateUserAsync stores it; UnlockUserAsync
+				// compares the hash.
+				ServerUser lockedUser = serverUser.Lock(Crypto.Sha256Hash(cyveTorUser.LockSecret));
+				return await _userDatabase.SaveAsync(lockedUser, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 			}
+			// An unknown or deleted user yields null rather than an exception, so callers must
+			// treat null as "not found".
+			return null;
 		}
+		// Reached only when the lock secret is null or empty.
+		throw new ArgumentException("LockUser arguments are missing.");
+	}
 
-		public async Task<ServerUser[]> GetOrCreateUsersAsync(
-			IEnumerable<IUserSource> userSources,
-			CancellationToken cancellationToken)
+	public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
+	{
+		using IDisposable disposable = Profiler.Task("UserService.UnlockUserAsync");
+		CyveTorUser cyveTorUser = (CyveTorUser)user;
+		if (!string.IsNullOrEmpty(cyveTorUser.LockSecret) && !string.IsNullOrEmpty(cyveTorUser.Password) && !string.IsNullOrEmpty(cyveTorUser.Token) && !string.IsNullOrEmpty(cyveTorUser.CookieSecret))
 		{
-			var tasks = userSources
-				.Select(user => GetOrCreateUserAsync(user, cancellationToken))
-				.ToList();
-
-			// All lookups run concurrently; the keyed lock still prevents two creations for the
-			// same source. Results keep the input order.
-			await Task.WhenAll(tasks);
-
-			return tasks
-				.Select(x => x.Result.User)
-				.ToArray();
-		}
-
-		public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
-		{
-			// Fast path without the lock; most calls find an existing user and never wait on the
-			// keyed lock.
-			var user = await _userDatabase.GetAsync(userSource, cancellationToken);
-			if(user is not null)
-				return new GetOrCreateUserResult(user);
-
-			// Double-checked creation: the lock is keyed by the user source, so concurrent
-			// requests for the same source serialize here, and the lookup is repeated inside so
-			// only the first creates the row while later waiters find it.
-			using(await _getOrCreateUserLock.AcquireAsync(userSource))
+			// This lookup ignores the caller's token and always runs to completion, while the save
+			// below still honours cancellation.
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			// The stored lock secret is a SHA-256 hash, so the given secret is hashed before the
+			// ordinal string comparison; a user that was never locked has no lock secret and always
+			// gets null here.
+			if (serverUser != null && serverUser.LockSecret != null && serverUser.LockSecret == Crypto.Sha256Hash(cyveTorUser.LockSecret))
 			{
-				user = await _userDatabase.GetAsync(userSource, cancellationToken);
-				if(user is not null)
-					return new GetOrCreateUserResult(user);
-
-				var id = await _userDatabase.CreateUserAsync(userSource, cancellationToken);
-				// A newly created user is flagged for import only when the server is not
-				// read-only; users found by either lookup never get the flag.
-				var needsImport = !_globalAppSettings.IsReadOnly;
-
-				try
-				{
-					user = (await _userDatabase.GetAsync(
-						userId: id,
-						cancellationToken: cancellationToken))!;
-
-					return new GetOrCreateUserResult(user, needsImport);
-				}
-				catch(OperationCanceledException)
-				{
-					// Cancellation after the user row was created still returns a result, so the
-					// caller learns of the new account and its import flag; user here still holds
-					// null from the lookup before creation.
-					return new GetOrCreateUserResult(user!, needsImport);
-				}
+				// The password is hashed one way, and the token and cookie secret are stored as the
+				// SHA-256 hashes that the token and cookie checks compare.
+				string passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
+				string accessTokenHash = SecretHasher.Hash(cyveTorUser.Token);
+				string cookieSecretHash = SecretHasher.Hash(cyveTorUser.CookieSecret);
+				ServerUser serverUser2 = serverUser.Unlock(passwordHash, accessTokenHash, cookieSecretHash);
+				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 			}
+			return null;
+		}
+		throw new ArgumentException("UnlockUser arguments are missing.");
+	}
+
+	public async Task<ServerUser> ForgetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+	{
+		using IDisposable disposable = Profiler.Task("UserService.ForgetPasswordAsync");
+		if (!string.IsNullOrEmpty(cyveTorUser.PasswordResetSecret) && cyveTorUser.PasswordResetDate.HasValue)
+		{
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			// Locked accounts cannot start a reset: a non-empty stored lock secret makes this
+			// return null.
+			if (serverUser != null && string.IsNullOrEmpty(serverUser.LockSecret))
+			{
+				ServerUser serverUser2 = serverUser.ForgetPassword(SecretProtector.Protect(cyveTorUser.PasswordResetSecret), cyveTorUser.PasswordResetDate.Value);
+				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+			}
+			return null;
+		}
+		throw new ArgumentException("ForgetPassword arguments are missing.");
+	}
+
+	public async Task<ServerUser> ResetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+	{
+		using IDisposable disposable = Profiler.Task("UserService.ResetPasswordAsync");
+		if (!string.IsNullOrEmpty(cyveTorUser.PasswordResetSecret) && !string.IsNullOrEmpty(cyveTorUser.Password) && !string.IsNullOrEmpty(cyveTorUser.Token) && !string.IsNullOrEmpty(cyveTorUser.CookieSecret))
+		{
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			// A reset is only accepted when a prior ForgetPasswordAsync stored a reset secret and
+			// the supplied one matches it after unprotecting.
+			if (serverUser != null && serverUser.PasswordResetSecret != null && SecretProtector.Unprotect(serverUser.PasswordResetSecret) == cyveTorUser.PasswordResetSecret)
+			{
+				string passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
+				string accessTokenHash = SecretHasher.Hash(cyveTorUser.Token);
+				string cookieSecretHash = SecretHasher.Hash(cyveTorUser.CookieSecret);
+				ServerUser serverUser2 = serverUser.ResetPassword(passwordHash, accessTokenHash, cookieSecretHash);
+				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+			}
+			return null;
+		}
+		throw new ArgumentException("ResetPassword arguments are missing.");
+	}
+
+        public async Task SetMailErrorAsync(int userId, string? mailError, CancellationToken cancellationToken)
+        {
+            using var _ = Profiler.Task();
+
+            var users = await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserIds(userId), cancellationToken).ConfigureAwait(false);
+
+            // SingleOrDefault throws if more than one undeleted user matches the id.
+            var user = users.SingleOrDefault();
+
+            if (user == null)
+            {
+                throw new ArgumentException($"User with id {userId} could not be found.");
+            }
+
+            if (user.UserType != "CyveTor")
+            {
+                throw new InvalidOperationException("Invalid user type");
+            }
+
+            // An empty LockSecret is treated as an inactive account, so no mail error is recorded
+            // for it.
+            if (string.IsNullOrEmpty(user.LockSecret))
+            {
+                throw new InvalidOperationException("Invalid user active status.");
+            }
+
+            user = user.SetMailError(mailError);
+
+            await _userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
+        }
+
+        public async Task<ServerUser?> ResetPasswordHardAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+        {
+            using var _ = Profiler.Task();
+
+            // All three values are required; a null or empty one throws before any database
+            // access.
+            if (string.IsNullOrEmpty(cyveTorUser.Password) || string.IsNullOrEmpty(cyveTorUser.Token) || string.IsNullOrEmpty(cyveTorUser.CookieSecret))
+            {
+                throw new ArgumentException("ResetPasswordHard arguments are missing.");
+            }
+
+            ServerUser[] users = await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(false);
+
+            var user = users.SingleOrDefault();
+
+            // An unknown user type and key yields null rather than an exception, unlike
+            // SetMailErrorAsync.
+            if (user == null)
+            {
+                return null;
+            }
+
+            var passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
+
+            // The token and cookie secret are stored only as hashes, matching how they are stored
+            // elsewhere, and the password goes through the password hasher instead.
+            var hashedToken = SecretHasher.Hash(cyveTorUser.Token);
+            var cookieSecret = SecretHasher.Hash(cyveTorUser.CookieSecret);
+
+            var userWithNewPasswordHash = user.ResetPasswordHard(passwordHash, hashedToken, cookieSecret);
+
+            return await _userDatabase.SaveAsync(userWithNewPasswordHash, cancellationToken).ConfigureAwait(false);
+        }
+
+        public async Task RemoveAllExpiredPasswordResetsAsync(CancellationToken cancellationToken)
+        {
+            using var _ = Profiler.Task();
+
+            ServerUser[] users = await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted, cancellationToken).ConfigureAwait(false);
+
+            // Only users that still hold a reset secret are touched; a reset with no date counts
+            // as expired, and one dated more than one day ago (by local time) is removed.
+            foreach (var user in users.Where(a => a.PasswordResetSecret != null && (a.PasswordResetDate == null || DateTime.Now.Subtract(a.PasswordResetDate.Value).TotalDays > 1)))
+            {
+                // Each user is saved separately, so cancellation partway leaves earlier users
+                // already cleared.
+                await _userDatabase.SaveAsync(user.RemoveResetPassword(), cancellationToken).ConfigureAwait(false);
+            }
+        }
+
+    public async Task RemoveAllUserReferencesAsync(int userId, CancellationToken cancellationToken)
+    {
+        using (Profiler.Task("UserService.RemoveAllUserReferences"))
+        {
+            await this.DeleteUserTimelinesAsync(userId, cancellationToken).ConfigureAwait(false);
+
+            await this._serverRoleDatabase.RemoveUserFromAllServerRolesAsync(userId, cancellationToken);
+            
+            // Every team is scanned, but only teams that list the user are rewritten.
+            foreach (var team in await this._teamDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false))
+            {
+                if (team.Members.Any(a => a.UserId == userId) == false)
+                {
+                    continue;
+                }
+
+                await this._teamDatabase.SaveAsync(team.RemoveMember(userId), cancellationToken).ConfigureAwait(false);
+            }
+            
+            await this.RemoveUserFromCustomWorkDaysAsync(userId, cancellationToken).ConfigureAwait(false);
+            
+            await this._screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(userId.ToString(), cancellationToken).ConfigureAwait(false);
+
+            // The user record is deleted after its timelines, roles, teams, work-time settings and
+            // screenshots.
+            await this._userDatabase.DeleteAsync(userId, cancellationToken).ConfigureAwait(false);
+
+            using var globalAppSettingsUpdater = await this._globalAppSettings
+                .GetUpdaterAsync(
+                    new[]
+                    {
+                        new SettingsScope("User", userId.ToString())
+                    }, 
+                    cancellationToken: cancellationToken
+                ).ConfigureAwait(false);
+
+            // All root keys under the user's settings scope are deleted, and nothing is stored
+            // until the commit below.
+            foreach (var key in globalAppSettingsUpdater.GetAllRootKeys())
+            {
+                globalAppSettingsUpdater.Delete(key);
+            }
+
+            await globalAppSettingsUpdater.CommitAsync(cancellationToken).ConfigureAwait(false);
+        }
+    }
+
+        /// <summary>
+        /// Deletes every timeline whose owner is this user id; the account record itself is left as
+        /// it is.
+        /// </summary>
+        public async Task DeleteUserTimelinesAsync(int userId, CancellationToken cancellationToken)
+        {
+            var timelines = await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false);
+            // Lazy filter over the fetched list, so an unknown user id simply deletes nothing.
+            var userTimelines = timelines.Where(a => a.OwnerId == userId);
+            foreach (var serverTimeline in userTimelines)
+            {
+                await _timelineService.DeleteTimelineAsync(serverTimeline.TimelineKey, "DeleteUser", null, cancellationToken).ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
+        /// Removes custom work-time entries from the settings and commits only when at least one
+        /// entry was removed.
+        /// </summary>
+        private async Task RemoveUserFromCustomWorkDaysAsync(int userId, CancellationToken cancellationToken)
+        {
+            IGlobalAppSettingsSnapshot globalAppSettings = _globalAppSettings.GetSnapshot();
+
+            IGlobalAppSettingsUpdater globalAppSettingsUpdater;
+
+            // With OpenID Connect and multitenancy on, the updater is taken from the current
+            // scope; otherwise the global scope is edited.
+            if (globalAppSettings.AuthenticationType() == "OpenIdConnect" && globalAppSettings.Get<bool>("multitenancy.enabled"))
+            {
+                globalAppSettingsUpdater = await _globalAppSettings.GetUpdaterAsync(CancellationToken.None);
+            }
+            else
+            {
+                globalAppSettingsUpdater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync(CancellationToken.None);
+            }
+
+            using (globalAppSettingsUpdater)
+            {
+                List<WorkTimeCustomWorkTime> customWorkTime = globalAppSettingsUpdater.GetWorkTimeCustomWorkTime();
+
+                // Only the entries that belong to this user are removed.
+                WorkTimeCustomWorkTime[] deletedItems = customWorkTime.Where(a => a.OwnerId == userId).ToArray();
+
+                if (deletedItems.Any())
+                {
+                    // The items come from this same list, so reference equality matches them
+                    // exactly.
+                    customWorkTime.RemoveAll(deletedItems.Contains);
+                    globalAppSettingsUpdater.SetWorkTimeCustomWorkTime(customWorkTime);
+                    await globalAppSettingsUpdater.CommitAsync(cancellationToken).ConfigureAwait(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Only a user not already marked as deleted is found; a repeat call returns null and saves
+        /// nothing.
+        /// </summary>
+        public async Task<ServerUser?> DeleteUserAsync(ServerUser serverUser, CancellationToken cancellationToken)
+        {
+            // SingleOrDefault throws if more than one active user shares the type and key.
+            ServerUser deletedUser = (await _userDatabase
+                .GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(serverUser.UserType, serverUser.UserKey), cancellationToken)
+                .ConfigureAwait(false))
+                .SingleOrDefault()?
+                .Deactivate();
+
+            if (deletedUser != null)
+            {
+                // Deactivate returns the changed user, which has to be saved to persist it.
+                await _userDatabase.SaveAsync(deletedUser, cancellationToken).ConfigureAwait(false);
+            }
+
+            return deletedUser;
+        }
+
+		public IUserSource CreateUserSource(
+			string username,
+			string displayName = null,
+			string password = null,
+			string token = null,
+			string cookieSecret = null,
+			string lockSecret = null,
+			string passwordResetSecret = null
+		)
+		{
+			return new CyveTorUser(username, displayName, password, token, cookieSecret, lockSecret, passwordResetSecret);
 		}
 
-		public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
+		public async Task<ServerUser> DeactivateAsync(ServerUser serverUser, CancellationToken cancellationToken)
 		{
-			return await _userDatabase.GetAsync(userSource, cancellationToken);
-		}
-
-		public async Task<ServerUser?> CreateUserAsync(
-			IUserSource user,
-			CancellationToken cancellationToken)
-		{
-			// Creates without the lock or a prior lookup, unlike GetOrCreateUserAsync.
-			var userId = await _userDatabase.CreateUserAsync(user, cancellationToken);
-
-			return await _userDatabase.GetAsync(userId, cancellationToken);
-		}
-
-		public async Task<ServerUser?> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-		{
-			var userModel = await _userDatabase.GetAsync(user, cancellationToken);
-			if(userModel is null)
-				return null;
-
-			// The user is read again after the update so the returned model shows the new lock
-			// state.
-			await _userDatabase.SetAccountLockStateAsync(userModel.UserId, false, cancellationToken);
-
-			return await _userDatabase.GetAsync(userModel.UserId, cancellationToken);
-		}
-
-		public async Task<ServerUser?> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-		{
-			var userModel = await _userDatabase.GetAsync(user, cancellationToken);
-			if(userModel is null)
-				return null;
-
-			await _userDatabase.SetAccountLockStateAsync(userModel.UserId, true, cancellationToken);
-
-			return await _userDatabase.GetAsync(userModel.UserId, cancellationToken);
-		}
-
-		public async Task<ServerUser?> ForgetPasswordAsync(
-			CyveTorUser cyveTorUser,
-			CancellationToken cancellationToken)
-		{
-			// Storing an empty hash clears the password rather than setting a new one.
-			await _userDatabase.SetPasswordAsync(cyveTorUser.UserId, new PasswordHasher.PasswordHash(), cancellationToken);
-
-			var user = await _userDatabase.GetAsync(cyveTorUser.UserId, cancellationToken);
-			return user;
+			return await _userDatabase.SaveAsync(serverUser.Deactivate(), cancellationToken).ConfigureAwait(false);
 		}
 	}
 }

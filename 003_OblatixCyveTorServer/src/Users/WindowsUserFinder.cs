@@ -23,11 +23,11 @@ namespace Oblatix.CyveTor.Server.Users
                 ? username // local machine alias \ username or email address
                 : SharedWindowsHelper.GetMachineNetBiosDomain() + "\\" + username;
 
-            NTAccount account = new NTAccount(usernameToFind);
-
             // An unknown or malformed name becomes null instead of an exception.
             try
             {
+                NTAccount account = new NTAccount(usernameToFind);
+
                 var identity = account.Translate(typeof(SecurityIdentifier));
 
                 return FindByIdentityReference(identity);
