@@ -13,30 +13,15 @@ namespace Shared.Storage.MsSql
     /// <summary>
     /// The program's database on SQL Server: the registry and document databases over one pooled
     /// database, and the DatabaseInitializer that creates or updates it at start (version 1 the
-    /// Registry table, version 2 the Document table).
+    /// Registry table, version 2 the Document table). The database is the file "CyveTor" in the
+    /// data folder that the "paths.dataDir" setting names.
     /// </summary>
     public class DatabaseModule : Module
     {
-        private readonly SqlConnectionInfo _connectionInfo;
-
-        /// <summary>
-        /// Without a connection the database is the CyveTor file in the data folder setting.
-        /// </summary>
-        public DatabaseModule()
-        {
-        }
-
-        public DatabaseModule(SqlConnectionInfo connectionInfo)
-        {
-            _connectionInfo = connectionInfo;
-        }
-
         protected override void Load(ContainerBuilder builder)
         {
-            if (_connectionInfo != null)
-                builder.RegisterInstance(_connectionInfo);
-            else
-                builder.Register(c => new SqlConnectionInfo($"Data Source={c.Resolve<IGlobalAppSettingsSnapshot>().GetDataDir()};Initial Catalog=CyveTor")).SingleInstance();
+            builder.Register(c => new SqlConnectionInfo(
+                $"Data Source={c.Resolve<GlobalAppSettings>().GetSnapshotForGlobalScope().GetDataDir()};Initial Catalog=CyveTor")).SingleInstance();
             builder.RegisterType<MsSqlDatabaseProvider>().SingleInstance();
             builder.RegisterType<MsSqlDatabaseUpdateProviderFactory>().AsSelf().As<ISqlDatabaseUpdaterProviderFactory>().SingleInstance();
             builder.RegisterType<MsSqlDatabaseRegistryTableProvider>().As<IDatabaseRegistryTableProvider>().SingleInstance();

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DatabaseInitialization;
 using Oblatix.CyveTor.Shared.DatabaseInitialization.Sql;
 using Oblatix.CyveTor.Shared.DatabaseRegistry;
@@ -42,7 +43,8 @@ namespace Oblatix.CyveTor.Server.Tests.Storage
         private IContainer BuildContainer()
         {
             var builder = new ContainerBuilder();
-            builder.RegisterModule(new DatabaseModule(_connectionInfo));
+            builder.RegisterInstance(new GlobalAppSettings { Defaults = new DynamicSettings().Update("paths.dataDir", _folder) });
+            builder.RegisterModule<DatabaseModule>();
             return builder.Build();
         }
 

@@ -1,10 +1,12 @@
+using System.Text.RegularExpressions;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json.Linq;
 
 namespace Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource
 {
     /// <summary>
-    /// Hands the program's global settings to ASP.NET configuration, "web.url" as "web:url".
+    /// Hands the program's global settings to ASP.NET configuration, "web.url" as "web:url" and
+    /// array items as "a:b:0".
     /// </summary>
     public class GlobalAppSettingsConfigurationSource : IConfigurationSource
     {
@@ -34,7 +36,7 @@ namespace Oblatix.CyveTor.Shared.AppSettings.ConfigurationSource
                 foreach (var value in root.Descendants())
                 {
                     if (value is JValue jValue && jValue.Type != JTokenType.Null)
-                        Data[jValue.Path.Replace('.', ':')] = jValue.ToString();
+                        Data[Regex.Replace(jValue.Path, @"\[(\d+)\]", ".$1").Replace('.', ':')] = jValue.ToString();
                 }
             }
         }
