@@ -5,6 +5,8 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Security;
@@ -18,13 +20,19 @@ namespace Oblatix.CyveTor.Server
     /// <summary>
     /// The request pipeline. AspNetWebListenerWebHost sets the container and the controller
     /// assemblies before the host is built; the framework's services join the container in a
-    /// child scope, so controllers and middleware get the program's classes.
+    /// child scope, so controllers and middleware get the program's classes, and the program's
+    /// classes get the framework's services through FrameworkServicesSource.
     /// </summary>
     public class Startup
     {
         public static IContainer Container { get; set; }
 
         public static List<Assembly> ApplicationParts { get; } = new List<Assembly>();
+
+        /// <summary>
+        /// The scope that holds the framework's services; FrameworkServicesSource reads them here.
+        /// </summary>
+        public static IServiceProvider HostServices { get; private set; }
 
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
@@ -33,16 +41,19 @@ namespace Oblatix.CyveTor.Server
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             services.AddServerAuthentication();
             services.AddServerAuthorization();
-            var mvc = services.AddControllers().AddNewtonsoftJson();
+            var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
-            var scope = Container.BeginLifetimeScope(builder => builder.Populate(services));
-            return new AutofacServiceProvider(scope);
+            HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));
+            return HostServices;
         }
 
         public void Configure(IApplicationBuilder app)
         {
             app.ConfigureAppInsights();
+            app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
+                .UseMiddleware<RequestDecompressionMiddleware>()
+                .UseMiddleware<ContentFormatSelectorMiddleware>());
             app.UseRouting();
             app.UseAuthentication();
             app.UseMiddleware<SettingsScopeMiddleware>();
