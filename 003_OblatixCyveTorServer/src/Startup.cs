@@ -6,6 +6,7 @@ using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Host;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
@@ -15,6 +16,7 @@ using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.SystemInformation;
 
 namespace Oblatix.CyveTor.Server
 {
@@ -54,7 +56,12 @@ namespace Oblatix.CyveTor.Server
             app.ConfigureAppInsights();
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
-                .UseMiddleware<ContentFormatSelectorMiddleware>());
+                .UseMiddleware<ContentFormatSelectorMiddleware>()
+                .Use(async (context, next) =>
+                {
+                    context.RequestServices.GetRequiredService<RequestStore>().Environment = SystemEnvironment.CreateFromHeaders(context.Request.Headers);
+                    await next();
+                }));
             app.UseMiddleware<AddClientSettingsEtagMiddleware>();
             app.UseRouting();
             app.UseAuthentication();
