@@ -23,6 +23,7 @@ namespace Oblatix.CyveTor.Server.Users
             builder.RegisterType<UserCache>().SingleInstance();
             builder.RegisterType<PasswordHasher>().SingleInstance();
             builder.RegisterType<CookieValidator>().InstancePerLifetimeScope();
+            builder.RegisterType<UserService>().As<IUserService>().SingleInstance();
         }
     }
 }
