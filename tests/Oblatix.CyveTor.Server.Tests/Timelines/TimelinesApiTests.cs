@@ -18,7 +18,6 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
     {
         // Test-User names the caller only once UserMiddleware (users branch) is joined in Startup;
         // until then these answer 401. They pass with it (run with a stand-in test sign-in).
-        private const string NeedsUserMiddleware = "Needs UserMiddleware in Startup for the Test-User header.";
 
         private const string VendorType = "application/vnd.cyvetor.v3+json";
 
@@ -31,7 +30,7 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             _server = server;
         }
 
-        [Fact(Skip = NeedsUserMiddleware)]
+        [Fact]
         public async Task Client_publishes_a_timeline_and_its_changes()
         {
             var key = "usage-" + Guid.NewGuid().ToString("N");
@@ -70,7 +69,7 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, "api/timelines/" + key)).Status);
         }
 
-        [Fact(Skip = NeedsUserMiddleware)]
+        [Fact]
         public async Task At_most_1000_changes_are_returned()
         {
             var key = "many-" + Guid.NewGuid().ToString("N");
@@ -81,7 +80,7 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             Assert.Equal(5, (await SendAsync(HttpMethod.Get, $"api/timelines/{key}/changes?maxChangeCount=5")).Body["changes"].Count());
         }
 
-        [Fact(Skip = NeedsUserMiddleware)]
+        [Fact]
         public async Task Unsupported_schema_gets_422_and_changes_of_another_schema_409()
         {
             Assert.Equal((HttpStatusCode)422, (await SendAsync(HttpMethod.Post, "api/timelines", Timeline("x-" + Guid.NewGuid().ToString("N"), "Other/Schema"))).Status);
@@ -91,7 +90,7 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             Assert.Equal(HttpStatusCode.Conflict, (await PostChangesAsync(key, null, 1, "CyveTor/Applications")).Status);
         }
 
-        [Fact(Skip = NeedsUserMiddleware)]
+        [Fact]
         public async Task Tag_schema_without_key_makes_the_server_tag_timeline()
         {
             var (status, created) = await SendAsync(HttpMethod.Post, "api/timelines", Timeline(null, "CyveTor/Tags"));
@@ -101,7 +100,7 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             Assert.Equal(HttpStatusCode.Conflict, (await SendAsync(HttpMethod.Post, "api/timelines", Timeline(null, "CyveTor/Tags"))).Status);
         }
 
-        [Fact(Skip = NeedsUserMiddleware)]
+        [Fact]
         public async Task Gzip_body_is_accepted()
         {
             var key = "gzip-" + Guid.NewGuid().ToString("N");
@@ -123,7 +122,7 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             Assert.Equal(HttpStatusCode.UnsupportedMediaType, (await _server.Client.SendAsync(request)).StatusCode);
         }
 
-        [Fact(Skip = NeedsUserMiddleware)]
+        [Fact]
         public async Task Home_and_environments_answer_with_links()
         {
             var (_, home) = await SendAsync(HttpMethod.Get, "api");
