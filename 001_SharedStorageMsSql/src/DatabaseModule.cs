@@ -18,10 +18,26 @@ namespace Shared.Storage.MsSql
     /// </summary>
     public class DatabaseModule : Module
     {
+        private readonly SqlConnectionInfo _connectionInfo;
+
+        /// <summary>
+        /// Without a connection the database is the CyveTor file in the data folder setting.
+        /// </summary>
+        public DatabaseModule()
+        {
+        }
+
+        public DatabaseModule(SqlConnectionInfo connectionInfo)
+        {
+            _connectionInfo = connectionInfo;
+        }
+
         protected override void Load(ContainerBuilder builder)
         {
-            builder.Register(c => new SqlConnectionInfo(
-                $"Data Source={c.Resolve<GlobalAppSettings>().GetSnapshotForGlobalScope().GetDataDir()};Initial Catalog=CyveTor")).SingleInstance();
+            if (_connectionInfo != null)
+                builder.RegisterInstance(_connectionInfo);
+            else
+                builder.Register(c => new SqlConnectionInfo($"Data Source={c.Resolve<GlobalAppSettings>().GetSnapshotForGlobalScope().GetDataDir()};Initial Catalog=CyveTor")).SingleInstance();
             builder.RegisterType<MsSqlDatabaseProvider>().SingleInstance();
             builder.RegisterType<MsSqlDatabaseUpdateProviderFactory>().AsSelf().As<ISqlDatabaseUpdaterProviderFactory>().SingleInstance();
             builder.RegisterType<MsSqlDatabaseRegistryTableProvider>().As<IDatabaseRegistryTableProvider>().SingleInstance();

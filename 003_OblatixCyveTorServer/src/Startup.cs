@@ -5,6 +5,8 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.SpaFileServing;
@@ -34,7 +36,7 @@ namespace Oblatix.CyveTor.Server
             services.AddHttpContextAccessor();
             services.AddApplicationInsightsTelemetry();
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
-            var mvc = services.AddControllers().AddNewtonsoftJson();
+            var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
             HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));
@@ -44,6 +46,9 @@ namespace Oblatix.CyveTor.Server
         public void Configure(IApplicationBuilder app)
         {
             app.ConfigureAppInsights();
+            app.UseWhen(a => a.Request.Path.StartsWithSegments("/api"), a => a
+                .UseMiddleware<RequestDecompressionMiddleware>()
+                .UseMiddleware<ContentFormatSelectorMiddleware>());
             app.UseRouting();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
             app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),

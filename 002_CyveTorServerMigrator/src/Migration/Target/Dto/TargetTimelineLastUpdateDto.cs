@@ -1,3 +1,5 @@
+using Oblatix.CyveTor.Shared.SystemInformation;
+
 namespace CyveTor.Server.Migrator.Migration.Target.Dto
 {
     public class TargetTimelineLastUpdateDto
