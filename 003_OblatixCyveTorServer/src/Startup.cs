@@ -7,6 +7,9 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.AppSettings;
+using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.SpaFileServing;
@@ -36,6 +39,8 @@ namespace Oblatix.CyveTor.Server
             services.AddHttpContextAccessor();
             services.AddApplicationInsightsTelemetry();
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
+            services.AddServerAuthentication();
+            services.AddServerAuthorization();
             var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
@@ -50,6 +55,9 @@ namespace Oblatix.CyveTor.Server
                 .UseMiddleware<RequestDecompressionMiddleware>()
                 .UseMiddleware<ContentFormatSelectorMiddleware>());
             app.UseRouting();
+            app.UseAuthentication();
+            app.UseMiddleware<SettingsScopeMiddleware>();
+            app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
             app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
                 spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));
