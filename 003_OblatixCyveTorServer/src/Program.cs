@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Autofac;
@@ -8,6 +10,7 @@ using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
+using Oblatix.CyveTor.Shared.StartupServices;
 
 namespace Oblatix.CyveTor.Server
 {
@@ -57,7 +60,43 @@ namespace Oblatix.CyveTor.Server
 
             var webHost = container.Resolve<IWebHost>();
             webHost.Initialize<Startup>(new[] { typeof(Program).Assembly }, Array.Empty<string>());
-            return webHost.Start() ? webHost : null;
+            if (!webHost.Start())
+                return null;
+
+            var startupServices = container.Resolve<IEnumerable<IStartupService>>().ToArray();
+            foreach (var startupService in startupServices)
+                startupService.StartAsync(CancellationToken.None).GetAwaiter().GetResult();
+            return new StartupServicesWebHost(webHost, startupServices);
+        }
+
+        /// <summary>
+        /// The started web host; Stop stops the startup services, last started first, before the
+        /// host itself.
+        /// </summary>
+        private class StartupServicesWebHost : IWebHost
+        {
+            private readonly IWebHost _webHost;
+            private readonly IStartupService[] _startupServices;
+
+            public StartupServicesWebHost(IWebHost webHost, IStartupService[] startupServices)
+            {
+                _webHost = webHost;
+                _startupServices = startupServices;
+            }
+
+            public string Url => _webHost.Url;
+
+            public void Initialize<TStartup>(Assembly[] additionalControllerAssemblies, IEnumerable<string> configurationFiles) where TStartup : class =>
+                _webHost.Initialize<TStartup>(additionalControllerAssemblies, configurationFiles);
+
+            public bool Start() => _webHost.Start();
+
+            public void Stop()
+            {
+                foreach (var startupService in _startupServices.Reverse())
+                    startupService.StopAsync(CancellationToken.None).GetAwaiter().GetResult();
+                _webHost.Stop();
+            }
         }
     }
 }
