@@ -1,4 +1,5 @@
 using Autofac;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DatabaseInitialization;
 using Oblatix.CyveTor.Shared.DatabaseInitialization.Sql;
 using Oblatix.CyveTor.Shared.DatabaseRegistry;
@@ -18,6 +19,13 @@ namespace Shared.Storage.MsSql
     {
         private readonly SqlConnectionInfo _connectionInfo;
 
+        /// <summary>
+        /// Without a connection the database is the CyveTor file in the data folder setting.
+        /// </summary>
+        public DatabaseModule()
+        {
+        }
+
         public DatabaseModule(SqlConnectionInfo connectionInfo)
         {
             _connectionInfo = connectionInfo;
@@ -25,7 +33,10 @@ namespace Shared.Storage.MsSql
 
         protected override void Load(ContainerBuilder builder)
         {
-            builder.RegisterInstance(_connectionInfo);
+            if (_connectionInfo != null)
+                builder.RegisterInstance(_connectionInfo);
+            else
+                builder.Register(c => new SqlConnectionInfo($"Data Source={c.Resolve<IGlobalAppSettingsSnapshot>().GetDataDir()};Initial Catalog=CyveTor")).SingleInstance();
             builder.RegisterType<MsSqlDatabaseProvider>().SingleInstance();
             builder.RegisterType<MsSqlDatabaseUpdateProviderFactory>().AsSelf().As<ISqlDatabaseUpdaterProviderFactory>().SingleInstance();
             builder.RegisterType<MsSqlDatabaseRegistryTableProvider>().As<IDatabaseRegistryTableProvider>().SingleInstance();
