@@ -1,3 +1,5 @@
+using Oblatix.CyveTor.Shared.SystemInformation;
+using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
 using Oblatix.CyveTor.Shared;
 using CyveTor.Server.Migrator.Infrastructure;
 using CyveTor.Server.Migrator.Infrastructure.Database;

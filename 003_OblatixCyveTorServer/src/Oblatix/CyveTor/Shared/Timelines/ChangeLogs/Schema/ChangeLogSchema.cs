@@ -1,0 +1,12 @@
+namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema
+{
+    public class ChangeLogSchema
+    {
+        public ChangeLogSchemaType Type { get; }
+
+        public ChangeLogSchema(ChangeLogSchemaType type)
+        {
+            Type = type;
+        }
+    }
+}
