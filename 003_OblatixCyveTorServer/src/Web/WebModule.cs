@@ -9,6 +9,5 @@ public class WebModule : Module
 	{
 		// One runner on the root container, so its scopes outlive any request.
 		builder.RegisterType<ScopedTaskRunner>().As<IScopedTaskRunner>().SingleInstance();
-		builder.RegisterType<UrlHelper>().InstancePerLifetimeScope();
 	}
 }
