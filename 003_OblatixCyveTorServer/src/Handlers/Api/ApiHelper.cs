@@ -8,6 +8,13 @@ namespace Oblatix.CyveTor.Server.Handlers.Api
 {
     public static class ApiHelper
     {
+        private const string VendorMediaTypePrefix = "application/vnd.cyvetor.v";
+        private const string VendorMediaTypeSuffix = "+json";
+
+        public static int MinSupportedApiVersion { get; set; } = 3;
+
+        public static int MaxSupportedApiVersion { get; set; } = 3;
+
         /// <summary>
         /// Requests of the clients' interface (api/...), as opposed to the web site's.
         /// </summary>
@@ -17,13 +24,6 @@ namespace Oblatix.CyveTor.Server.Handlers.Api
         /// Requests that the web site's scripts make; they get 401 instead of a redirect.
         /// </summary>
         public static bool IsJavascriptRequest(HttpRequest request) => request.Headers["X-Requested-With"] == "XMLHttpRequest";
-
-        private const string VendorMediaTypePrefix = "application/vnd.cyvetor.v";
-        private const string VendorMediaTypeSuffix = "+json";
-
-        public static int MinSupportedApiVersion { get; set; } = 3;
-
-        public static int MaxSupportedApiVersion { get; set; } = 3;
 
         /// <summary>
         /// The version of a vendor media type ("application/vnd.cyvetor.v3+json" is 3); null for
