@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
@@ -12,6 +13,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
 
@@ -50,6 +52,9 @@ namespace Oblatix.CyveTor.Server
 
         public void Configure(IApplicationBuilder app)
         {
+            var virtualDir = Container.Resolve<WebHostConfiguration>().VirtualDir;
+            if (virtualDir != string.Empty && !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                app.UsePathBase("/" + virtualDir);
             app.ConfigureAppInsights();
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
