@@ -13,7 +13,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
-using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
 
@@ -59,6 +59,7 @@ namespace Oblatix.CyveTor.Server
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
                 .UseMiddleware<ContentFormatSelectorMiddleware>());
+            app.UseMiddleware<AddClientSettingsEtagMiddleware>();
             app.UseRouting();
             app.UseAuthentication();
             app.UseMiddleware<SettingsScopeMiddleware>();
