@@ -51,7 +51,7 @@ namespace Oblatix.CyveTor.Server
         public void Configure(IApplicationBuilder app)
         {
             app.ConfigureAppInsights();
-            app.UseWhen(a => a.Request.Path.StartsWithSegments("/api"), a => a
+            app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
                 .UseMiddleware<ContentFormatSelectorMiddleware>());
             app.UseRouting();

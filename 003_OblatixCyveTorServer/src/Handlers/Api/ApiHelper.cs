@@ -16,6 +16,16 @@ namespace Oblatix.CyveTor.Server.Handlers.Api
         public static int MaxSupportedApiVersion { get; set; } = 3;
 
         /// <summary>
+        /// Requests of the clients' interface (api/...), as opposed to the web site's.
+        /// </summary>
+        public static bool IsApiRequest(HttpRequest request) => request.Path.StartsWithSegments("/api");
+
+        /// <summary>
+        /// Requests that the web site's scripts make; they get 401 instead of a redirect.
+        /// </summary>
+        public static bool IsJavascriptRequest(HttpRequest request) => request.Headers["X-Requested-With"] == "XMLHttpRequest";
+
+        /// <summary>
         /// The version of a vendor media type ("application/vnd.cyvetor.v3+json" is 3); null for
         /// other types.
         /// </summary>
@@ -37,15 +47,5 @@ namespace Oblatix.CyveTor.Server.Handlers.Api
                 ? version
                 : null;
         }
-
-        /// <summary>
-        /// Requests of the clients' interface (api/...), as opposed to the web site's.
-        /// </summary>
-        public static bool IsApiRequest(HttpRequest request) => request.Path.StartsWithSegments("/api");
-
-        /// <summary>
-        /// Requests that the web site's scripts make; they get 401 instead of a redirect.
-        /// </summary>
-        public static bool IsJavascriptRequest(HttpRequest request) => request.Headers["X-Requested-With"] == "XMLHttpRequest";
     }
 }
