@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Oblatix.CyveTor.Shared.Tags
+namespace Oblatix.CyveTor.Shared.Tags.Labels
 {
     /// <summary>
     /// Labels are tags that start with ':' and mark a combination, such as ":billable".

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport
+{
+    public interface IActivityReportDatabase
+    {
+        EntityReportDatabase EntityReportDatabase { get; }
+    }
+}
