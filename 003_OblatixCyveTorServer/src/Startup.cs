@@ -43,7 +43,7 @@ namespace Oblatix.CyveTor.Server
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             services.AddServerAuthentication();
             services.AddServerAuthorization();
-            var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
+            var mvc = services.AddControllersWithViews(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
             HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));

@@ -174,7 +174,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             recipientEmails.Each(s => mail.To.Add(new MailAddress(s)));
             mail.Subject = subject;
             mail.HtmlContent = htmlContent;
-            attachments.Each(t => mail.Attachments.Add(t));
+            attachments?.Each(t => mail.Attachments.Add(t));
 
             return mail;
         }
@@ -253,15 +253,15 @@ namespace Oblatix.CyveTor.Server.Mailing
                     }
                 }
 
-                if (!statesWithSameId.ContainsKey(mm.Item3.Id))
+                if (!statesWithSameId.ContainsKey(mm.Item2.Id))
                 {
-                    statesWithSameId.Add(mm.Item3.Id, mm.Item3);
+                    statesWithSameId.Add(mm.Item2.Id, mm.Item3 ?? new EmailReportState { Id = mm.Item2.Id });
                 }
 
                 // The first sent mail for a report Id stores its state object here; later types
                 // for that Id update the same object, so Weekly, Monthly and Annual stamps all
                 // land in one entry.
-                SetMailReportSettingLastSavedDate(statesWithSameId![mm.Item3.Id], mm.Item4, DateTime.Now);
+                SetMailReportSettingLastSavedDate(statesWithSameId![mm.Item2.Id], mm.Item4, DateTime.Now);
 
                 atLeastOnelastSavedChanged = true;
             }

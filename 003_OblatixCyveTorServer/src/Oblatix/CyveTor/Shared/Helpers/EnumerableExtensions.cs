@@ -10,5 +10,11 @@ namespace Oblatix.CyveTor.Shared.Helpers
             foreach (var item in items)
                 action(item);
         }
+
+        public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                list.Remove(item);
+        }
     }
 }

@@ -1,0 +1,4 @@
+namespace Oblatix.CyveTor.Server.ExcelExport
+{
+    public record TopGroupReportItem(string DisplayName, long Seconds, int Percentage);
+}

@@ -1,0 +1,10 @@
+namespace Oblatix.CyveTor.Shared.Reporting.CommonQueries
+{
+    public enum GroupByUnit
+    {
+        Day,
+        Week,
+        Month,
+        Year
+    }
+}

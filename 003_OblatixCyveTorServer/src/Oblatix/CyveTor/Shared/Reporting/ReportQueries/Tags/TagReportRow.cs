@@ -1,0 +1,4 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ReportQueries.Tags
+{
+    public record TagReportRow(string Key);
+}
