@@ -5,6 +5,11 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.AppSettings;
+using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.SpaFileServing;
@@ -34,7 +39,9 @@ namespace Oblatix.CyveTor.Server
             services.AddHttpContextAccessor();
             services.AddApplicationInsightsTelemetry();
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
-            var mvc = services.AddControllers().AddNewtonsoftJson();
+            services.AddServerAuthentication();
+            services.AddServerAuthorization();
+            var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
             HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));
@@ -44,7 +51,13 @@ namespace Oblatix.CyveTor.Server
         public void Configure(IApplicationBuilder app)
         {
             app.ConfigureAppInsights();
+            app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
+                .UseMiddleware<RequestDecompressionMiddleware>()
+                .UseMiddleware<ContentFormatSelectorMiddleware>());
             app.UseRouting();
+            app.UseAuthentication();
+            app.UseMiddleware<SettingsScopeMiddleware>();
+            app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
             app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
                 spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));
