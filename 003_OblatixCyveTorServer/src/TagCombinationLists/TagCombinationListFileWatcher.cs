@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Server.Web.ScopedTasks;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.StartupServices;

@@ -1,10 +1,11 @@
 using Autofac;
+using Oblatix.CyveTor.Shared.StartupServices;
 
 namespace Oblatix.CyveTor.Server.TagCombinationLists;
 
 /// <summary>
 /// The service is created per lifetime scope, while the database configurator is a single shared
-/// instance.
+/// instance, and so is the file watcher that the program starts.
 /// </summary>
 public class TagCombinationListsModule : Module
 {
@@ -12,5 +13,6 @@ public class TagCombinationListsModule : Module
     {
         builder.RegisterType<TagCombinationListService>().InstancePerLifetimeScope();
         builder.RegisterType<TagCombinationListDocumentDbConfigurator>().SingleInstance();
+        builder.RegisterType<TagCombinationListFileWatcher>().AsSelf().As<IStartupService>().SingleInstance();
     }
 }

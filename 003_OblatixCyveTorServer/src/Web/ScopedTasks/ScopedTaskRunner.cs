@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Oblatix.CyveTor.Server.Host;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.Web.ScopedTasks;
 
 /// <summary>
-/// Runs work outside a request in a lifetime scope of its own, disposed when the work ends. Only
-/// ExecuteAsync&lt;T&gt; is used by the program; the other members throw NotSupportedException.
+/// Runs work outside a request in a lifetime scope of its own, disposed when the work ends. The
+/// work acts as the server: the scope's RequestStore holds a user with the administrator role,
+/// unless a scope instance gives a RequestStore. Only ExecuteAsync&lt;T&gt; is used by the
+/// program; the other members throw NotSupportedException.
 /// </summary>
 public class ScopedTaskRunner : IScopedTaskRunner
 {
@@ -23,6 +28,7 @@ public class ScopedTaskRunner : IScopedTaskRunner
 	{
 		await using var scope = _lifetimeScope.BeginLifetimeScope(builder =>
 		{
+			builder.RegisterInstance(new RequestStore { User = new ServerUser { Username = "Server", ServerRoleId = ServerRole.Administrator.ServerRoleId } });
 			foreach (var scopeInstance in scopeInstances)
 				builder.RegisterInstance(scopeInstance.Instance).As(scopeInstance.Types).ExternallyOwned();
 		});

@@ -12,6 +12,11 @@ namespace Oblatix.CyveTor.Shared.Profiling
     {
         public static IDisposable Task([CallerMemberName] string name = null) => new ProfilerTask(name);
 
+        /// <summary>
+        /// A task started outside a request; parameters are not logged.
+        /// </summary>
+        public static IDisposable NewTask(string name, object parameters) => new ProfilerTask(name);
+
         public static void Error(Exception exception, string message)
         {
             ApplicationLog.WriteError(message);
