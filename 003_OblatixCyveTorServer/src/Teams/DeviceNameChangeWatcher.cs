@@ -1,35 +1,35 @@
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.CyveTor.Shared.SystemInformation;
+using Oblatix.CyveTor.Shared.Timelines.Caching;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
 
 namespace Oblatix.CyveTor.Server.Teams
 {
     /// <summary>
-    /// Stores the environment a client reports and, when that changes the device's name, moves
-    /// the user's team memberships from the old name to the new one. A display name set for the
-    /// device keeps it from being renamed.
+    /// When a client reports a changed environment, moves the team memberships of each user with
+    /// a timeline on that device from the device's old name to its new one.
     /// </summary>
     public class DeviceNameChangeWatcher
     {
-        private readonly TimelineEnvironmentDatabase _timelineEnvironmentDatabase;
+        private readonly ITimelineCache _timelineCache;
         private readonly TeamDeviceMemberUpdater _teamDeviceMemberUpdater;
 
-        public DeviceNameChangeWatcher(TimelineEnvironmentDatabase timelineEnvironmentDatabase, TeamDeviceMemberUpdater teamDeviceMemberUpdater)
+        public DeviceNameChangeWatcher(TimelineEnvironmentDatabase timelineEnvironmentDatabase, ITimelineCache timelineCache, TeamDeviceMemberUpdater teamDeviceMemberUpdater)
         {
-            _timelineEnvironmentDatabase = timelineEnvironmentDatabase;
+            _timelineCache = timelineCache;
             _teamDeviceMemberUpdater = teamDeviceMemberUpdater;
+            timelineEnvironmentDatabase.EnvironmentUpdated += OnEnvironmentUpdatedAsync;
         }
 
-        public async Task SaveEnvironmentAsync(int userId, SystemEnvironment environment, CancellationToken cancellationToken)
+        private async Task OnEnvironmentUpdatedAsync(TimelineEnvironment before, TimelineEnvironment after, CancellationToken cancellationToken)
         {
-            var stored = await _timelineEnvironmentDatabase.GetAsync(environment?.EnvironmentId, cancellationToken).ConfigureAwait(false);
-            await _timelineEnvironmentDatabase.SaveAsync(environment, cancellationToken).ConfigureAwait(false);
+            var timelines = _timelineCache.Timelines.Where(a => a.EnvironmentId == after.Environment.EnvironmentId).GroupBy(a => a.OwnerId).Select(a => a.First());
 
-            if (stored != null)
+            foreach (var timeline in timelines)
             {
-                await _teamDeviceMemberUpdater.UpdateTeamDeviceMembersAsync(userId, stored.DeviceDisplayName ?? stored.Environment?.DeviceName,
-                    stored.DeviceDisplayName ?? environment.DeviceName, cancellationToken).ConfigureAwait(false);
+                await _teamDeviceMemberUpdater.UpdateTeamDeviceMembersAsync(timeline.OwnerId, timeline.GetDeviceDisplayName(before),
+                    timeline.GetDeviceDisplayName(after), cancellationToken).ConfigureAwait(false);
             }
         }
     }

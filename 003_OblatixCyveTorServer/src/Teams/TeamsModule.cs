@@ -12,6 +12,7 @@ namespace Oblatix.CyveTor.Server.Teams
             // Single instances so the updater's lock is shared by all callers.
             builder.RegisterType<TeamDeviceMemberUpdater>().SingleInstance();
             builder.RegisterType<DeviceNameChangeWatcher>().SingleInstance();
+            builder.RegisterBuildCallback(a => a.Resolve<DeviceNameChangeWatcher>());
             builder.RegisterType<TeamDatabase>().SingleInstance();
             builder.RegisterType<TeamResourceNameProvider>().Keyed<IResourceNameProvider>(ResourceType.Team).SingleInstance();
         }

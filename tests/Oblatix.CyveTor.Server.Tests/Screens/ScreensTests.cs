@@ -11,9 +11,11 @@ using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.SharedReports;
-using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Shared.SystemInformation;
 using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Intervals;
@@ -154,15 +156,18 @@ namespace Oblatix.CyveTor.Server.Tests.Screens
             Assert.Equal(3, observer.Saved.Count);
         }
 
+        private static SystemEnvironment Device(string name) => new SystemEnvironment { EnvironmentId = "env-301", DeviceName = name };
+
         [Fact]
         public async Task TeamWithADeviceMemberFollowsTheDeviceRename()
         {
             var teams = _container.Resolve<TeamDatabase>();
             var team = await teams.SaveAsync(Team.CreateNew("Office", new[] { new TeamMember(301, "PC-OLD"), new TeamMember(302, null) }), None);
-            var watcher = _container.Resolve<DeviceNameChangeWatcher>();
+            var timelines = _container.Resolve<ITimelineService>();
+            var timeline = await timelines.CreateTimelineAsync(CreateTimeline.ServerMaster("screens-301", null, Device("PC-OLD"), 301, "Tags",
+                ChangeLogSchemas.Tag, new TimelineProperty[0], Device("PC-OLD")), None);
 
-            await watcher.SaveEnvironmentAsync(301, new SystemEnvironment { EnvironmentId = "env-301", DeviceName = "PC-OLD" }, None);
-            await watcher.SaveEnvironmentAsync(301, new SystemEnvironment { EnvironmentId = "env-301", DeviceName = "PC-NEW" }, None);
+            await timelines.AddChangesAsync(timeline, new Change[0], null, Device("PC-NEW"), false, None);
 
             Assert.Equal(new[] { new TeamMember(302, null), new TeamMember(301, "PC-NEW") }, (await teams.GetAsync(team.TeamId, None)).Members);
         }

@@ -50,6 +50,11 @@ namespace Oblatix.CyveTor.Shared.Timelines.Diagnostics
         public Task<TimelineEnvironment[]> GetAllAsync(CancellationToken cancellationToken) => _database.GetAllAsync(cancellationToken);
 
         /// <summary>
+        /// Awaited after a stored environment was replaced by a changed one, with both.
+        /// </summary>
+        public event Func<TimelineEnvironment, TimelineEnvironment, CancellationToken, Task> EnvironmentUpdated;
+
+        /// <summary>
         /// Stores the environment a client reports when it is new or differs from the stored one,
         /// keeping the display name; an environment without id is not stored.
         /// </summary>
@@ -62,7 +67,11 @@ namespace Oblatix.CyveTor.Shared.Timelines.Diagnostics
             if (existing == null)
                 await _database.CreateAsync(new TimelineEnvironment(environment, null, DateTime.UtcNow, null), cancellationToken).ConfigureAwait(false);
             else if (!EnvironmentsEqual(existing.Environment, environment))
-                await _database.UpdateAsync(new TimelineEnvironment(environment, existing.DeviceDisplayName, DateTime.UtcNow, existing.Timestamp), cancellationToken).ConfigureAwait(false);
+            {
+                var updated = await _database.UpdateAsync(new TimelineEnvironment(environment, existing.DeviceDisplayName, DateTime.UtcNow, existing.Timestamp), cancellationToken).ConfigureAwait(false);
+                if (EnvironmentUpdated != null)
+                    await EnvironmentUpdated(existing, updated, cancellationToken).ConfigureAwait(false);
+            }
         }
 
         public static bool EnvironmentsEqual(SystemEnvironment environment1, SystemEnvironment environment2) =>
