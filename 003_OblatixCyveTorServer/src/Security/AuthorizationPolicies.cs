@@ -24,7 +24,11 @@ namespace Oblatix.CyveTor.Server.Security
             });
         }
 
+        /// <summary>
+        /// A controller's own AuthorizeAsync(User, policy) passes no resource; the request is then
+        /// the current one.
+        /// </summary>
         private static T GetService<T>(AuthorizationHandlerContext context) =>
-            context.Resource is HttpContext httpContext ? httpContext.RequestServices.GetService<T>() : default;
+            (context.Resource as HttpContext ?? new HttpContextAccessor().HttpContext) is HttpContext httpContext ? httpContext.RequestServices.GetService<T>() : default;
     }
 }
