@@ -6,14 +6,19 @@ using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
+using Oblatix.CyveTor.Server.Host;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Authentication.OAuth;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Users;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.SystemInformation;
 
 namespace Oblatix.CyveTor.Server
 {
@@ -53,9 +58,17 @@ namespace Oblatix.CyveTor.Server
             app.ConfigureAppInsights();
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
-                .UseMiddleware<ContentFormatSelectorMiddleware>());
+                .UseMiddleware<ContentFormatSelectorMiddleware>()
+                .Use(async (context, next) =>
+                {
+                    context.RequestServices.GetRequiredService<RequestStore>().Environment = SystemEnvironment.CreateFromHeaders(context.Request.Headers);
+                    await next();
+                }));
+            app.UseMiddleware<AddClientSettingsEtagMiddleware>();
+            app.UseMiddleware<RopcgResponseMiddleware>();
             app.UseRouting();
             app.UseAuthentication();
+            app.UseMiddleware<UserMiddleware>();
             app.UseMiddleware<SettingsScopeMiddleware>();
             app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
