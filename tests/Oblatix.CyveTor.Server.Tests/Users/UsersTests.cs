@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -8,9 +9,11 @@ using Autofac;
 using Oblatix.CyveTor.Server.Host;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Users.Caching;
 using Xunit;
@@ -174,6 +177,29 @@ namespace Oblatix.CyveTor.Server.Tests.Users
 
             Assert.True(deactivated.MarkedAsDeleted);
             Assert.Null(await _userService.GetAsync(user, None));
+        }
+
+        [Fact]
+        public async Task References_of_deleted_users_are_removed()
+        {
+            var user = await _userService.GetAsync(await CreateActiveUserAsync(), None);
+            var roles = Startup.Container.Resolve<ServerRoleDatabase>();
+            await roles.SaveAsync(new ServerRole { ServerRoleId = 50, Name = "Team leads", UserIds = new[] { user.UserId } }, None);
+            var team = await Startup.Container.Resolve<TeamDatabase>().SaveAsync(Team.CreateNew("Team", new[] { new TeamMember(user.UserId, null) }), None);
+            var settings = Startup.Container.Resolve<GlobalAppSettings>();
+            using (var updater = await settings.GetUpdaterForGlobalScopeAsync())
+            {
+                updater.SetWorkTimeCustomWorkTime(new List<CustomWorkTimeSettings> { new CustomWorkTimeSettings { OwnerId = user.UserId } });
+                await updater.CommitAsync();
+            }
+            await _userService.DeactivateAsync(user, None);
+
+            await _userService.RemoveAllDeletedUserReferencesAsync(None);
+
+            Assert.DoesNotContain(await _userDatabase.GetAllUsersAsync(None), a => a.UserId == user.UserId);
+            Assert.Empty((await roles.GetAllAsync(None)).Single(a => a.ServerRoleId == 50).UserIds);
+            Assert.Empty((await Startup.Container.Resolve<TeamDatabase>().GetAsync(team.TeamId, None)).Members);
+            Assert.Empty(settings.GetSnapshotForGlobalScope().GetWorkTimeCustomWorkTime());
         }
 
         [Fact]
