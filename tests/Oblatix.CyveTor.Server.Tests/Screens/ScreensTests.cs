@@ -17,8 +17,10 @@ using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 using Oblatix.CyveTor.Shared.Users;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Intervals;
+using Oblatix.CyveTor.Shared.Screenshots.Settings;
 using Xunit;
 
 namespace Oblatix.CyveTor.Server.Tests.Screens
@@ -180,6 +182,28 @@ namespace Oblatix.CyveTor.Server.Tests.Screens
             var names = await _container.ResolveKeyed<IResourceNameProvider>(ResourceType.Team).GetResourceNamesAsync(new[] { team.TeamId.ToString(), "999", "x" }, None);
 
             Assert.Equal(new[] { "Support", "(unknown team)", "(unknown team)" }, names.Values);
+        }
+
+        private async Task<JObject> GetScreenshotsResourceAsync()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/screenshots");
+            request.Headers.Add("Test-User", "screens-http");
+            var response = await _server.Client.SendAsync(request);
+            return JObject.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task ScreenshotsResourceShowsTheSettingsAndEachEnvironmentsLastSequence()
+        {
+            Assert.Empty(await GetScreenshotsResourceAsync().ContinueWith(a => a.Result["environments"]));
+            var user = (await _container.Resolve<IUserDatabase>().GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey("Test", "screens-http"), None)).Single();
+            await _container.Resolve<ScreenshotsDatabase>().SaveAsync(user.UserId.ToString(), "env-h", DateTimeOffset.UtcNow, 7, None);
+
+            var body = await GetScreenshotsResourceAsync();
+
+            var settings = _container.Resolve<GlobalAppSettings>().GetSnapshot().GetScreenshotsSettings();
+            Assert.Equal((settings.Enabled, settings.KeepDays, false), ((bool)body["enabled"], (int?)body["keepDays"], (bool)body["blur"]));
+            Assert.Equal(7, (long)body["environments"].Single(a => (string)a["environmentId"] == "env-h")["sequence"]);
         }
     }
 }
