@@ -17,6 +17,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.ClientSettings;
+using Oblatix.CyveTor.Server.ServerVersioning;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.SystemInformation;
@@ -69,6 +70,7 @@ namespace Oblatix.CyveTor.Server
                     await next();
                 }));
             app.UseMiddleware<AddClientSettingsEtagMiddleware>();
+            app.UseMiddleware<AddServerVersionMiddleware>();
             app.UseMiddleware<RopcgResponseMiddleware>();
             app.UseRouting();
             app.UseAuthentication();

@@ -20,6 +20,7 @@ namespace Oblatix.CyveTor.Server.Tests.Hosting
             Assert.StartsWith("http://127.0.0.1:", _server.WebHost.Url);
             var response = await _server.Client.GetAsync("api/no/such/route");
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            Assert.StartsWith("Oblatix.CyveTor.Server;", Assert.Single(response.Headers.GetValues("CyveTor-Env-Application")));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Dynamic;
 using System.Linq;
 using CyveTor.Server.Migrator.Infrastructure;
 using Microsoft.Extensions.Primitives;
+using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Shared.SystemInformation
 {
@@ -136,6 +137,18 @@ namespace Oblatix.CyveTor.Shared.SystemInformation
             return runtimeName + ";" + version + (moreInfo == string.Empty ? null : ";" + moreInfo);
         }
 
+
+        /// <summary>
+        /// The server's own environment: its application name and version, and its environment id.
+        /// </summary>
+        public static SystemEnvironment CreateCurrent(SystemInfo systemInfo, EnvironmentSettings environmentSettings)
+        {
+            return new SystemEnvironment
+            {
+                Application = systemInfo.ApplicationName + ";" + systemInfo.ApplicationVersionString,
+                EnvironmentId = environmentSettings?.EnvironmentId
+            };
+        }
 
         public Dictionary<string, string> ToDictionary() => new Dictionary<string, string>(this);
 

@@ -52,11 +52,11 @@ namespace Oblatix.CyveTor.Shared.SystemInformation
 
         private static SystemInfo CreateFromProcess()
         {
-            var assembly = Assembly.GetEntryAssembly() ?? typeof(SystemInfo).Assembly;
+            var assembly = typeof(SystemInfo).Assembly;
             var arguments = Environment.GetCommandLineArgs().Skip(1).ToArray();
             return new SystemInfo(DateTime.UtcNow, arguments, arguments.Where(i => i.StartsWith("--")).ToArray(), RuntimeInformation.OSDescription,
                 RuntimeInformation.ProcessArchitecture.ToString(), Environment.MachineName, Environment.UserName, new[] { RuntimeInformation.FrameworkDescription },
-                assembly.GetName().Name, typeof(SystemInfo).Assembly.GetName().Version);
+                assembly.GetName().Name, assembly.GetName().Version);
         }
     }
 }
