@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Server.Host;
@@ -36,7 +37,7 @@ public class ServerRoleAuthorizer : IAuthorizer
     public async Task AssertAuthorizationAsync(Operation operation, CancellationToken cancellationToken = default)
     {
         if (!await IsAuthorizedAsync(operation, cancellationToken))
-            throw new UnauthorizedAccessException($"Operation {operation} is not allowed.");
+            throw new SecurityException($"Operation {operation} is not allowed.");
     }
 
     public Task AssertAuthorizationAsync(ResourceKey resourceKey, Operation operation, CancellationToken cancellationToken) =>

@@ -88,13 +88,15 @@ namespace Oblatix.CyveTor.Server.Tests.Tags
             Assert.True((bool)tags["areTagsDefined"]);
             Assert.Equal(new[] { "Project A, Design", "[tags-alice] Project C" }, Strings(tags["manualTags"]));
             Assert.Equal(typed.Split('\n'), Strings((await GetJsonAsync("ui-api/tags/editTags", Admin))["manualTags"]));
-            Assert.False((await PostEditTagsAsync("Manual", manualTags: "Project B, @nobody")).IsSuccessStatusCode);
+            var refused = await PostEditTagsAsync("Manual", manualTags: "Project B, @nobody");
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("Invalid tag name", await refused.Content.ReadAsStringAsync());
 
             var response = await SendAsync(HttpMethod.Get, "api/tagcombinationlist", Alice);
             var eTag = response.Headers.ETag.Tag;
             Assert.Equal(new[] { "Project A, Design", "Project C" }, Strings(JObject.Parse(await response.Content.ReadAsStringAsync())["tagCombinations"]));
             Assert.Equal(HttpStatusCode.NotModified, (await SendAsync(HttpMethod.Get, "api/tagcombinationlist", Alice, ifNoneMatch: eTag)).StatusCode);
-            Assert.False((await SendAsync(HttpMethod.Get, "api/tagcombinationlist?getAll=true", Alice)).IsSuccessStatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Get, "api/tagcombinationlist?getAll=true", Alice)).StatusCode);
 
             var list = new { tagCombinations = new[] { "Service tag" }, userTagCombinationLists = new[] { new { users = new[] { Alice }, tagCombinations = new[] { "Alice tag" } } } };
             Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Post, "api/tagcombinationlist", Admin, Json(list))).StatusCode);
