@@ -34,6 +34,7 @@ namespace Oblatix.CyveTor.Server.Settings
                 .Update("emailReporting.reports", new EmailReport[0])
                 .Update("emailReportingState.reports", new EmailReportState[0])
                 .Update("general.customCategoriesEnabled", false)
+                .Update("general.firstDayOfWeek", DayOfWeek.Monday)
                 .Update("general.minRepublishTime", TimeSpan.FromHours(12))
                 .Update("passwordPolicy.minCharacterGroups", 2)
                 .Update("passwordPolicy.minLength", 8)

@@ -8,6 +8,7 @@ using CyveTor.Server.Migrator.Migration.Target.Schemas;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DayStartShift;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.ActiveTime;
 using Oblatix.CyveTor.Shared.Teams;
@@ -49,8 +50,8 @@ public class ActiveDaysReport
     CancellationToken cancellationToken)
   {
     var snapshot = _globalAppSettings.GetSnapshot();
-    var source = activeTimeSource ?? snapshot.Get<ActiveTimeSource>("workTime.activeTime.source");
-    var shift = TimeSpan.FromHours(dayStartShift ?? snapshot.Get<int>("display.dayStartShift"));
+    var source = activeTimeSource ?? snapshot.GetWorkTimeActiveTime().Source;
+    var shift = TimeSpan.FromHours(dayStartShift ?? snapshot.GetDayStartShift());
     var fromDate = ParseDate(from);
     var toDate = ParseDate(to);
     var rangeService = await _rangeServiceProvider.CreateAsync(cancellationToken).ConfigureAwait(false);

@@ -5,8 +5,8 @@ public enum AlertType
 	/// <summary>
 	/// Numbering starts at 1, so 0 is no alert type, and the later members are 2 to 4.
 	/// </summary>
-	WorktimeLessThanExpected = 1,
+	LessThanExpectedWorktime = 1,
 	LateArrival,
 	EarlyLeave,
-	AbsentWorkdays
+	AbsentWorkDays
 }

@@ -94,3 +94,29 @@ public class AlertGroupViewModel
 
   public int? RequiredPresenceToInSeconds { get; set; }
 }
+
+/// <summary>
+/// The alerts of one alert type, a group per user.
+/// </summary>
+public class AlertViewModel
+{
+  public AlertViewModel(AlertType alertType, AlertGroupViewModel[] groups)
+  {
+    this.AlertType = alertType;
+    this.Groups = groups;
+  }
+
+  public static AlertViewModel CreateEmptyAlert(AlertType alertType) => new AlertViewModel(alertType, new AlertGroupViewModel[0]);
+
+  public static AlertViewModel CreateEarlyLeaveAlert(AlertGroupViewModel[] groups) => new AlertViewModel(AlertType.EarlyLeave, groups);
+
+  public static AlertViewModel CreateLateArrivalAlert(AlertGroupViewModel[] groups) => new AlertViewModel(AlertType.LateArrival, groups);
+
+  public static AlertViewModel CreateExpectedDurationAlert(AlertGroupViewModel[] groups) => new AlertViewModel(AlertType.LessThanExpectedWorktime, groups);
+
+  public static AlertViewModel CreateAbsentWorkdaysAlert(AlertGroupViewModel[] groups) => new AlertViewModel(AlertType.AbsentWorkDays, groups);
+
+  public AlertType AlertType { get; set; }
+
+  public AlertGroupViewModel[] Groups { get; set; }
+}

@@ -37,13 +37,13 @@ public class AlertsController : Controller
   [Authorize]
   [HttpGet]
   [Route("")]
-  public async Task<object> Get(string from, string to, int? teamId, string[] userIds, int alertType, CancellationToken cancellationToken)
+  public async Task<object> Get(string from, string to, int? teamId, string[] userIds, AlertType alertType, CancellationToken cancellationToken)
   {
     var rangeService = await _rangeServiceProvider.CreateAsync(cancellationToken);
     return await GetTimeAlertsAsync(from, to, teamId, userIds, alertType, rangeService, cancellationToken);
   }
 
-  private async Task<AlertViewModel> GetTimeAlertsAsync(string from, string to, int? teamId, string[] userIds, int alertType, RangeService rangeService, CancellationToken cancellationToken)
+  private async Task<AlertViewModel> GetTimeAlertsAsync(string from, string to, int? teamId, string[] userIds, AlertType alertType, RangeService rangeService, CancellationToken cancellationToken)
   {
     var settingsSnapshot = _globalAppSettings.GetSnapshot();
     var dayStartShift = settingsSnapshot.GetDayStartShift();

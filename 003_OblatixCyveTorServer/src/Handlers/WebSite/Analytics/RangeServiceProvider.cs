@@ -28,7 +28,7 @@ public class RangeServiceProvider
   public async Task<RangeService> CreateAsync(CancellationToken cancellationToken)
   {
     var documents = await _documentDatabase.GetAsync<WorkFreeDatesDto>(DocumentQuery.All.WithIds("0"), cancellationToken).ConfigureAwait(false);
-    return new RangeService(_globalAppSettings.GetSnapshot().Get<DayOfWeek>("general.firstDayOfWeek"),
+    return new RangeService(_globalAppSettings.GetSnapshot().GetGeneralFirstDayOfWeek(),
       documents.SingleOrDefault()?.WorkFreeDates ?? new DateTime[0]);
   }
 }

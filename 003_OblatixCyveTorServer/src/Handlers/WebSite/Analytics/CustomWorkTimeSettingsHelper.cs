@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.CyveTor.Server.Settings;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DayStartShift;
+
+namespace Oblatix.CyveTor.Server.Handlers.WebSite.Analytics;
+
+/// <summary>
+/// The per-user work times of "workTime.custom", in seconds from the day's midnight as the
+/// server's are. A part the user's entry leaves null takes the server's value; a user whose
+/// required presence is switched off gets a presence that no day falls outside of.
+/// </summary>
+public static class CustomWorkTimeSettingsHelper
+{
+  public static Dictionary<int, Tuple<int, int>> GetExpectedPresenceByUser(IGlobalAppSettingsSnapshot snapshot)
+  {
+    var dayStartShift = snapshot.GetDayStartShift();
+    var requiredPresence = snapshot.GetWorkTimeRequiredPresence();
+    return snapshot.GetWorkTimeCustomWorkTime()
+      .Where(a => a.RequiredPresence != null)
+      .ToDictionary(a => a.OwnerId, a => a.RequiredPresence.Enabled == false
+        ? Tuple.Create(int.MaxValue, 0)
+        : Tuple.Create(
+          (a.RequiredPresence.StartTimeOfDay ?? requiredPresence.StartTimeOfDay).StartTimeSpanToSecondsWithDayStartShift(dayStartShift),
+          (a.RequiredPresence.EndTimeOfDay ?? requiredPresence.EndTimeOfDay).EndTimeSpanToSecondsWithDayStartShift(dayStartShift)));
+  }
+
+  /// <summary>
+  /// Expected work hours as seconds; a user whose expected hours are switched off expects none.
+  /// </summary>
+  public static Dictionary<int, int> GetExpectedWorkHoursByUser(IGlobalAppSettingsSnapshot snapshot)
+  {
+    var expectedWorkHours = snapshot.GetWorkTimeExpectedWorkHours();
+    return snapshot.GetWorkTimeCustomWorkTime()
+      .Where(a => a.ExpectedWorkHours != null)
+      .ToDictionary(a => a.OwnerId, a => a.ExpectedWorkHours.Enabled == false ? 0 : (a.ExpectedWorkHours.Hours ?? expectedWorkHours.Hours).ExpectedWorkHoursToSeconds());
+  }
+
+  public static int? GetRequiredPresenceFromForUser(int userId, Dictionary<int, Tuple<int, int>> expectedPresenceByUser) =>
+    expectedPresenceByUser.TryGetValue(userId, out var presence) ? presence.Item1 : null;
+
+  public static int? GetRequiredPresenceToForUser(int userId, Dictionary<int, Tuple<int, int>> expectedPresenceByUser) =>
+    expectedPresenceByUser.TryGetValue(userId, out var presence) ? presence.Item2 : null;
+
+  public static int? GetExpectedDurationForUser(int userId, Dictionary<int, int> expectedWorkHoursByUser) =>
+    expectedWorkHoursByUser.TryGetValue(userId, out var duration) ? duration : null;
+}
