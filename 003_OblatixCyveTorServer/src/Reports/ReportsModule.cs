@@ -2,6 +2,7 @@ using Autofac;
 using Oblatix.CyveTor.Server.Handlers.WebSite.Analytics;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.Reporting.ReportQueries.RecentTags;
 
 namespace Oblatix.CyveTor.Server.Reports
 {
@@ -17,6 +18,7 @@ namespace Oblatix.CyveTor.Server.Reports
             builder.RegisterType<ActivityReportDatabase>().As<IActivityReportDatabase>().SingleInstance();
             builder.RegisterType<RangeServiceProvider>().SingleInstance();
             builder.RegisterType<ActiveDaysReport>().SingleInstance();
+            builder.RegisterType<RecentTagsReport>().SingleInstance();
         }
     }
 }

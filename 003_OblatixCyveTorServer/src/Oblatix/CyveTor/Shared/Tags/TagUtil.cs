@@ -16,6 +16,14 @@ namespace Oblatix.CyveTor.Shared.Tags
 
         public static string GetDisplayKey(IEnumerable<string> tags) => string.Join(Separator, tags);
 
+        public static string[] GetDisplayNameWithoutLabels(string[] tags) => tags.Where(a => !a.StartsWith(":")).ToArray();
+
+        /// <summary>
+        /// The combination's own colour, else the first colour of its groups that give one.
+        /// </summary>
+        public static string GetColor<T>(string color, T[] groups, Func<T, string> getColor, Func<T, bool> skipColor) =>
+            color ?? groups.Where(a => !skipColor(a)).Select(getColor).FirstOrDefault(a => a != null);
+
         /// <summary>
         /// '@' starts a user or team line, '#' a comment and '[' a stored user list, so no tag holds
         /// them; ':' may only open a label.
