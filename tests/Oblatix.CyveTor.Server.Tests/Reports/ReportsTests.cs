@@ -14,6 +14,8 @@ using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.TagCombinationLists;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Intervals;
+using Oblatix.CyveTor.Shared.Reporting.ReportQueries.UntaggedTime;
 using Oblatix.CyveTor.Shared.Users;
 using Xunit;
 
@@ -195,6 +197,21 @@ namespace Oblatix.CyveTor.Server.Tests.Reports
 
             Assert.Equal(3600, RangeService.GetDuration(3600, 7200));
             Assert.Null(RangeService.GetDuration(7200, 3600));
+        }
+
+        [Fact]
+        public void Untagged_time_is_the_active_time_no_tag_covers_by_shifted_day()
+        {
+            var day = new DateTime(2025, 3, 3);
+            var result = new UntaggedTimeReportResult(day,
+                new[] { new Interval<DateTime>(day.AddHours(9), day.AddHours(12)), new Interval<DateTime>(day.AddHours(23), day.AddHours(29)) },
+                new[] { new Interval<DateTime>(day.AddHours(10), day.AddHours(11)) });
+
+            var byDate = result.GetUntaggedActiveIntervalsByDate(4);
+
+            Assert.Equal(new[] { new Date(2025, 3, 3), new Date(2025, 3, 4) }, byDate.Select(a => a.Date));
+            Assert.Equal(new[] { (9, 10), (11, 12), (23, 28) }, byDate[0].Intervals.Select(a => (a.Start / 3600, a.End / 3600)));
+            Assert.Equal(new[] { (4, 5) }, byDate[1].Intervals.Select(a => (a.Start / 3600, a.End / 3600)));
         }
     }
 }
