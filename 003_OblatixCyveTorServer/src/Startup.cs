@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Server.Host;
-using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.AppSettings;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Authentication.OAuth;
@@ -15,6 +15,7 @@ using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Users;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
@@ -46,7 +47,7 @@ namespace Oblatix.CyveTor.Server
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             services.AddServerAuthentication();
             services.AddServerAuthorization();
-            var mvc = services.AddControllers(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
+            var mvc = services.AddControllersWithViews(a => a.Filters.Add(new ApiExceptionFilter())).AddNewtonsoftJson();
             ApplicationParts.ForEach(i => mvc.AddApplicationPart(i));
 
             HostServices = new AutofacServiceProvider(Container.BeginLifetimeScope(builder => builder.Populate(services)));
@@ -55,6 +56,9 @@ namespace Oblatix.CyveTor.Server
 
         public void Configure(IApplicationBuilder app)
         {
+            var virtualDir = Container.Resolve<WebHostConfiguration>().VirtualDir;
+            if (virtualDir != string.Empty && !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                app.UsePathBase("/" + virtualDir);
             app.ConfigureAppInsights();
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
