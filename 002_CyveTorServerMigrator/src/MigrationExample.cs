@@ -9,6 +9,7 @@ using CyveTor.Server.Migrator.Migration.Source.Dto.EntityStates;
 using CyveTor.Server.Migrator.Migration.Target;
 using CyveTor.Server.Migrator.Migration.Target.Tables;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 
 namespace CyveTor.Server.Migrator
 {

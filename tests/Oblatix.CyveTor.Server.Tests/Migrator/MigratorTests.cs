@@ -10,6 +10,7 @@ using CyveTor.Server.Migrator.Migration.Source.Dto;
 using CyveTor.Server.Migrator.Migration.Source.Dto.EntityStates;
 using CyveTor.Server.Migrator.Migration.Target;
 using CyveTor.Server.Migrator.Migration.Target.Tables;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 using Oblatix.CyveTor.Shared.SystemInformation;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared;

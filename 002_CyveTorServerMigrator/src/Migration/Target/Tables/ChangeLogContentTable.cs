@@ -4,6 +4,7 @@ using CyveTor.Server.Migrator.Infrastructure.Database;
 using CyveTor.Server.Migrator.Migration.Source.Dto;
 using System;
 using System.Collections.Generic;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 
 namespace CyveTor.Server.Migrator.Migration.Target.Tables
 {

@@ -28,5 +28,17 @@ namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs
         }
 
         public Change WithChangeId(RandomSequence changeId) => new Change(changeId, ChangeType, EntityType, EntityId, Values);
+
+        public static Change CreateNew(RandomSequence changeId, string entityType, int entityId, EntityValues values)
+            => new Change(changeId, ChangeType.Create, entityType, entityId, values);
+
+        public Change CreateUpdate(RandomSequence changeId, EntityValues values)
+            => new Change(changeId, ChangeType.Update, EntityType, EntityId, values);
+
+        /// <summary>
+        /// A deletion carries no values.
+        /// </summary>
+        public Change CreateDelete(RandomSequence changeId)
+            => new Change(changeId, ChangeType.Delete, EntityType, EntityId, new EntityValues());
     }
 }
