@@ -16,9 +16,6 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
     [Collection(ServerCollection.Name)]
     public class TimelinesApiTests
     {
-        // Test-User names the caller only once UserMiddleware (users branch) is joined in Startup;
-        // until then these answer 401. They pass with it (run with a stand-in test sign-in).
-
         private const string VendorType = "application/vnd.cyvetor.v3+json";
 
         private readonly ServerFixture _server;
