@@ -1,6 +1,9 @@
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Microsoft.AspNetCore.Http;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Settings.General;
 using Oblatix.CyveTor.Server.SpaFileServing;
 using Oblatix.CyveTor.Shared;
 using Xunit;
@@ -22,6 +25,13 @@ namespace Oblatix.CyveTor.Server.Tests.Web
         {
             foreach (var path in new[] { "", "some/client/route" })
                 Assert.Contains("<base href=\"/\">", await _server.Client.GetStringAsync(path));
+        }
+
+        [Fact]
+        public async Task Translations_come_through_the_program_container()
+        {
+            Assert.Equal("en", Assert.Single(Startup.Container.Resolve<LanguagesEnumerator>().GetAllLanguages()).ShortName);
+            Assert.NotNull((await Startup.Container.Resolve<TranslationCache>().GetAsync(CancellationToken.None)).ETag);
         }
 
         [Fact]
