@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.DataProtection;
 namespace Oblatix.CyveTor.Server
 {
     /// <summary>
-    /// Secrets that must be read back (settings passwords, password reset secrets), encrypted with
+    /// Secrets that must be read back (settings passwords, password reset secrets, access tokens), encrypted with
     /// data protection keys kept in the user's application data folder.
     /// </summary>
     public static class SecretProtector

@@ -285,10 +285,10 @@ namespace Oblatix.CyveTor.Server.Users
 			// gets null here.
 			if (serverUser != null && serverUser.LockSecret != null && serverUser.LockSecret == Crypto.Sha256Hash(cyveTorUser.LockSecret))
 			{
-				// The password is hashed one way, and the token and cookie secret are stored as the
-				// SHA-256 hashes that the token and cookie checks compare.
+				// The password is hashed one way and the cookie secret stored as the SHA-256 hash that
+				// the cookie check compares; the token is protected, so setup can hand it out.
 				string passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
-				string accessTokenHash = SecretHasher.Hash(cyveTorUser.Token);
+				string accessTokenHash = SecretProtector.Protect(cyveTorUser.Token);
 				string cookieSecretHash = SecretHasher.Hash(cyveTorUser.CookieSecret);
 				ServerUser serverUser2 = serverUser.Unlock(passwordHash, accessTokenHash, cookieSecretHash);
 				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
@@ -327,7 +327,7 @@ namespace Oblatix.CyveTor.Server.Users
 			if (serverUser != null && serverUser.PasswordResetSecret != null && SecretProtector.Unprotect(serverUser.PasswordResetSecret) == cyveTorUser.PasswordResetSecret)
 			{
 				string passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
-				string accessTokenHash = SecretHasher.Hash(cyveTorUser.Token);
+				string accessTokenHash = SecretProtector.Protect(cyveTorUser.Token);
 				string cookieSecretHash = SecretHasher.Hash(cyveTorUser.CookieSecret);
 				ServerUser serverUser2 = serverUser.ResetPassword(passwordHash, accessTokenHash, cookieSecretHash);
 				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
@@ -392,9 +392,9 @@ namespace Oblatix.CyveTor.Server.Users
 
             var passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
 
-            // The token and cookie secret are stored only as hashes, matching how they are stored
-            // elsewhere, and the password goes through the password hasher instead.
-            var hashedToken = SecretHasher.Hash(cyveTorUser.Token);
+            // The token is protected and the cookie secret hashed, as elsewhere, and the password
+            // goes through the password hasher instead.
+            var hashedToken = SecretProtector.Protect(cyveTorUser.Token);
             var cookieSecret = SecretHasher.Hash(cyveTorUser.CookieSecret);
 
             var userWithNewPasswordHash = user.ResetPasswordHard(passwordHash, hashedToken, cookieSecret);

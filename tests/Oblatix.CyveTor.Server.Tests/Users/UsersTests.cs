@@ -128,7 +128,7 @@ namespace Oblatix.CyveTor.Server.Tests.Users
             Assert.Null(await _userService.UnlockUserAsync(new CyveTorUser(name, password: "p", token: "t", cookieSecret: "c", lockSecret: "wrong"), None));
             var unlocked = await _userService.UnlockUserAsync(new CyveTorUser(name, password: "p", token: "t", cookieSecret: "c", lockSecret: "L"), None);
             Assert.Null(unlocked.LockSecret);
-            Assert.Equal("t".ToSha256(), unlocked.Token);
+            Assert.Equal("t", SecretProtector.Unprotect(unlocked.Token));
             Assert.Equal("c".ToSha256(), unlocked.CookieSecret);
 
             var locked = await _userService.LockUserAsync(new CyveTorUser(name, lockSecret: "L2"), None);
@@ -147,7 +147,7 @@ namespace Oblatix.CyveTor.Server.Tests.Users
 
             var reset = await _userService.ResetPasswordAsync(new CyveTorUser(user.Username, password: "p2", token: "t2", cookieSecret: "c2", passwordResetSecret: "R"), None);
             Assert.Null(reset.PasswordResetSecret);
-            Assert.Equal("t2".ToSha256(), reset.Token);
+            Assert.Equal("t2", SecretProtector.Unprotect(reset.Token));
             Assert.NotEqual(forgotten.Password, reset.Password);
 
             var hard = await _userService.ResetPasswordHardAsync(new CyveTorUser(user.Username, password: "p3", token: "t3", cookieSecret: "c3"), None);

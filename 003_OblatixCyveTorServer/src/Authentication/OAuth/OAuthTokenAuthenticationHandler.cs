@@ -14,7 +14,7 @@ using Microsoft.Net.Http.Headers;
 namespace Oblatix.CyveTor.Server.Authentication.OAuth
 {
     /// <summary>
-    /// "Authorization: Bearer token": the token's SHA-256 must be the stored token of an active,
+    /// "Authorization: Bearer token": the token must be the stored (protected) token of an active,
     /// unlocked user. The challenge is 401 with "WWW-Authenticate: Bearer".
     /// </summary>
     public class OAuthTokenAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
@@ -35,11 +35,12 @@ namespace Oblatix.CyveTor.Server.Authentication.OAuth
             if (authorization == null || !authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
                 return AuthenticateResult.NoResult();
 
-            var tokenHash = SecretHasher.Hash(authorization.Substring("Bearer ".Length).Trim());
+            var token = authorization.Substring("Bearer ".Length).Trim();
+            var tokenHash = SecretHasher.Hash(token);
             var user = _userCache.GetByUserKey(CredentialsCache.GetUserKey(tokenHash));
-            if (user?.Token != tokenHash)
+            if (user?.Token == null || SecretProtector.Unprotect(user.Token) != token)
             {
-                user = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted, Context.RequestAborted)).FirstOrDefault(a => a.Token == tokenHash);
+                user = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted, Context.RequestAborted)).FirstOrDefault(a => a.Token != null && SecretProtector.Unprotect(a.Token) == token);
                 if (user == null)
                     return AuthenticateResult.Fail("Invalid token.");
                 CredentialsCache.Add(tokenHash, user);

@@ -146,7 +146,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
 
                         var user = users.Where(a => a.LockSecret == null).SingleOrDefault();
 
-                        server.AccessToken = user?.Token;
+                        server.AccessToken = user?.Token == null ? null : SecretProtector.Unprotect(user.Token);
                     }
                 }
                 else

@@ -4,8 +4,8 @@ namespace Oblatix.CyveTor.Shared.Users
 {
     /// <summary>
     /// A user as the server stores it. Changes return a changed copy to be saved. Password is a
-    /// PasswordHasher hash, Token, CookieSecret and LockSecret are SHA-256 hashes, and
-    /// PasswordResetSecret is protected by SecretProtector.
+    /// PasswordHasher hash, CookieSecret and LockSecret are SHA-256 hashes, and Token and
+    /// PasswordResetSecret are protected by SecretProtector.
     /// </summary>
     public record ServerUser
     {
