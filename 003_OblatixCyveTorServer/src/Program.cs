@@ -62,6 +62,13 @@ namespace Oblatix.CyveTor.Server
             container = builder.Build();
             container.Resolve<DatabaseInitializer>().InitializeAsync(CancellationToken.None).GetAwaiter().GetResult();
             globalAppSettings.LoadAsync(container.Resolve<IAppSettingsStore>(), CancellationToken.None).GetAwaiter().GetResult();
+            if (globalAppSettings.GetSnapshotForGlobalScope().GetEnvironmentEnvironmentId() == null)
+            {
+                // The server's own environment (its tag timelines live there) gets its id once.
+                using var updater = globalAppSettings.GetUpdaterForGlobalScopeAsync().GetAwaiter().GetResult();
+                updater.Set("environment.environmentId", Guid.NewGuid().ToString("N"));
+                updater.CommitAsync().GetAwaiter().GetResult();
+            }
 
             var webHost = container.Resolve<IWebHost>();
             webHost.Initialize<Startup>(new[] { typeof(Program).Assembly }, Array.Empty<string>());

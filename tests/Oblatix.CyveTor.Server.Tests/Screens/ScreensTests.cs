@@ -172,6 +172,7 @@ namespace Oblatix.CyveTor.Server.Tests.Screens
             await timelines.AddChangesAsync(timeline, new Change[0], null, Device("PC-NEW"), false, None);
 
             Assert.Equal(new[] { new TeamMember(302, null), new TeamMember(301, "PC-NEW") }, (await teams.GetAsync(team.TeamId, None)).Members);
+            await timelines.DeleteTimelineAsync("screens-301", "Test", null, None); // user 301 is not a real user of the shared server
         }
 
         [Fact]

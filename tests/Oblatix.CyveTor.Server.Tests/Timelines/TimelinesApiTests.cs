@@ -95,6 +95,9 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             Assert.NotNull(Link(created, "cyvetor/editactivities"));
 
             Assert.Equal(HttpStatusCode.Conflict, (await SendAsync(HttpMethod.Post, "api/timelines", Timeline(null, "CyveTor/Tags"))).Status);
+            var (listed, list) = await SendAsync(HttpMethod.Get, "api/timelines");
+            Assert.Equal(HttpStatusCode.OK, listed);
+            Assert.Contains((string)created["timelineKey"], list["timelines"].Select(a => (string)a["timelineKey"]));
         }
 
         [Fact]
