@@ -112,7 +112,7 @@ namespace Oblatix.CyveTor.Server.Mailing
 
             // A yearly mail goes once per calendar year, and only if tracked data starts in an
             // earlier year, so the previous year has something to report.
-            var lastSentEnoughTimeAgo = !state?.YearlyLastSent.HasValue == true || state!.YearlyLastSent!.Value.Year < Date.Today.Year;
+            var lastSentEnoughTimeAgo = state?.YearlyLastSent.HasValue != true || state!.YearlyLastSent!.Value.Year < Date.Today.Year;
             var lastPeriodYear = Date.Today.Year - 1;
             var hasDataForLastYear = activeTimeRange != null && activeTimeRange.Item1.Year <= lastPeriodYear;
             return hasDataForLastYear && lastSentEnoughTimeAgo;
@@ -128,7 +128,7 @@ namespace Oblatix.CyveTor.Server.Mailing
 
             // Months are compared by their first day, so a report last sent on 31 March is due
             // again on 1 April.
-            var lastSentEnoughTimeAgo = !state?.MonthlyLastSent.HasValue == true ||
+            var lastSentEnoughTimeAgo = state?.MonthlyLastSent.HasValue != true ||
                                         SharedDateTimeHelper.GetMonthFirstDate(state!.MonthlyLastSent!.Value) <
                                         SharedDateTimeHelper.GetMonthFirstDate(today);
             // This is the first day of the current month; data starting before it means at least
@@ -148,7 +148,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             var thisWeekStartDate = Date.Today.WeekStartDate(firstDays);
             // Due when the current week starts later than the week of the last send, using the
             // configured first day of week.
-            var lastSendEnoughTimeAgo = !state?.WeeklyLastSent.HasValue == true ||
+            var lastSendEnoughTimeAgo = state?.WeeklyLastSent.HasValue != true ||
                                             (thisWeekStartDate > new Date(state!.WeeklyLastSent!.Value)
                                                              .WeekStartDate(firstDays) && Date.Today.Year >= state!.WeeklyLastSent!.Value.Year);
             // Data must start in an earlier week or an earlier year, so the previous week has

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Threading;
@@ -29,7 +30,7 @@ namespace Oblatix.CyveTor.Server.Mailing
 
             var sentTo = new List<MailAddress>();
             Exception error = null;
-            foreach (var recipient in mail.To)
+            foreach (var recipient in mail.To.Distinct())
             {
                 try
                 {
