@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Oblatix.CyveTor.Shared.AsyncHelpers;
 
 namespace Oblatix.CyveTor.Shared.DocumentDb
 {
@@ -16,7 +17,7 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
     {
         private readonly DocumentDatabase _documentDatabase;
         private readonly DocumentDatabaseWithCachingConfiguration<TDocument, TId, TDto> _configuration;
-        private readonly SemaphoreSlim _lock = new SemaphoreSlim(1, 1);
+        private readonly AsyncLock _lock = new AsyncLock();
         private Dictionary<TId, TDocument> _documents;
         private DateTime _checkedUtcTime;
 
@@ -59,8 +60,7 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
         /// </summary>
         private async Task<TResult> WithDocumentsAsync<TResult>(Func<Dictionary<TId, TDocument>, TResult> action, CancellationToken cancellationToken)
         {
-            await _lock.WaitAsync(cancellationToken).ConfigureAwait(false);
-            try
+            using (await _lock.LockAsync(cancellationToken).ConfigureAwait(false))
             {
                 if (_documents == null || DateTime.UtcNow - _checkedUtcTime > _configuration.CacheInvalidationInterval)
                 {
@@ -72,10 +72,6 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
                     _checkedUtcTime = DateTime.UtcNow;
                 }
                 return action(_documents);
-            }
-            finally
-            {
-                _lock.Release();
             }
         }
 
