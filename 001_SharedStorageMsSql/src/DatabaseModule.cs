@@ -23,7 +23,7 @@ namespace Shared.Storage.MsSql
             builder.Register(c => new SqlConnectionInfo(
                 $"Data Source={c.Resolve<GlobalAppSettings>().GetSnapshotForGlobalScope().GetDataDir()};Initial Catalog=CyveTor")).SingleInstance();
             builder.RegisterType<MsSqlDatabaseProvider>().SingleInstance();
-            builder.RegisterType<MsSqlDatabaseUpdateProviderFactory>().AsSelf().As<ISqlDatabaseUpdaterProviderFactory>().SingleInstance();
+            builder.RegisterType<MsSqlDatabaseUpdateProviderFactory>().As<ISqlDatabaseUpdaterProviderFactory>().SingleInstance();
             builder.RegisterType<MsSqlDatabaseRegistryTableProvider>().As<IDatabaseRegistryTableProvider>().SingleInstance();
             builder.RegisterType<DatabaseRegistryTable>().SingleInstance();
             builder.Register(c => c.Resolve<MsSqlDatabaseProvider>().GetDatabase(c.Resolve<SqlConnectionInfo>())).SingleInstance();
