@@ -4,6 +4,10 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
 {
     public static class DocumentDatabaseWithCachingConfiguration
     {
+        /// <summary>
+        /// idToString and updatedUtcTimeFromDocument go unused: the document database keys and times
+        /// the documents itself.
+        /// </summary>
         public static DocumentDatabaseWithCachingConfiguration<TDocument, TId, TDto> Create<TDocument, TId, TDto>(
             DocumentConfiguration<TDto> documentConfiguration,
             Func<string, TId> idFromDto,
@@ -21,10 +25,8 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
                 IdFromDto = idFromDto,
                 DtoToDocument = dtoToDocument,
                 DocumentToDto = documentToDto,
-                IdToString = idToString,
                 IdFromDocument = idFromDocument,
                 TimestampFromDocument = timestampFromDocument,
-                UpdatedUtcTimeFromDocument = updatedUtcTimeFromDocument,
                 CacheInvalidationInterval = cacheInvalidationInterval
             };
         }
