@@ -7,11 +7,11 @@ namespace Oblatix.CyveTor.Shared.SystemInformation
 {
     /// <summary>
     /// The running program and the machine it runs on. Current is made from the process at first
-    /// use and can be replaced (SystemInfoExtensions.WithVersion).
+    /// use.
     /// </summary>
     public class SystemInfo
     {
-        public static SystemInfo Current { get; set; } = CreateFromProcess();
+        public static SystemInfo Current { get; } = CreateFromProcess();
 
         public DateTime ApplicationStartTime { get; }
 
