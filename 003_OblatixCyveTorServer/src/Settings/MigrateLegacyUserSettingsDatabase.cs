@@ -1,8 +1,7 @@
 namespace Oblatix.CyveTor.Server.Settings
 {
     /// <summary>
-    /// Registered for moving a legacy user settings database into the settings; the moving itself
-    /// is done by the migration part (002).
+    /// SettingsServiceModule registers it; nothing resolves it, so it has no members.
     /// </summary>
     public class MigrateLegacyUserSettingsDatabase
     {
