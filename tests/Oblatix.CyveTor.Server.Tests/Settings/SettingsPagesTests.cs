@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -134,7 +135,7 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
             _ = Task.Run(async () =>
             {
                 var context = await listener.GetContextAsync();
-                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"version\": \"99.0.0\"}"));
+                await context.Response.OutputStream.WriteAsync(File.ReadAllBytes(Path.Combine(FindRoot(), "stubs", "UpdateService", "latest.json")));
                 context.Response.Close();
             });
             await SetGlobalAsync("versionCheck.url", url + "latest.json");
@@ -148,6 +149,14 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
 
             Assert.Equal((SystemInfo.Current.ApplicationVersionString, "99.0.0", true), ((string)answer["currentVersion"], (string)answer["latestVersion"], (bool)answer["isAdmin"]));
             Assert.False((bool)(await GetAsync("ui-api/versionCheck", Regular))["isAdmin"]);
+        }
+
+        private static string FindRoot()
+        {
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "CyveTorServer.sln")))
+                folder = Path.GetDirectoryName(folder);
+            return folder;
         }
     }
 }

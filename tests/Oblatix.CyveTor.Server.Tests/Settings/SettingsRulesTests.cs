@@ -1,13 +1,8 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings.General;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Setup;
-using Oblatix.CyveTor.Server.LatestVersionChecks;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -120,36 +115,6 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
 
             Assert.Equal((2, true, 9.5 * 3600, false, "ann", "en"), (general.ShiftDayStart, general.HourFormat24, (double)general.RequiredPresenceFromInSeconds, general.IsLicense, general.Username, general.Language));
             Assert.Equal((12, 2), (policy.MinPasswordLength, policy.MinPasswordCharacterGroups));
-        }
-
-        [Fact]
-        public async Task Latest_version_comes_from_the_update_service_the_setting_names()
-        {
-            var port = new Random().Next(20000, 40000);
-            using var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            var answer = File.ReadAllBytes(Path.Combine(FindRoot(), "stubs", "UpdateService", "latest.json"));
-            _ = Task.Run(async () =>
-            {
-                var context = await listener.GetContextAsync();
-                await context.Response.OutputStream.WriteAsync(answer);
-                context.Response.Close();
-            });
-            var checker = new LatestVersionChecker(CreateSettings(("versionCheck.url", $"http://127.0.0.1:{port}/latest.json")));
-
-            for (var i = 0; i < 50 && checker.LatestVersion == null; i++)
-                await Task.Delay(100);
-
-            Assert.Equal(new Version(99, 0, 0), checker.LatestVersion);
-        }
-
-        private static string FindRoot()
-        {
-            var folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "CyveTorServer.sln")))
-                folder = Path.GetDirectoryName(folder);
-            return folder;
         }
 
         private class Multitenancy : IMultitenancySettings
