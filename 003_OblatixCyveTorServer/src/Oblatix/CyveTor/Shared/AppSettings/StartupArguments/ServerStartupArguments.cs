@@ -22,9 +22,10 @@ namespace Oblatix.CyveTor.Shared.AppSettings.StartupArguments
             foreach (var argument in commandLineArguments.Where(i => i.StartsWith("--")).Select(i => i.Substring(2)))
             {
                 var separator = argument.IndexOf('=');
+                var dot = argument.IndexOf('.');
                 if (argument.Equals("testMode", StringComparison.OrdinalIgnoreCase))
                     TestMode = true;
-                else if (separator > 0 && argument.IndexOf('.') < separator)
+                else if (dot > 0 && dot < separator)
                     Settings = Settings.Update(argument.Substring(0, separator), argument.Substring(separator + 1));
             }
         }
