@@ -1,4 +1,4 @@
-using CyveTor.Server.Migrator.Migration.Target.Schemas;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 
 namespace CyveTor.Server.Migrator.Migration.Target.Dto
 {
@@ -10,13 +10,13 @@ namespace CyveTor.Server.Migrator.Migration.Target.Dto
 
         public TargetTimelineSchemaDto BaseSchema { get; set; }
 
-        public static TargetTimelineSchemaDto CreateFrom(TimelineSchema schema) => schema == null
+        public static TargetTimelineSchemaDto CreateFrom(ChangeLogSchemaType schema) => schema == null
             ? null
             : new TargetTimelineSchemaDto
             {
                 Name = schema.Name,
                 Version = schema.Version.ToString(),
-                BaseSchema = CreateFrom(schema.BaseSchema)
+                BaseSchema = CreateFrom(schema.BaseType)
             };
     }
 }

@@ -79,7 +79,7 @@ namespace Oblatix.CyveTor.Shared.Timelines
                 PublishKey = createTimeline.PublishKey ?? Guid.NewGuid().ToString("N"),
                 EnvironmentId = createTimeline.Environment?.EnvironmentId,
                 Name = createTimeline.Name,
-                Schema = CreateSchemaDto(createTimeline.Schema.Type),
+                Schema = TargetTimelineSchemaDto.CreateFrom(createTimeline.Schema.Type),
                 PublicChangeLog = new TargetTimelineChangeLogDto { ChangeLogKey = changeLog.ChangeLogKey },
                 UpdateProtocol = TimelineUpdateProtocolParser.Format(TimelineUpdateProtocol.Changes),
                 LastUpdate = CreateLastUpdate(createTimeline.UpdateEnvironment),
@@ -141,10 +141,6 @@ namespace Oblatix.CyveTor.Shared.Timelines
 
         private static TimelineLastUpdate CreateLastUpdate(SystemEnvironment environment) =>
             environment == null ? null : new TimelineLastUpdate { UpdatedUtcTime = DateTime.UtcNow, Environment = environment };
-
-        private static TargetTimelineSchemaDto CreateSchemaDto(ChangeLogSchemaType type) => type == null
-            ? null
-            : new TargetTimelineSchemaDto { Name = type.Name, Version = type.Version.ToString(), BaseSchema = CreateSchemaDto(type.BaseType) };
 
         private static ChangeLogSchemaType CreateSchemaType(TargetTimelineSchemaDto dto) =>
             dto == null ? null : new ChangeLogSchemaType(dto.Name, Version.Parse(dto.Version), CreateSchemaType(dto.BaseSchema));
