@@ -1,19 +1,15 @@
 using System;
-using Oblatix.CyveTor.Shared.SystemInformation;
+using CyveTor.Server.Migrator.Migration.Target.Dto;
 
 namespace Oblatix.CyveTor.Shared.Timelines.Diagnostics
 {
     /// <summary>
-    /// The stored TimelineEnvironment document: the environment and its display name as content,
-    /// the rest in the row.
+    /// The stored TimelineEnvironment document: the migration part's shape (the environment and
+    /// its display name as content), the rest in the row.
     /// </summary>
-    public class TimelineEnvironmentDto
+    public class TimelineEnvironmentDto : TargetTimelineEnvironmentDto
     {
         public string EnvironmentId { get; set; }
-
-        public SystemEnvironment Environment { get; set; }
-
-        public string DeviceDisplayName { get; set; }
 
         public string Timestamp { get; set; }
 
