@@ -9,5 +9,7 @@ namespace CyveTor.Server.Migrator.Migration.Target.Dto
         public string EntityType { get; set; }
 
         public int EntityId { get; set; }
+
+        public EntityValues Values { get; set; }
     }
 }

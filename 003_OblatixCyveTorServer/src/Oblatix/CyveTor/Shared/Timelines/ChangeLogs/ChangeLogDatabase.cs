@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using CyveTor.Server.Migrator.Migration.Target;
 using CyveTor.Server.Migrator.Migration.Target.Dto;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared.Databases;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.DocumentDb.Sql;
@@ -17,9 +16,10 @@ namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs
 {
     /// <summary>
     /// Change logs as the migration part writes them: a ChangeLog document and, per change log, a
-    /// content table of gzip JSON batches and a change table pointing each batch's last sequence at
-    /// its content. Only changes up to the document's committed range are read, so a batch whose
-    /// document update failed stays unseen and is replaced by the next one.
+    /// content table of batches (ValueSerializer.SerializeChanges) and a change table pointing
+    /// each batch's last sequence at its content. Only changes up to the document's committed
+    /// range are read, so a batch whose document update failed stays unseen and is replaced by
+    /// the next one.
     /// </summary>
     public class ChangeLogDatabase
     {
@@ -75,7 +75,7 @@ namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs
             var changeId = lastChangeId?.Next() ?? RandomSequence.CreateNew();
             var numbered = changes.Select((a, i) => a.WithChangeId(new RandomSequence(changeId.Random, changeId.Sequence + i))).ToArray();
             var last = numbered.Last().ChangeId;
-            var content = Zip(JsonConvert.SerializeObject(numbered.Select(a => new { changeId = a.ChangeId.Format(), changeType = a.ChangeType, entityType = a.EntityType, entityId = a.EntityId, values = a.Values })));
+            var content = ValueSerializer.SerializeChanges(numbered.Select(a => new TargetChangeDto { ChangeId = a.ChangeId.Format(), ChangeType = a.ChangeType, EntityType = a.EntityType, EntityId = a.EntityId, Values = a.Values }).ToArray());
 
             using (var connection = await _database.OpenConnectionAsync(cancellationToken).ConfigureAwait(false))
             {
@@ -110,8 +110,8 @@ namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs
                 var rows = await connection.QueryAsync($"select c.Content from {ChangeTable(changeLog.ChangeLogKey)} ch join {ContentTable(changeLog.ChangeLogKey)} c on c.ContentId = ch.ContentId " +
                     "where ch.LastSequence > @After and ch.LastSequence <= @Last order by ch.LastSequence",
                     new[] { DbQueryParameter.Create("After", after), DbQueryParameter.Create("Last", lastChangeId.Sequence) }, cancellationToken).ConfigureAwait(false);
-                return rows.SelectMany(a => JArray.Parse(Unzip((byte[])a[0])))
-                    .Select(a => new Change(RandomSequence.Parse((string)a["changeId"]), a["changeType"].ToObject<ChangeType>(), (string)a["entityType"], (int)a["entityId"], a["values"]?.ToObject<EntityValues>()))
+                return rows.SelectMany(a => JsonConvert.DeserializeObject<TargetChangeDto[]>(Unzip((byte[])a[0])))
+                    .Select(a => new Change(RandomSequence.Parse(a.ChangeId), a.ChangeType, a.EntityType, a.EntityId, a.Values))
                     .Where(a => a.ChangeId.Sequence > after)
                     .Take(maxChangeCount)
                     .ToArray();
@@ -132,19 +132,6 @@ namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs
         private static string ChangeTable(string changeLogKey) => "ChangeLogChange_" + changeLogKey;
 
         private static string ContentTable(string changeLogKey) => "ChangeLogContent_" + changeLogKey;
-
-        private static byte[] Zip(string json)
-        {
-            using (var destination = new MemoryStream())
-            {
-                using (var gzip = new GZipStream(destination, CompressionMode.Compress))
-                {
-                    var bytes = Encoding.UTF8.GetBytes(json);
-                    gzip.Write(bytes, 0, bytes.Length);
-                }
-                return destination.ToArray();
-            }
-        }
 
         private static string Unzip(byte[] content)
         {
