@@ -1,4 +1,5 @@
 using System;
+using Oblatix.CyveTor.Shared;
 
 namespace Oblatix.CyveTor.Server.Mailing
 {
@@ -31,7 +32,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             switch (ReportType)
             {
                 case MailReportType.Weekly:
-                    return date.AddDays(-(((int) date.DayOfWeek - (int) firstDayOfWeek + 7) % 7) + 7 * periodsAfter);
+                    return new Date(date).WeekStartDate(firstDayOfWeek).StartDateTime().AddDays(7 * periodsAfter);
                 case MailReportType.Monthly:
                     return new DateTime(date.Year, date.Month, 1).AddMonths(periodsAfter);
                 default:
