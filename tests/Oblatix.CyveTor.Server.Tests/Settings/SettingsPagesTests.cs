@@ -8,11 +8,13 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Handlers.WebSite;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Users;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.SystemInformation;
 using Oblatix.CyveTor.Shared.Users;
@@ -81,6 +83,34 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
         }
 
         [Fact]
+        public async Task Clients_read_the_managed_client_settings_with_their_etag()
+        {
+            async Task<(HttpStatusCode Status, JObject Body, string ETag, string Hash)> GetApiAsync()
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "api/clientsettings");
+                request.Headers.Add("Test-User", Regular);
+                request.Headers.TryAddWithoutValidation("Accept", "application/vnd.cyvetor.v3+json");
+                var response = await _server.Client.SendAsync(request);
+                var text = await response.Content.ReadAsStringAsync();
+                return (response.StatusCode, response.IsSuccessStatusCode ? JObject.Parse(text) : null, response.Headers.TryGetValues("CyveTor-Env-ClientSettings-ETag", out var eTag) ? eTag.Single() : null, HashHelper.GetHashAsBase64String(text));
+            }
+
+            await SendAsync(HttpMethod.Post, "ui-api/clientsettings", body: new { manageClientSettings = true, passwordOverride = true, updatePassword = true, password = "pw-api" });
+            var first = await GetApiAsync();
+            Assert.Equal("pw-api", (string)first.Body["database"]["forcedPassword"]);
+            Assert.Equal(first.Hash, first.ETag);
+
+            await SendAsync(HttpMethod.Post, "ui-api/clientsettings", body: new { manageClientSettings = true, trackFaviconsOverride = true, trackFavicons = false });
+            var second = await GetApiAsync();
+            Assert.False((bool)second.Body["tracking"]["trackFavicons"]);
+            Assert.Null(second.Body["database"]?["forcedPassword"]);
+            Assert.NotEqual(first.ETag, second.ETag);
+
+            await SendAsync(HttpMethod.Post, "ui-api/clientsettings", body: new { manageClientSettings = false });
+            Assert.Equal(HttpStatusCode.NotFound, (await GetApiAsync()).Status);
+        }
+
+        [Fact]
         public async Task License_trial_check_store_and_clear()
         {
             await SendAsync(HttpMethod.Post, "ui-api/license", body: new { licenseType = "trial" });
@@ -116,6 +146,9 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
             Assert.Equal("CyveTorTrackerSettings.json", response.Content.Headers.ContentDisposition.FileName);
             var server = JObject.Parse(await response.Content.ReadAsStringAsync())["server"];
             Assert.Equal(("http://tracker.example/", "setup-token"), ((string)server["url"], (string)server["accessToken"]));
+            var obsolete = await SendAsync(HttpMethod.Post, "ui-api/setup-obsolete", content: new FormUrlEncodedContent(new Dictionary<string, string> { ["serverUrl"] = "http://old.example/", ["enableScreenshots"] = "true" }));
+            var xml = XDocument.Load(await obsolete.Content.ReadAsStreamAsync()).Root;
+            Assert.Equal(("http://old.example/", "true"), ((string)xml.Element("ServerUrl"), (string)xml.Element("EnableScreenshots")));
             await SetGlobalAsync("diagnostics.returnUserInHttpResponse", true);
             var request = new HttpRequestMessage(HttpMethod.Get, "api/none");
             request.Headers.Add("Authorization", "Bearer " + server["accessToken"]);

@@ -82,19 +82,19 @@ namespace Oblatix.CyveTor.Server.Tests.Tags
             await SaveRoleAsync(ServerRole.Administrator, Admin);
             Assert.False((bool)(await GetJsonAsync("ui-api/tags", Admin))["areTagsDefined"]);
 
-            const string typed = "# for everyone\nProject A, Design\n\n@tags-alice\nProject C";
+            const string typed = "# for everyone\nProject A, Design\n\nClient B, Support\n\n@tags-alice\nProject C";
             Assert.Equal(HttpStatusCode.OK, (await PostEditTagsAsync("Manual", manualTags: typed)).StatusCode);
             var tags = await GetJsonAsync("ui-api/tags", Admin);
             Assert.True((bool)tags["areTagsDefined"]);
-            Assert.Equal(new[] { "Project A, Design", "[tags-alice] Project C" }, Strings(tags["manualTags"]));
-            Assert.Equal(typed.Split('\n'), Strings((await GetJsonAsync("ui-api/tags/editTags", Admin))["manualTags"]));
+            Assert.Equal(new[] { "Project A, Design", "Client B, Support", "[tags-alice] Project C" }, Strings(tags["manualTags"]));
+            Assert.Equal(typed.Replace("\n\nClient", "\nClient").Split('\n'), Strings((await GetJsonAsync("ui-api/tags/editTags", Admin))["manualTags"]));
             var refused = await PostEditTagsAsync("Manual", manualTags: "Project B, @nobody");
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Assert.Contains("Invalid tag name", await refused.Content.ReadAsStringAsync());
 
             var response = await SendAsync(HttpMethod.Get, "api/tagcombinationlist", Alice);
             var eTag = response.Headers.ETag.Tag;
-            Assert.Equal(new[] { "Project A, Design", "Project C" }, Strings(JObject.Parse(await response.Content.ReadAsStringAsync())["tagCombinations"]));
+            Assert.Equal(new[] { "Project A, Design", "Client B, Support", "Project C" }, Strings(JObject.Parse(await response.Content.ReadAsStringAsync())["tagCombinations"]));
             Assert.Equal(HttpStatusCode.NotModified, (await SendAsync(HttpMethod.Get, "api/tagcombinationlist", Alice, ifNoneMatch: eTag)).StatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Get, "api/tagcombinationlist?getAll=true", Alice)).StatusCode);
 

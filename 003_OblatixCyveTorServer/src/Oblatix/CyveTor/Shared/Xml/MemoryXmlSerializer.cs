@@ -1,10 +1,12 @@
 using System.IO;
+using System.Text;
 using System.Xml.Serialization;
 
 namespace Oblatix.CyveTor.Shared.Xml
 {
     /// <summary>
-    /// XML text of an object, through XmlSerializer.
+    /// XML text of an object, through XmlSerializer; its declaration says UTF-8, the encoding its
+    /// callers write it in.
     /// </summary>
     public class MemoryXmlSerializer<T>
     {
@@ -12,9 +14,14 @@ namespace Oblatix.CyveTor.Shared.Xml
 
         public string Serialize(T value)
         {
-            using var writer = new StringWriter();
+            using var writer = new Utf8StringWriter();
             Serializer.Serialize(writer, value);
             return writer.ToString();
+        }
+
+        private class Utf8StringWriter : StringWriter
+        {
+            public override Encoding Encoding => Encoding.UTF8;
         }
     }
 }

@@ -31,7 +31,8 @@ namespace Oblatix.CyveTor.Shared.Tags.TagsParser
                 var lines = block.Skip(names.Length).ToArray();
                 foreach (var tagCombination in lines.Where(a => !TagCombinations.IsComment(a)))
                     TagCombinations.Normalize(tagCombination);
-                result.Add(names, lines);
+                // An empty ToArray() is one shared array, so each block without names gets its own key.
+                result.Add(names.Length > 0 ? names : new string[0], lines);
                 block.Clear();
             }
             return result;
