@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Microsoft.ApplicationInsights.AspNetCore.Extensions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Oblatix.CyveTor.Server.Handlers.Api;
@@ -44,7 +45,8 @@ namespace Oblatix.CyveTor.Server
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
             services.AddHttpContextAccessor();
-            services.AddApplicationInsightsTelemetry();
+            // Without the SDK's adaptive sampling, the sampling that ConfigureAppInsights sets up decides.
+            services.AddApplicationInsightsTelemetry(new ApplicationInsightsServiceOptions { EnableAdaptiveSampling = false });
             services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("appInsights:sampling");
             services.AddServerAuthentication();
             services.AddServerAuthorization();
@@ -61,6 +63,7 @@ namespace Oblatix.CyveTor.Server
             if (virtualDir != string.Empty && !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 app.UsePathBase("/" + virtualDir);
             app.ConfigureAppInsights();
+            app.UseMiddleware<AddServerVersionMiddleware>();
             app.UseWhen(a => ApiHelper.IsApiRequest(a.Request), a => a
                 .UseMiddleware<RequestDecompressionMiddleware>()
                 .UseMiddleware<ContentFormatSelectorMiddleware>()
@@ -70,7 +73,6 @@ namespace Oblatix.CyveTor.Server
                     await next();
                 }));
             app.UseMiddleware<AddClientSettingsEtagMiddleware>();
-            app.UseMiddleware<AddServerVersionMiddleware>();
             app.UseMiddleware<RopcgResponseMiddleware>();
             app.UseRouting();
             app.UseAuthentication();
@@ -79,7 +81,8 @@ namespace Oblatix.CyveTor.Server
             app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
             app.MapWhen(c => !c.Request.Path.StartsWithSegments("/api") && !c.Request.Path.StartsWithSegments("/ui-api"),
-                spaApp => spaApp.UseSpa(spa => spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder)));
+                spaApp => spaApp.UseSpa(spa => spa.ApplicationBuilder.UseStaticFiles(
+                    spa.Options.ConfigureSpaFileServing(app.ApplicationServices.GetService<IHttpContextAccessor>(), FileServer.ContentFolder).DefaultPageStaticFileOptions)));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Oblatix.CyveTor.Server.Tests
 {
     /// <summary>
     /// One server for the whole run, started the way the README starts it (test mode, 127.0.0.1,
-    /// a fresh data folder), so tests talk to it over HTTP.
+    /// a fresh data folder, telemetry sampling set), so tests talk to it over HTTP.
     /// </summary>
     public class ServerFixture : IDisposable
     {
@@ -27,7 +27,11 @@ namespace Oblatix.CyveTor.Server.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            WebHost = Program.Start(new[] { $"--web.url=http://127.0.0.1:{port}/", $"--paths.dataDir={DataDir}", "--testMode" });
+            WebHost = Program.Start(new[]
+            {
+                $"--web.url=http://127.0.0.1:{port}/", $"--paths.dataDir={DataDir}", "--testMode", "--appInsights.sampling.percentage=0.0001",
+                "--appInsights.sampling.excludedCategories.0=Oblatix", "--appInsights.sampling.excludedMinSeverityLevel=Warning"
+            });
             Client = new HttpClient { BaseAddress = new Uri(WebHost.Url) };
         }
 

@@ -6,9 +6,13 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Shared.Users;
 using Xunit;
 
 namespace Oblatix.CyveTor.Server.Tests.Timelines
@@ -101,6 +105,25 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
         }
 
         [Fact]
+        public async Task A_regular_user_reaches_only_its_own_timelines_an_administrator_every_one()
+        {
+            var key = "own-" + Guid.NewGuid().ToString("N");
+            await SendAsync(HttpMethod.Post, "api/timelines", Timeline(key, "CyveTor/Documents"));
+            var tagKey = (string)(await SendAsync(HttpMethod.Post, "api/timelines", Timeline(null, "CyveTor/Tags"))).Body["timelineKey"];
+            var other = "timelines-other-" + Guid.NewGuid().ToString("N");
+
+            var (_, list) = await SendAsync(HttpMethod.Get, "api/timelines", user: other);
+            Assert.DoesNotContain(key, list["timelines"].Select(a => (string)a["timelineKey"]));
+            foreach (var (method, url) in new[] { (HttpMethod.Get, key), (HttpMethod.Delete, key), (HttpMethod.Get, tagKey) })
+                Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(method, "api/timelines/" + url, user: other)).Status);
+
+            var otherId = (await Startup.Container.Resolve<IUserDatabase>().GetAllUsersAsync(CancellationToken.None)).Single(a => a.Username == other).UserId;
+            await Startup.Container.Resolve<ServerRoleDatabase>().SaveAsync(ServerRole.Administrator with { UserIds = new[] { otherId } }, CancellationToken.None);
+            Assert.Contains(key, (await SendAsync(HttpMethod.Get, "api/timelines", user: other)).Body["timelines"].Select(a => (string)a["timelineKey"]));
+            Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Delete, "api/timelines/" + key, user: other)).Status);
+        }
+
+        [Fact]
         public async Task Gzip_body_is_accepted()
         {
             var key = "gzip-" + Guid.NewGuid().ToString("N");
@@ -119,7 +142,9 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
         {
             var request = new HttpRequestMessage(HttpMethod.Get, "api");
             request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v9+json");
-            Assert.Equal(HttpStatusCode.UnsupportedMediaType, (await _server.Client.SendAsync(request)).StatusCode);
+            var response = await _server.Client.SendAsync(request);
+            Assert.Equal(HttpStatusCode.UnsupportedMediaType, response.StatusCode);
+            Assert.StartsWith("Oblatix.CyveTor.Server;", Assert.Single(response.Headers.GetValues("CyveTor-Env-Application")));
         }
 
         [Fact]
@@ -149,10 +174,10 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
             return SendAsync(HttpMethod.Post, $"api/timelines/{key}/changes", JObject.FromObject(new { expectedLastChangeId, schema = new { name = schema, version = "1.0" }, changes }));
         }
 
-        private async Task<(HttpStatusCode Status, JObject Body)> SendAsync(HttpMethod method, string url, JObject body = null, HttpContent content = null)
+        private async Task<(HttpStatusCode Status, JObject Body)> SendAsync(HttpMethod method, string url, JObject body = null, HttpContent content = null, string user = null)
         {
             var request = new HttpRequestMessage(method, url) { Content = content ?? (body == null ? null : new StringContent(body.ToString(), Encoding.UTF8, VendorType)) };
-            request.Headers.Add("Test-User", _user);
+            request.Headers.Add("Test-User", user ?? _user);
             request.Headers.Add("CyveTor-Env-EnvironmentId", _environmentId);
             request.Headers.Add("CyveTor-Env-DeviceName", "PC-" + _user);
             var response = await _server.Client.SendAsync(request);

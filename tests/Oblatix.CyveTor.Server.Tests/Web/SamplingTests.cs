@@ -1,41 +1,61 @@
 using System.Collections.Generic;
+using System.Linq;
+using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
-using Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel;
-using Oblatix.CyveTor.Server.AppInsights;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Oblatix.CyveTor.Server.Tests.Web
 {
+    /// <summary>
+    /// The server runs with appInsights.sampling set (ServerFixture): a tiny percentage, the
+    /// "Oblatix" category and Warning severity excluded.
+    /// </summary>
+    [Collection(ServerCollection.Name)]
     public class SamplingTests
     {
         [Fact]
         public void Excluded_category_and_severity_pass_sampling_others_are_sampled_out()
         {
-            var passed = new List<ITelemetry>();
-            var sampler = new SamplingTelemetryProcessor(new Collector(passed)) { SamplingPercentage = 0.0001 };
-            var processor = new ExtendedSamplingTelemetryProcessor(sampler, new[] { "Oblatix" }, SeverityLevel.Warning);
-
-            var excludedCategory = new TraceTelemetry("a", SeverityLevel.Information) { Properties = { ["CategoryName"] = "oblatix.CyveTor.Server.X" } };
-            var severe = new TraceTelemetry("b", SeverityLevel.Warning);
-            var other = new TraceTelemetry("c", SeverityLevel.Information) { Properties = { ["CategoryName"] = "Microsoft.AspNetCore" } };
-            foreach (var item in new[] { excludedCategory, severe, other })
-                processor.Process(item);
-
-            Assert.Equal(new ITelemetry[] { excludedCategory, severe }, passed);
-        }
-
-        private class Collector : ITelemetryProcessor
-        {
-            private readonly List<ITelemetry> _items;
-
-            public Collector(List<ITelemetry> items)
+            var configuration = Startup.HostServices.GetRequiredService<TelemetryConfiguration>();
+            var sink = configuration.DefaultTelemetrySink;
+            var channel = sink.TelemetryChannel;
+            var passed = new Collector();
+            sink.TelemetryChannel = passed;
+            try
             {
-                _items = items;
+                var client = new TelemetryClient(configuration);
+                client.TrackTrace(new TraceTelemetry("sampling a", SeverityLevel.Information) { Properties = { ["CategoryName"] = "oblatix.CyveTor.Server.X" } });
+                client.TrackTrace(new TraceTelemetry("sampling b", SeverityLevel.Warning));
+                client.TrackTrace(new TraceTelemetry("sampling c", SeverityLevel.Information) { Properties = { ["CategoryName"] = "Microsoft.AspNetCore" } });
+            }
+            finally
+            {
+                sink.TelemetryChannel = channel;
             }
 
-            public void Process(ITelemetry item) => _items.Add(item);
+            Assert.Equal(new[] { "sampling a", "sampling b" }, passed.Items.OfType<TraceTelemetry>().Select(a => a.Message).Where(a => a.StartsWith("sampling ")));
+        }
+
+        private class Collector : ITelemetryChannel
+        {
+            public List<ITelemetry> Items { get; } = new List<ITelemetry>();
+
+            public bool? DeveloperMode { get; set; }
+
+            public string EndpointAddress { get; set; }
+
+            public void Send(ITelemetry item) => Items.Add(item);
+
+            public void Flush()
+            {
+            }
+
+            public void Dispose()
+            {
+            }
         }
     }
 }

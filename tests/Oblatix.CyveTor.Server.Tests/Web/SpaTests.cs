@@ -21,10 +21,13 @@ namespace Oblatix.CyveTor.Server.Tests.Web
         }
 
         [Fact]
-        public async Task Root_and_client_routes_get_index_html()
+        public async Task Root_and_client_routes_get_index_html_and_files_are_served_as_stored()
         {
             foreach (var path in new[] { "", "some/client/route" })
                 Assert.Contains("<base href=\"/\">", await _server.Client.GetStringAsync(path));
+            var logo = await _server.Client.GetAsync("assets/logo64-with-border.png");
+            Assert.Equal("image/png", logo.Content.Headers.ContentType.MediaType);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(FileServer.ContentFolder, "assets", "logo64-with-border.png")), await logo.Content.ReadAsByteArrayAsync());
         }
 
         [Fact]

@@ -11,7 +11,7 @@ public record ServerRole
 {
     public static readonly ServerRole RegularUser = new ServerRole
     {
-        ServerRoleId = 1, Name = "RegularUser", Operations = new[] { Operation.ViewTimelines, Operation.EditTimelines, Operation.EditContent }
+        ServerRoleId = 1, Name = "RegularUser"
     };
 
     public static readonly ServerRole Administrator = new ServerRole
