@@ -95,12 +95,13 @@ namespace Oblatix.CyveTor.Server.Tests.Mail
             var week = new MailPeriod(MailReportType.Weekly, DateTime.Now, Settings.GetSnapshot().GetGeneralFirstDayOfWeek(), false);
             var alice = "A-" + _run;
             var bob = "B-" + _run;
-            // Both work 09-17 on the work days of both weeks, Bob not the first; Alice edits 2 h, Bob browses 1 h, Alice tags 1 h.
+            // Both work 09-17 on the work days of both weeks, Bob not the first; Alice is away 12-13; Alice edits 2 h, Bob browses 1 h, Alice tags 1 h.
             foreach (var user in new[] { alice, bob })
             {
                 var start = week.Previous.Item1;
                 var days = Enumerable.Range(0, 14).Where(a => a % 7 < 5 && (user == alice || a > 0)).Select(a => DateTime.SpecifyKind(start.AddDays(a), DateTimeKind.Utc)).ToArray();
-                await PostTimelineAsync(user, "CyveTor/ComputerUsage", days.Append(new DateTime(2025, 1, 6, 0, 0, 0, DateTimeKind.Utc)).Select(a => (a.AddHours(9), a.AddHours(17))), "Active");
+                await PostTimelineAsync(user, "CyveTor/ComputerUsage", days.Append(new DateTime(2025, 1, 6, 0, 0, 0, DateTimeKind.Utc))
+                    .SelectMany(a => user == alice ? new[] { (a.AddHours(9), a.AddHours(12)), (a.AddHours(13), a.AddHours(17)) } : new[] { (a.AddHours(9), a.AddHours(17)) }), "Active");
                 await PostTimelineAsync(user, "CyveTor/Applications", days.Select(a => (a.AddHours(9), a.AddHours(user == alice ? 11 : 10))), user == alice ? "Editor" : "Browser");
                 if (user == alice)
                     await PostTimelineAsync(user, "CyveTor/Tags", days.Select(a => (a.AddHours(13), a.AddHours(14))), "Project X");
@@ -146,6 +147,8 @@ namespace Oblatix.CyveTor.Server.Tests.Mail
                 Assert.Contains("User attendance 100.0% 90.0% +10.0% Days worked 10d 9d +1d Days absent 0d 1d -1d", body);
                 Assert.Contains("Total work hours 80:00 72:00 +8:00", body);
                 Assert.Contains("Trend Start time 9:00 AM 9:00 AM -0:00 End time 5:00 PM 5:00 PM -0:00", body);
+                Assert.Contains("Active 7:30 7:26 +0:03 Away 0:30 0:33 -0:03 Interruptions per day 0.5 0.6 -0.1", body);
+                Assert.Contains($"Least away {bob} 0:00 {bob} 0:00", body);
                 Assert.Contains("Applications Editor 10.0h 67% Browser 5.0h 33% Websites Categories Work 15.0h 100% Tags Project X 5:00 100%", body);
             }
             finally

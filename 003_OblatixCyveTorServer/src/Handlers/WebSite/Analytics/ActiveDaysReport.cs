@@ -70,14 +70,20 @@ public class ActiveDaysReport
       .Select(user =>
       {
         // Per timeline and day the first start and last end; the day's times are their averages.
+        // The day's periods of all timelines, merged, give its active time and interruptions.
         var activeDays = user
           .SelectMany(t => GetActiveIntervals(t).SelectMany(a => SplitByDay(a.Item1, a.Item2, shift))
             .Where(a => a.Day >= fromDate && a.Day <= toDate)
-            .GroupBy(a => a.Day)
-            .Select(d => new GetActiveTimeDay(d.Key, d.Min(a => a.Start), d.Max(a => a.End))))
+            .Select(a => (Timeline: t, a.Day, a.Start, a.End)))
           .GroupBy(a => a.Day)
           .OrderBy(a => a.Key)
-          .Select(d => new GetActiveTimeDay(d.Key, TimeSpan.FromTicks((long)d.Average(a => a.ActiveAverageStartTime.Ticks)), TimeSpan.FromTicks((long)d.Average(a => a.ActiveAverageEndTime.Ticks))))
+          .Select(d =>
+          {
+            var byTimeline = d.GroupBy(a => a.Timeline).Select(t => (Start: t.Min(a => a.Start), End: t.Max(a => a.End))).ToArray();
+            var merged = Merge(d.Select(a => (a.Start, a.End)));
+            return new GetActiveTimeDay(d.Key, TimeSpan.FromTicks((long)byTimeline.Average(a => a.Start.Ticks)), TimeSpan.FromTicks((long)byTimeline.Average(a => a.End.Ticks)),
+              TimeSpan.FromTicks(merged.Sum(a => (a.End - a.Start).Ticks)), merged.Count - 1);
+          })
           .ToArray();
         var absentDays = Enumerable.Range(0, Math.Max(0, (toDate.StartDateTime() - fromDate.StartDateTime()).Days + 1))
           .Select(fromDate.AddDays)
@@ -106,6 +112,22 @@ public class ActiveDaysReport
   private static bool IsActiveState(ReportTimeline timeline, int? groupListId) =>
     groupListId != null && (timeline.Get("groupList", groupListId.Value)?.Get<int[]>("groupIds") ?? new int[0])
       .Any(a => string.Equals(timeline.Get("group", a)?.Get<string>("key"), ActiveStateKey, StringComparison.OrdinalIgnoreCase));
+
+  /// <summary>
+  /// The periods joined where they overlap or touch, in order.
+  /// </summary>
+  private static List<(TimeSpan Start, TimeSpan End)> Merge(IEnumerable<(TimeSpan Start, TimeSpan End)> periods)
+  {
+    var merged = new List<(TimeSpan Start, TimeSpan End)>();
+    foreach (var period in periods.OrderBy(a => a.Start))
+    {
+      if (merged.Count > 0 && period.Start <= merged[^1].End)
+        merged[^1] = (merged[^1].Start, period.End > merged[^1].End ? period.End : merged[^1].End);
+      else
+        merged.Add(period);
+    }
+    return merged;
+  }
 
   /// <summary>
   /// The parts of an interval on each day, as times from the day's midnight.

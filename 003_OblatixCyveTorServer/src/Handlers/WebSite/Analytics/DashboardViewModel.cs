@@ -13,8 +13,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite.Analytics
     /// <summary>
     /// The figures of a period over all users: attendance on work days, work time against the
     /// expected hours, alert days, averages of a workday (seconds from midnight or durations) and
-    /// top achievers. The active days only tell when a day started and ended, so the active, away
-    /// and interruption averages stay empty.
+    /// top achievers. A day's away time is its span, start to end, less its active time.
     /// </summary>
     public class DashboardViewModel
     {
@@ -74,7 +73,10 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite.Analytics
                 ActualWorkTime = all.Sum(a => a.End - a.Start),
                 AvgStartTime = all.Length == 0 ? null : (long) all.Average(a => a.Start),
                 AvgEndTime = all.Length == 0 ? null : (long) all.Average(a => a.End),
-                AvgDuration = all.Length == 0 ? null : (long) all.Average(a => a.End - a.Start)
+                AvgDuration = all.Length == 0 ? null : (long) all.Average(a => a.End - a.Start),
+                AvgActive = all.Length == 0 ? null : (long) all.Average(a => a.Day.ActiveTime.TotalSeconds),
+                AvgAway = all.Length == 0 ? null : (long) all.Average(a => a.End - a.Start - a.Day.ActiveTime.TotalSeconds),
+                AvgNoOfInteruptions = all.Length == 0 ? null : all.Average(a => a.Day.Interruptions)
             };
             int ExpectedSeconds(ActiveDaysGroup g) => expectedSecondsByUser.TryGetValue(int.Parse(g.GroupId), out var s) ? s : (int) TimeSpan.FromHours(expectedHours ?? 0).TotalSeconds;
             Tuple<int, int> Presence(ActiveDaysGroup g) => presenceByUser.TryGetValue(int.Parse(g.GroupId), out var p) ? p : Tuple.Create(presenceFrom, presenceTo);
@@ -89,6 +91,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite.Analytics
             (model.NoOfEarlyLeaveDays, model.NoOfEarlyLeaveUsers, model.EarlyLeaveDaysByUsers) = CountAlerts(work.Where(a => a.End < Presence(a.Group).Item2));
             var byUser = all.GroupBy(a => a.Group.GroupName).ToArray();
             model.MostOnTheJob = byUser.Select(a => new DashboardPerson(a.Key, a.Sum(d => d.End - d.Start))).OrderByDescending(a => a.Value).FirstOrDefault();
+            model.LeastAway = byUser.Select(a => new DashboardPerson(a.Key, (long) a.Sum(d => d.End - d.Start - d.Day.ActiveTime.TotalSeconds))).OrderBy(a => a.Value).FirstOrDefault();
             model.EarliestPerson = byUser.Select(a => new DashboardPerson(a.Key, (long) a.Average(d => d.Start))).OrderBy(a => a.Value).FirstOrDefault();
             model.LatestToGoHome = byUser.Select(a => new DashboardPerson(a.Key, (long) a.Average(d => d.End))).OrderByDescending(a => a.Value).FirstOrDefault();
             return model;
