@@ -34,11 +34,16 @@ public class AddServerVersionMiddleware
             _headers = null;
         }
         (_headers ?? ( _headers = GetHeaders())).Each(context.Response.Headers.Add);
-        if (request.ApiVersion == 2)
+        // The API version is set further down the pipeline, so it is read when the response starts.
+        context.Response.OnStarting(() =>
         {
-            context.Response.Headers["CyveTor-Server-Version"] = SystemInfo.Current.ApplicationVersionString;
-            context.Response.Headers["Server-Version"] = SystemInfo.Current.ApplicationVersionString;
-        }
+            if (request.ApiVersion == 2)
+            {
+                context.Response.Headers["CyveTor-Server-Version"] = SystemInfo.Current.ApplicationVersionString;
+                context.Response.Headers["Server-Version"] = SystemInfo.Current.ApplicationVersionString;
+            }
+            return Task.CompletedTask;
+        });
         await _next.Invoke(context);
     }
 

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Autofac;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Shared.Users;
 using Xunit;
@@ -138,13 +139,32 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
         }
 
         [Fact]
-        public async Task Unsupported_vendor_version_gets_415()
+        public async Task Unsupported_vendor_version_gets_415_and_version_2_the_server_version()
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, "api");
-            request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v9+json");
-            var response = await _server.Client.SendAsync(request);
-            Assert.Equal(HttpStatusCode.UnsupportedMediaType, response.StatusCode);
-            Assert.StartsWith("Oblatix.CyveTor.Server;", Assert.Single(response.Headers.GetValues("CyveTor-Env-Application")));
+            async Task<HttpResponseMessage> GetApi(int version)
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "api");
+                request.Headers.Accept.ParseAdd($"application/vnd.cyvetor.v{version}+json");
+                var response = await _server.Client.SendAsync(request);
+                Assert.StartsWith("Oblatix.CyveTor.Server;", Assert.Single(response.Headers.GetValues("CyveTor-Env-Application")));
+                return response;
+            }
+
+            var refused = await GetApi(2);
+            Assert.Equal(HttpStatusCode.UnsupportedMediaType, refused.StatusCode);
+            Assert.False(refused.Headers.Contains("Server-Version"));
+            // What ApiConfigurationStartupService sets from api.minSupportedVersion=2.
+            ApiHelper.MinSupportedApiVersion = 2;
+            try
+            {
+                var version2 = await GetApi(2);
+                Assert.Equal(Assert.Single(version2.Headers.GetValues("Server-Version")), Assert.Single(version2.Headers.GetValues("CyveTor-Server-Version")));
+                Assert.False((await GetApi(3)).Headers.Contains("Server-Version"));
+            }
+            finally
+            {
+                ApiHelper.MinSupportedApiVersion = 3;
+            }
         }
 
         [Fact]
