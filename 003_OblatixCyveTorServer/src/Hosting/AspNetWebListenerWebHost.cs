@@ -37,10 +37,10 @@ namespace Oblatix.CyveTor.Server.Hosting
     public class AspNetWebListenerWebHost : Web.IWebHost
     {
         /// <summary>
-        /// Value the Win32Exception carries when the elevation prompt for netsh is declined; used
-        /// only to keep that case off the console.
+        /// Native error code (ERROR_CANCELLED) the Win32Exception carries when the elevation prompt
+        /// for netsh is declined; used only to keep that case off the console.
         /// </summary>
-        private const int Win32ErrorCanceledByUser = unchecked((int) 0x80004005);
+        private const int Win32ErrorCanceledByUser = 1223;
         private readonly ServerStartupArguments _startupArguments;
         private readonly WebHostConfiguration _configuration;
         private readonly Autofac.IContainer _container;
@@ -204,7 +204,7 @@ namespace Oblatix.CyveTor.Server.Hosting
                 }
 
                 try {
-                    var process = Process.Start(info);
+                    using var process = Process.Start(info);
                     if (process == null) {
                         return false;
                     }
@@ -222,7 +222,7 @@ namespace Oblatix.CyveTor.Server.Hosting
                     ApplicationLog.WriteError(exception);
                     // Declining the elevation prompt is still logged, but the full exception is
                     // printed only for other failures.
-                    if (!(exception is Win32Exception win32Exception) || win32Exception.ErrorCode != Win32ErrorCanceledByUser) {
+                    if (!(exception is Win32Exception win32Exception) || win32Exception.NativeErrorCode != Win32ErrorCanceledByUser) {
                         Console.WriteLine(exception);
                     }
                     ConsoleWriter.Error("URL reservation update failed.");

@@ -80,9 +80,9 @@ namespace Oblatix.CyveTor.Server.Mailing
             var t = string.Format("{0}:{1}", Math.Abs((int) j.TotalHours), s.ToString("D2"));
             if (g)
             {
-                // When g is set, zero is shown with "-", because only a strictly positive value
-                // gets "+".
-                t = a.Value > 0 ? "+" + t : "-" + t;
+                // When g is set, a positive value gets "+" and a negative one "-"; zero is shown
+                // unsigned.
+                t = a.Value > 0 ? "+" + t : a.Value < 0 ? "-" + t : t;
             }
             return t;
         }

@@ -307,7 +307,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             var generatedMailMessagesWithMailReport = new List<Tuple<Mail, EmailReport, EmailReportState, MailReportType>>();
             var snapshot = _globalAppSettings.GetSnapshot();
             var currentFirstDayOfWeek = snapshot.GetGeneralFirstDayOfWeek();
-            var fromUsername = snapshot.GetEmailUsername();
+            var fromDisplayName = snapshot.GetEmailFromDisplayName();
             
             var emailReports = snapshot.GetEmailReportingReports();
             var states = snapshot.GetEmailReportingStateReports();
@@ -318,7 +318,7 @@ namespace Oblatix.CyveTor.Server.Mailing
                 {
                     // A team Id of 0 means no team filter and is passed on as null.
                     var model = await _mailTemplateViewModelBuilder.BuildAsync(currentDate, rt, emailReport.TeamId == 0 ? null : emailReport.TeamId, false, emailReport.Subject, cancellationToken).ConfigureAwait(false);
-                    var mailMessages = GenerateMailMessages(GetFromMailAddressFromSettings(), fromUsername, emailReport.Recipients, model).Select(a => Tuple.Create(a, emailReport, emailStateWithSameId, rt));
+                    var mailMessages = GenerateMailMessages(GetFromMailAddressFromSettings(), fromDisplayName, emailReport.Recipients, model).Select(a => Tuple.Create(a, emailReport, emailStateWithSameId, rt));
                     generatedMailMessagesWithMailReport.AddRange(mailMessages);
                 }
             }
@@ -360,9 +360,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             foreach (var reportType in reportTypes)
             {
                 var model = await _mailTemplateViewModelBuilder.BuildAsync(currentDate, reportType, teamId, forceCurrentPeriod, subjectTemplate, cancellationToken).ConfigureAwait(false);
-                // Recipients are split on "\n" only, so a "\r" left at a line end stays part of an
-                // address.
-                var mailMessages = GenerateMailMessages(GetFromMailAddressFromSettings(), fromDisplayName, recipients.Split("\n"), model);
+                var mailMessages = GenerateMailMessages(GetFromMailAddressFromSettings(), fromDisplayName, recipients.SplitIntoLines(), model);
                 foreach (var message in mailMessages)
                 {
                     await _mailSender.SendAsync(message, true, cancellationToken).ConfigureAwait(false);
@@ -378,7 +376,7 @@ namespace Oblatix.CyveTor.Server.Mailing
                 Subject = "Cyvetor Server test email"
             };
 
-            var mailMessages = GenerateMailMessages(GetFromMailAddressFromSettings(), _globalAppSettings.GetSnapshot().GetEmailFromDisplayName(), recipients.Split("\n"), model);
+            var mailMessages = GenerateMailMessages(GetFromMailAddressFromSettings(), _globalAppSettings.GetSnapshot().GetEmailFromDisplayName(), recipients.SplitIntoLines(), model);
             foreach (var message in mailMessages)
             {
                 await _mailSender.SendAsync(message, true, cancellationToken).ConfigureAwait(false);
@@ -417,9 +415,7 @@ namespace Oblatix.CyveTor.Server.Mailing
 
             var content = _viewRenderer.RenderViewToString(mailModel.TemplateName, mailModel);
 
-            // The recipient is passed to CreateMail and added again below.
             var mail = CreateMail(GetFromMailAddressFromSettings(), _globalAppSettings.GetSnapshot().GetEmailFromDisplayName(), new[] {recipient}, mailModel.Subject, content, null);
-            mail.To.Add(new MailAddress(recipient));
 
             await SendActivationMailWithErrorHandlingAsync(userId, mail, cancellationToken).ConfigureAwait(false);
         }

@@ -51,7 +51,7 @@ namespace Oblatix.CyveTor.Server.Users
             // Runs the blocking directory query off the caller's thread; cancelling before the
             // start skips it.
             return Task.Factory.StartNew(
-                a =>
+                () =>
                 {
                     try
                     {
@@ -95,7 +95,7 @@ namespace Oblatix.CyveTor.Server.Users
                 using (var context = new PrincipalContext(contextType))
                 {
                     // The display name is read before the context is disposed.
-                    UserPrincipal? userPrincipal = UserPrincipal.FindByIdentity(context, securityIdentifier);
+                    using UserPrincipal? userPrincipal = UserPrincipal.FindByIdentity(context, securityIdentifier);
                     if (userPrincipal != null)
                     {
                         return userPrincipal.DisplayName;

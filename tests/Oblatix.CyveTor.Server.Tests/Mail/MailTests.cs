@@ -146,7 +146,7 @@ namespace Oblatix.CyveTor.Server.Tests.Mail
                 var body = received.Single(a => a.Subject.StartsWith("Team")).Body;
                 Assert.Contains("User attendance 100.0% 90.0% +10.0% Days worked 10d 9d +1d Days absent 0d 1d -1d", body);
                 Assert.Contains("Total work hours 80:00 72:00 +8:00", body);
-                Assert.Contains("Trend Start time 9:00 AM 9:00 AM -0:00 End time 5:00 PM 5:00 PM -0:00", body);
+                Assert.Contains("Trend Start time 9:00 AM 9:00 AM 0:00 End time 5:00 PM 5:00 PM 0:00", body);
                 Assert.Contains("Active 7:30 7:26 +0:03 Away 0:30 0:33 -0:03 Interruptions per day 0.5 0.6 -0.1", body);
                 Assert.Contains($"Least away {bob} 0:00 {bob} 0:00", body);
                 Assert.Contains("Applications Editor 10.0h 67% Browser 5.0h 33% Websites Categories Work 15.0h 100% Tags Project X 5:00 100%", body);
