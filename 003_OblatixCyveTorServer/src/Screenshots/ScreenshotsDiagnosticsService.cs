@@ -125,10 +125,10 @@ namespace Oblatix.CyveTor.Server.Screenshots
             {
                 foreach (var screenshotEnvironmentDataItem in result)
                 {
-                    // The document is matched on StorageId alone. Two documents with the same
-                    // storage id make SingleOrDefault throw InvalidOperationException.
+                    // The document is matched on the pair's user and storage id, as users may
+                    // share a storage id.
                     var document =
-                        screenshotDocuments.SingleOrDefault(a => a.StorageId == screenshotEnvironmentDataItem.StorageId);
+                        screenshotDocuments.SingleOrDefault(a => a.UserId == screenshotEnvironmentDataItem.UserId && a.StorageId == screenshotEnvironmentDataItem.StorageId);
                     await DeleteScreenshotsFolderAndDocumentAsync(screenshotEnvironmentDataItem.UserId,
                         screenshotEnvironmentDataItem.StorageId, document?.EnvironmentId, cancellationToken).ConfigureAwait(false);
                 }

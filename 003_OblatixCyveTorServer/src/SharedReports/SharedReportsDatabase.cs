@@ -111,9 +111,9 @@ public class SharedReportsDatabase
                 }
                 else
                 {
-                    // Before-state is the report object passed in, not the version read back from
-                    // storage.
-                    sharedReportBefore = sharedReport;
+                    // Before-state is the version read back from storage, not the report object
+                    // passed in, which the caller may have changed.
+                    sharedReportBefore = await _documentDatabase.GetStoredAsync(sharedReport.Id, cancellationToken).ConfigureAwait(false);
                     sharedReportAfterSave = await _documentDatabase.UpdateAsync(sharedReport, cancellationToken).ConfigureAwait(false);
                 }
             }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Oblatix.CyveTor.Server.Web.ScopedTasks;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings.StartupArguments;
+using Oblatix.CyveTor.Shared.AsyncHelpers;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.StartupServices;
@@ -25,6 +26,7 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
         private readonly Timer _checkTimer;
         private readonly Timer _checkDelayedTimer;
         private readonly List<string> _log = new List<string>();
+        private readonly AsyncLock _checkLock = new AsyncLock();
         private FileSystemWatcher _watcher;
         private DateTimeOffset _lastCheckTime;
         private FileInfo _lastFileInfo;
@@ -103,6 +105,8 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
 
         public async Task CheckAsync(TagCombinationListService tagCombinationListService, CancellationToken cancellationToken)
         {
+            // One check at a time, so a timer firing during a save does not race the watcher.
+            using var _ = await _checkLock.LockAsync(cancellationToken).ConfigureAwait(false);
             var sourceSettings = await tagCombinationListService.GetSourceSettingsAsync(cancellationToken).ConfigureAwait(false);
 
             switch (sourceSettings.SourceType)
@@ -128,6 +132,12 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
 
             try
             {
+                // A watcher on another file, from an earlier source path, is replaced.
+                if (_watcher != null && (_watcher.Path != Path.GetDirectoryName(filePath) || _watcher.Filter != Path.GetFileName(filePath)))
+                {
+                    DisposeWatcher();
+                }
+
                 if (_watcher == null)
                 {
                     // Creation throws if the directory does not exist; the catch then leaves
@@ -185,8 +195,9 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
 
                 var fileInfo = new FileInfo(filePath);
                 fileInfo.Refresh();
-                // Skips reparsing when size and last write time match the last successful import.
-                if (_lastFileInfo != null && fileInfo.Length == _lastFileInfo.Length && fileInfo.LastWriteTimeUtc == _lastFileInfo.LastWriteTimeUtc)
+                // Skips reparsing when path, size and last write time match the last successful
+                // import.
+                if (_lastFileInfo != null && fileInfo.FullName == _lastFileInfo.FullName && fileInfo.Length == _lastFileInfo.Length && fileInfo.LastWriteTimeUtc == _lastFileInfo.LastWriteTimeUtc)
                 {
                     _lastCheckTime = Clock.Now();
                     return;

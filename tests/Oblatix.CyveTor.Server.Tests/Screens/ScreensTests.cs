@@ -119,6 +119,13 @@ namespace Oblatix.CyveTor.Server.Tests.Screens
             Assert.False(Directory.Exists(list.Single(a => a.DatabaseId == "env-b").Dir));
             Assert.Null(await database.GetAsync("103", "env-b", None));
             Assert.Equal(2, (await service.GetScreenshotsDiagnosticsAsync(new[] { "103" }, a => a, users, None)).Length);
+
+            // Documents saved without a storage id use the environment's, so two users of one
+            // device share it; deleting everything deletes both.
+            foreach (var userId in new[] { "104", "105" })
+                await _container.Resolve<DocumentDatabase>().CreateAsync(new ScreenshotDocumentDto { UserId = userId, EnvironmentId = "env-shared" }, None);
+            await service.DeleteScreenshotsAsync(None);
+            Assert.Empty(await database.GetAllAsync(None));
         }
 
         private class Observer : IObserver<SharedReportSaved>
@@ -150,6 +157,7 @@ namespace Oblatix.CyveTor.Server.Tests.Screens
             created.Update("Monthly", new[] { "b" }, 2);
             var updated = await database.SaveSharedReportAsync(created, None);
             Assert.Equal("Monthly", (await database.GetSharedReportAsync(created.Id, None)).Name);
+            Assert.Equal(("Weekly", "Monthly"), (observer.Saved[1].SharedReportBeforeSave.Name, observer.Saved[1].SharedReportAfterSave.Name));
             await Assert.ThrowsAsync<DBConcurrencyException>(() => database.SaveSharedReportAsync(created, None));
 
             await database.DeleteSharedReportAsync(updated.Id, None);

@@ -12,6 +12,7 @@ using System.Xml.Linq;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Handlers.WebSite;
+using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Shared;
@@ -80,6 +81,8 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
             Assert.Contains("forcedPassword", stored);
             Assert.DoesNotContain("pw-1234", stored);
             Assert.Null(await GetAsync("ui-api/clientsettings", Regular));
+            Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Post, "ui-api/clientsettings", Regular, body: new { manageClientSettings = true })).StatusCode);
+            Assert.False((await SendAsync(HttpMethod.Post, "ui-api/clientsettings", body: new { trackingScheduleOverride = true, trackingScheduleWeekdays = new[] { "1" }, trackingScheduleFrom = "xx", trackingScheduleTo = "17:00" })).IsSuccessStatusCode);
         }
 
         [Fact]
@@ -149,6 +152,11 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
             var obsolete = await SendAsync(HttpMethod.Post, "ui-api/setup-obsolete", content: new FormUrlEncodedContent(new Dictionary<string, string> { ["serverUrl"] = "http://old.example/", ["enableScreenshots"] = "true" }));
             var xml = XDocument.Load(await obsolete.Content.ReadAsStreamAsync()).Root;
             Assert.Equal(("http://old.example/", "true"), ((string)xml.Element("ServerUrl"), (string)xml.Element("EnableScreenshots")));
+            await GetAsync("ui-api/versionCheck", "settings-demo");
+            var demo = (await Startup.Container.Resolve<IUserDatabase>().GetAllUsersAsync(None)).Single(a => a.Username == "settings-demo");
+            await Startup.Container.Resolve<ServerRoleDatabase>().SaveAsync(new ServerRole { ServerRoleId = 101, Name = "Demo", Operations = new[] { Operation.CreateSetup, Operation.ModifyNotAllowed }, UserIds = new[] { demo.UserId } }, None);
+            Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Post, "ui-api/setup-obsolete", "settings-demo", content: new FormUrlEncodedContent(new Dictionary<string, string> { ["serverUrl"] = "http://demo.example/" }))).StatusCode);
+            Assert.Equal("http://old.example/", (string)(await GetAsync("ui-api/setup-obsolete"))["serverUrl"]);
             await SetGlobalAsync("diagnostics.returnUserInHttpResponse", true);
             var request = new HttpRequestMessage(HttpMethod.Get, "api/none");
             request.Headers.Add("Authorization", "Bearer " + server["accessToken"]);

@@ -115,6 +115,10 @@ namespace Oblatix.CyveTor.Server.Tests.Settings
 
             Assert.Equal((2, true, 9.5 * 3600, false, "ann", "en"), (general.ShiftDayStart, general.HourFormat24, (double)general.RequiredPresenceFromInSeconds, general.IsLicense, general.Username, general.Language));
             Assert.Equal((12, 2), (policy.MinPasswordLength, policy.MinPasswordCharacterGroups));
+
+            var custom = new[] { new CustomWorkTimeSettings { OwnerId = 7, ExpectedWorkHours = new NullableExpectedWorkHoursSettings { Enabled = false, Hours = 6 } } };
+            var own = new GeneralSettings(CreateSettings(("workTime.custom", custom)), true, new ServerUser { UserId = 7, Username = "ann" }, new Multitenancy());
+            Assert.Equal((6.0, false), (own.ExpectedUserWorkHours, own.ExpectedUserWorkHoursEnabled));
         }
 
         private class Multitenancy : IMultitenancySettings

@@ -121,6 +121,15 @@ namespace Oblatix.CyveTor.Server.Tests.Tags
             File.WriteAllText(file, "From file, changed\nSecond");
             await WaitForTagsAsync("From file, changed", "Second");
 
+            // Another file, the same size and time as the first, is read and watched.
+            var other = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "other")).FullName, "tags.txt");
+            File.WriteAllText(other, "From file, CHANGED\nSecond");
+            File.SetLastWriteTimeUtc(other, File.GetLastWriteTimeUtc(file));
+            Assert.Equal(HttpStatusCode.OK, (await PostEditTagsAsync("File", other)).StatusCode);
+            await WaitForTagsAsync("From file, CHANGED", "Second");
+            File.WriteAllText(other, "Other file");
+            await WaitForTagsAsync("Other file");
+
             await PostEditTagsAsync("Manual");
         }
 

@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Users;
 using Xunit;
 
@@ -86,10 +87,28 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
         public async Task Unsupported_schema_gets_422_and_changes_of_another_schema_409()
         {
             Assert.Equal((HttpStatusCode)422, (await SendAsync(HttpMethod.Post, "api/timelines", Timeline("x-" + Guid.NewGuid().ToString("N"), "Other/Schema"))).Status);
+            Assert.Equal((HttpStatusCode)422, (await SendAsync(HttpMethod.Post, "api/timelines", JObject.FromObject(new { name = "No schema" }))).Status);
 
             var key = "doc-" + Guid.NewGuid().ToString("N");
             await SendAsync(HttpMethod.Post, "api/timelines", Timeline(key, "CyveTor/Documents"));
             Assert.Equal(HttpStatusCode.Conflict, (await PostChangesAsync(key, null, 1, "CyveTor/Applications")).Status);
+
+            var settings = Startup.Container.Resolve<GlobalAppSettings>();
+            using (var updater = await settings.GetUpdaterForGlobalScopeAsync())
+            {
+                updater.Set("general.minRepublishTime", TimeSpan.Zero);
+                await updater.CommitAsync();
+            }
+            var republish = Timeline(key, "Other/Schema");
+            republish["republish"] = true;
+            var status = (await SendAsync(HttpMethod.Post, "api/timelines", republish)).Status;
+            using (var updater = await settings.GetUpdaterForGlobalScopeAsync())
+            {
+                updater.Delete("general.minRepublishTime");
+                await updater.CommitAsync();
+            }
+            Assert.Equal((HttpStatusCode)422, status);
+            Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Get, "api/timelines/" + key)).Status);
         }
 
         [Fact]

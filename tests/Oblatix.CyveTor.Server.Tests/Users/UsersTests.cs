@@ -95,6 +95,13 @@ namespace Oblatix.CyveTor.Server.Tests.Users
             var body = await response.Content.ReadAsStringAsync();
             Assert.Contains("cyvetor/token", body);
             Assert.Contains("/token", body);
+
+            var request = new HttpRequestMessage(HttpMethod.Get, "/api/timelines");
+            request.Headers.Add("Authorization", "Bearer wrong-" + Guid.NewGuid());
+            request.Headers.TryAddWithoutValidation("Accept", "application/json, text/json");
+            var twoTypes = await _server.Client.SendAsync(request);
+            Assert.Equal(HttpStatusCode.Unauthorized, twoTypes.StatusCode);
+            Assert.Contains("cyvetor/token", await twoTypes.Content.ReadAsStringAsync());
         }
 
         [Fact]

@@ -52,10 +52,9 @@ namespace Oblatix.CyveTor.Server.Authentication.OAuth
 					Split(',').
 					Select(a => a.Trim());
 
-				// SingleOrDefault throws if the caller lists two media types the formatter
-				// supports.
+				// The formatter's first supported media type that the caller lists is taken.
 				var acceptedMediaType = formatter.SupportedMediaTypes.
-					SingleOrDefault(a => acceptableMediaTypes.Any(c => c.Equals(a, StringComparison.OrdinalIgnoreCase)));
+					FirstOrDefault(a => acceptableMediaTypes.Any(c => c.Equals(a, StringComparison.OrdinalIgnoreCase)));
 				if (acceptedMediaType != null)
 				{
 					formatterContext.ContentType = new StringSegment(acceptedMediaType);

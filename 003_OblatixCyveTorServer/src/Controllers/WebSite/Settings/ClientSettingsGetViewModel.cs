@@ -158,8 +158,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings
             // uses null-conditional access so missing sections fall back to their defaults.
             var clientSettingsContent = JsonConvert.DeserializeObject<ClientSettingsDto>(clientSettings.Content);
             // Sanitize runs before any value is read, so every default and override flag below
-            // reflects the sanitized content.
-            clientSettingsContent.Sanitize(true);
+            // reflects the sanitized content; empty or null content leaves every value default.
+            clientSettingsContent?.Sanitize(true);
 
             // This comes from the settings record itself rather than from the JSON content.
             setting.ManageClientSettings = clientSettings.Enabled;

@@ -88,7 +88,7 @@ namespace Oblatix.CyveTor.Server.Handlers.Api.V3
             Timeline timeline;
             // A tag-schema request with no key creates the server tag timeline; every other
             // request, including a tag schema with a key, follows the keyed path.
-            if (timelineResource.TimelineKey == null && timelineResource.Schema.Name == ChangeLogSchemas.Tag.Type.Name)
+            if (timelineResource.TimelineKey == null && timelineResource.Schema?.Name == ChangeLogSchemas.Tag.Type.Name)
             {
                 try
                 {
@@ -103,6 +103,12 @@ namespace Oblatix.CyveTor.Server.Handlers.Api.V3
             }
             else
             {
+                // The schema is checked before a republish deletes the old timeline, so an
+                // unsupported schema leaves it in place.
+                var schema = timelineResource.Schema?.CreateSchema();
+                if (schema == null)
+                    return StatusCode(422, "Unsupported schema.");
+
                 // Unlike the changes endpoint, a lock timeout here is not caught and propagates
                 // out of the action.
                 var timelineLock = await _timelineLockService.LockTimelineForUpdateAsync(timelineResource.TimelineKey, TimeSpan.FromSeconds(3), CancellationToken.None);
@@ -126,12 +132,6 @@ namespace Oblatix.CyveTor.Server.Handlers.Api.V3
                         }
                     }
 
-                    var schema = timelineResource.Schema?.CreateSchema();
-                    // The schema is checked only after a republish delete, so an unsupported
-                    // schema can leave the old timeline deleted without a replacement.
-                    if (schema == null)
-                        return StatusCode(422, "Unsupported schema.");
-            
                     var createTimeline = CreateTimeline.ServerMaster(timelineResource.TimelineKey, null, _requestStore.Environment, _requestStore.User.UserId, timelineResource.Name, schema, timelineProperties, _requestStore.Environment);
                     timeline = await _timelineService.CreateTimelineAsync(createTimeline, CancellationToken.None);
                 }

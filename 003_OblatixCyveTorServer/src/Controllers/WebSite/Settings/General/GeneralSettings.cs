@@ -45,12 +45,13 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.General
             // True only for the hour time-span format, which shows durations as decimal hours.
             UseDecimalHourFormat = snapshot.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Hour;
 
-            ExpectedUserWorkHoursEnabled = workTimeExpectedWorkHours.Enabled;
-            ExpectedUserWorkHours = workTimeExpectedWorkHours.Hours;
+            // A part the user's own entry sets wins over the server's value.
+            ExpectedUserWorkHoursEnabled = customWorkTime?.ExpectedWorkHours?.Enabled ?? workTimeExpectedWorkHours.Enabled;
+            ExpectedUserWorkHours = customWorkTime?.ExpectedWorkHours?.Hours ?? workTimeExpectedWorkHours.Hours;
 
-            RequiredPresenceEnabled = workTimeRequiredPresence.Enabled;
-            RequiredPresenceFrom = workTimeRequiredPresence.StartTimeOfDay;
-            RequiredPresenceTo = workTimeRequiredPresence.EndTimeOfDay;
+            RequiredPresenceEnabled = customWorkTime?.RequiredPresence?.Enabled ?? workTimeRequiredPresence.Enabled;
+            RequiredPresenceFrom = customWorkTime?.RequiredPresence?.StartTimeOfDay ?? workTimeRequiredPresence.StartTimeOfDay;
+            RequiredPresenceTo = customWorkTime?.RequiredPresence?.EndTimeOfDay ?? workTimeRequiredPresence.EndTimeOfDay;
             // The presence window is also given in seconds adjusted by the day start shift. Start
             // and end use separate conversions.
             RequiredPresenceFromInSeconds = RequiredPresenceFrom.StartTimeSpanToSecondsWithDayStartShift(shiftDayStart);

@@ -37,6 +37,16 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
             return await WithDocumentsAsync(a => a.GetValueOrDefault(id), cancellationToken).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// The document as stored, read past the cache, whose documents callers may have changed;
+        /// null when none is stored.
+        /// </summary>
+        public async Task<TDocument> GetStoredAsync(TId id, CancellationToken cancellationToken)
+        {
+            var dtos = await _documentDatabase.GetAsync<TDto>(DocumentQuery.All.WithIds(_configuration.IdToString(id)), cancellationToken).ConfigureAwait(false);
+            return dtos.Select(_configuration.DtoToDocument).SingleOrDefault();
+        }
+
         public async Task<TDocument> CreateAsync(TDocument document, CancellationToken cancellationToken)
         {
             var created = _configuration.DtoToDocument(await _documentDatabase.CreateAsync(_configuration.DocumentToDto(document), cancellationToken).ConfigureAwait(false));

@@ -5,8 +5,7 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
     public static class DocumentDatabaseWithCachingConfiguration
     {
         /// <summary>
-        /// idToString and updatedUtcTimeFromDocument go unused: the document database keys and times
-        /// the documents itself.
+        /// updatedUtcTimeFromDocument goes unused: the document database times the documents itself.
         /// </summary>
         public static DocumentDatabaseWithCachingConfiguration<TDocument, TId, TDto> Create<TDocument, TId, TDto>(
             DocumentConfiguration<TDto> documentConfiguration,
@@ -25,6 +24,7 @@ namespace Oblatix.CyveTor.Shared.DocumentDb
                 IdFromDto = idFromDto,
                 DtoToDocument = dtoToDocument,
                 DocumentToDto = documentToDto,
+                IdToString = idToString,
                 IdFromDocument = idFromDocument,
                 TimestampFromDocument = timestampFromDocument,
                 CacheInvalidationInterval = cacheInvalidationInterval
