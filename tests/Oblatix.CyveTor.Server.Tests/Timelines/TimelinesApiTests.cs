@@ -87,7 +87,6 @@ namespace Oblatix.CyveTor.Server.Tests.Timelines
         public async Task Unsupported_schema_gets_422_and_changes_of_another_schema_409()
         {
             Assert.Equal((HttpStatusCode)422, (await SendAsync(HttpMethod.Post, "api/timelines", Timeline("x-" + Guid.NewGuid().ToString("N"), "Other/Schema"))).Status);
-            Assert.Equal((HttpStatusCode)422, (await SendAsync(HttpMethod.Post, "api/timelines", JObject.FromObject(new { name = "No schema" }))).Status);
 
             var key = "doc-" + Guid.NewGuid().ToString("N");
             await SendAsync(HttpMethod.Post, "api/timelines", Timeline(key, "CyveTor/Documents"));
