@@ -137,7 +137,7 @@ namespace Shared.Storage.MsSql.DatabaseInitialization
                     .ExecuteNonQueryAsync($"alter database [{databaseName.Replace("]", "]]")}] set allow_snapshot_isolation on", CancellationToken.None)
                     .Wait();
 
-                ApplicationLog.WriteInfo($"Snapshot isolation enabled.");
+                ApplicationLog.WriteInfo("Snapshot isolation enabled.");
             }
         }
 
