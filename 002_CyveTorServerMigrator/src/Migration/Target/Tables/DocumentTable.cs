@@ -47,12 +47,12 @@ namespace CyveTor.Server.Migrator.Migration.Target.Tables
                 tagCombinationList, RandomSequence.CreateNew());
 
         public static DbRow CreateWorkFreeDatesRow(DateTime[] workFreeDates) => 
-            CreateDbRow("WorkFreeDates", "0", (string)null, null, null,
+            CreateDbRow("WorkFreeDates", "0", null, null, null,
                 new WorkFreeDatesDto { WorkFreeDates = workFreeDates }, RandomSequence.CreateNew());
 
-        public static DbRow CreateDbRow(this SourceUserDto u)
-            => CreateDbRow("User", u.UserId.ToString(), $"Windows/{u.UserKey}", null, null,
-                new TargetUserDto { Username = u.Username, Name = u.Name }, RandomSequence.CreateNew());
+        public static DbRow CreateDbRow(this SourceUserDto user)
+            => CreateDbRow("User", user.UserId.ToString(), $"Windows/{user.UserKey}", null, null,
+                new TargetUserDto { Username = user.Username, Name = user.Name }, RandomSequence.CreateNew());
 
         public static DbRow CreateDbRow(this SourceTimesheetDto timesheet, int timesheetId, int ownerId) 
             => CreateDbRow("Timesheet", timesheetId.ToString(), null, null, ownerId.ToString(), timesheet, RandomSequence.CreateNew());
@@ -62,25 +62,25 @@ namespace CyveTor.Server.Migrator.Migration.Target.Tables
         /// member so all members of one role on one resource share an index. It has no timestamp
         /// and content is "{}".
         /// </summary>
-        public static DbRow CreateDbRow(this SourceServerRoleMemberDto srm) => CreateDbRow("ServerRoleMember",
-                $"{srm.ServerRoleId},{srm.ResourceType},{srm.ResourceId},{srm.MemberId}", null,
-                $"{srm.ServerRoleId},{srm.ResourceType},{srm.ResourceId}", null, null, null);
+        public static DbRow CreateDbRow(this SourceServerRoleMemberDto serverRoleMember) => CreateDbRow("ServerRoleMember",
+                $"{serverRoleMember.ServerRoleId},{serverRoleMember.ResourceType},{serverRoleMember.ResourceId},{serverRoleMember.MemberId}", null,
+                $"{serverRoleMember.ServerRoleId},{serverRoleMember.ResourceType},{serverRoleMember.ResourceId}", null, null, null);
 
-        public static DbRow CreateDbRow(this SourceTeamDto t, SourceTeamMemberDto[] teamMembers) => CreateDbRow(
-            "Team", t.TeamId.ToString(), null, null, null, new TargetTeamDto { Name = t.Name, Members = teamMembers.Select(
-                tm => new TargetTeamMemberDto { MemberId = tm.MemberId, DeviceName = tm.DeviceName == "" ? null : tm.DeviceName}).ToArray() }, 
+        public static DbRow CreateDbRow(this SourceTeamDto team, SourceTeamMemberDto[] teamMembers) => CreateDbRow(
+            "Team", team.TeamId.ToString(), null, null, null, new TargetTeamDto { Name = team.Name, Members = teamMembers.Select(
+                teamMember => new TargetTeamMemberDto { MemberId = teamMember.MemberId, DeviceName = teamMember.DeviceName == "" ? null : teamMember.DeviceName}).ToArray() }, 
             RandomSequence.CreateNew());
 
-        public static DbRow CreateDbRow(this SourceServerFolderDto sf)
-            => CreateDbRow("Category", sf.ServerFolderId.ToString(), sf.Name, null, null, null, RandomSequence.CreateNew());
+        public static DbRow CreateDbRow(this SourceServerFolderDto serverFolder)
+            => CreateDbRow("Category", serverFolder.ServerFolderId.ToString(), serverFolder.Name, null, null, null, RandomSequence.CreateNew());
 
         /// <summary>
         /// The id hashes the upper-cased display key, so keys differing only in case map to the
         /// same id for the same timeline type.
         /// </summary>
-        public static DbRow CreateDbRow(this SourceServerFolderGroupDto sfg) => CreateDbRow("CategoryGroup",
-            $"{sfg.TimelineType}/{HashHelper.GetHashAsBase32String(sfg.DisplayKey.ToUpperInvariant())}", null,
-            sfg.ServerFolderId.ToString(), null, new TargetCategoryGroupDto { Key = sfg.DisplayKey, GroupType = sfg.GroupType }, RandomSequence.CreateNew());
+        public static DbRow CreateDbRow(this SourceServerFolderGroupDto serverFolderGroup) => CreateDbRow("CategoryGroup",
+            $"{serverFolderGroup.TimelineType}/{HashHelper.GetHashAsBase32String(serverFolderGroup.DisplayKey.ToUpperInvariant())}", null,
+            serverFolderGroup.ServerFolderId.ToString(), null, new TargetCategoryGroupDto { Key = serverFolderGroup.DisplayKey, GroupType = serverFolderGroup.GroupType }, RandomSequence.CreateNew());
 
         public static DbRow CreateTimelineDbRow(this SourceTimelineDto timeline, string publishKey, string publicChangeLogKey)
         {
@@ -131,7 +131,7 @@ namespace CyveTor.Server.Migrator.Migration.Target.Tables
                 null, timeline.UpdatedUtcTime);
         }
 
-        public static DbRow CreateTimelineHistoryEntryDbRow(this SourceTimelineDto timeline, string timelinePublishkey, int timelineHistoryId)
+        public static DbRow CreateTimelineHistoryEntryDbRow(this SourceTimelineDto timeline, string timelinePublishKey, int timelineHistoryId)
         {
             var environment = SystemEnvironment.CreateFromLegacy(timeline.ClientEnvironment);
             // ExpandoObject members keep their given names, so ownerId and reason are written in
@@ -142,7 +142,7 @@ namespace CyveTor.Server.Migrator.Migration.Target.Tables
             return CreateDbRow("TimelineHistory", timelineHistoryId.ToString(), null, timeline.TimelineKey, null,
                 new TargetTimelineHistoryEntryDto
                 {
-                    TimelinePublishKey = timelinePublishkey,
+                    TimelinePublishKey = timelinePublishKey,
                     EventType = "TimelineCreated",
                     EventDetails = eventDetails,
                     Environment = environment
