@@ -103,10 +103,10 @@ namespace Oblatix.CyveTor.Server.Hosting
                         }
                     })
                     .ConfigureAppConfiguration((context, builder) => {
-                        var configRoot = context.HostingEnvironment;
+                        var hostingEnvironment = context.HostingEnvironment;
                         builder
                             .AddJsonFile("appsettings.json", optional: true, reloadOnChange: true)
-                            .AddJsonFile($"appsettings.{configRoot.EnvironmentName}.json", optional: true, reloadOnChange: true)
+                            .AddJsonFile($"appsettings.{hostingEnvironment.EnvironmentName}.json", optional: true, reloadOnChange: true)
                             .AddEnvironmentVariables()
                             .AddCommandLine(_startupArguments.CommandLineArguments);
                     })
@@ -144,7 +144,7 @@ namespace Oblatix.CyveTor.Server.Hosting
 
             // The application log switches to the host's logger factory only after Build, because
             // the factory exists only then.
-            Oblatix.CyveTor.Shared.Logging.ApplicationLog.SetLogger(_webHost.Services.GetService<ILoggerFactory>());
+            ApplicationLog.SetLogger(_webHost.Services.GetService<ILoggerFactory>());
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace Oblatix.CyveTor.Server.Hosting
                 // is printed.
                 Url = serverAddressesFeature.Addresses.First();
                 foreach (var address in serverAddressesFeature.Addresses) {
-                    ConsoleWriter.Info($"Listening on: " + address);
+                    ConsoleWriter.Info("Listening on: " + address);
                 }
             }
 

@@ -35,9 +35,9 @@ namespace Oblatix.CyveTor.Server.Hosting
         {
             return (context.Request.Headers[HeaderNames.Accept].FirstOrDefault() ?? string.Empty)
                 .Split(',')
-                .Select(c => c.Trim())
-                .Where(d => !string.IsNullOrEmpty(d))
-                .Select(g => new ContentType(g))
+                .Select(mediaType => mediaType.Trim())
+                .Where(mediaType => !string.IsNullOrEmpty(mediaType))
+                .Select(mediaType => new ContentType(mediaType))
                 .ToArray();
         }
     }

@@ -53,10 +53,8 @@ public class SpaFileProvider : IFileProvider
     /// <summary>
     /// The index file is read once; its content is cached for every later path base.
     /// </summary>
-    private IFileInfo CreateIndexFileInfo(IFileInfo a)
+    private IFileInfo CreateIndexFileInfo(IFileInfo file)
     {
-        var file = a;
-
         void EnsureIndexFileContentLoaded()
         {
             if (_indexFileContent != null)

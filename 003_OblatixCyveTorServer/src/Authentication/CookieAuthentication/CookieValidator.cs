@@ -65,10 +65,10 @@ namespace Oblatix.CyveTor.Server.Authentication.CookieAuthentication
 				context.Response.StatusCode = 401;
 
 				// provide a response containing a new location to for example use later from Javascript
-				var requestUri = new System.Uri(context.RedirectUri);
+				var redirectUri = new System.Uri(context.RedirectUri);
 				// Strips the query string from the login address, e.g. "/login?ReturnUrl=%2Fx"
 				// becomes "/login".
-				context.Response.Headers.Add("Location", context.RedirectUri.Replace(requestUri.Query, ""));
+				context.Response.Headers.Add("Location", context.RedirectUri.Replace(redirectUri.Query, ""));
 			}
 			else if (ApiHelper.IsApiRequest(context.Request))
 			{

@@ -9,5 +9,5 @@ public interface IKubernetesApi
 	/// <summary>
 	/// The token is optional; when it is omitted, the pod listing cannot be cancelled.
 	/// </summary>
-	Task<V1PodList> ListPodsAsync(string name, CancellationToken cancellationToken = default(CancellationToken));
+	Task<V1PodList> ListPodsAsync(string name, CancellationToken cancellationToken = default);
 }

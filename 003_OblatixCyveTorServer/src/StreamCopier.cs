@@ -4,18 +4,17 @@ internal static class StreamCopier
 {
 	public static void Copy(Stream source, Stream target)
 	{
-		byte[] array = new byte[81920];
+		byte[] buffer = new byte[81920];
 		while (true)
 		{
-			byte[] buffer = array;
-			int num = source.Read(buffer, 0, buffer.Length);
+			int bytesRead = source.Read(buffer, 0, buffer.Length);
 			// A read of zero bytes or fewer ends the copy; neither stream is flushed, closed or
 			// rewound here.
-			if (num <= 0)
+			if (bytesRead <= 0)
 			{
 				break;
 			}
-			target.Write(array, 0, num);
+			target.Write(buffer, 0, bytesRead);
 		}
 	}
 }
