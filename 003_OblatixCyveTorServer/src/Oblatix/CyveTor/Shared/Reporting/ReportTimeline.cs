@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyveTor.Server.Migrator.Migration.Target;
-using Change = Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Change;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Shared.Reporting

@@ -78,16 +78,15 @@ namespace Oblatix.CyveTor.Shared.SystemInformation
 
         public static SystemEnvironment CreateFromLegacy(ExpandoObject systemEnvironment)
         {
-            var x = systemEnvironment;
             var applicationName = systemEnvironment.GetDictionaryValueOrDefault("applicationName")?.ToString();
-            var applicationVersion = x.GetDictionaryValueOrDefault("applicationVersion")?.ToString();
-            var databaseId = x.GetDictionaryValueOrDefault("databaseId")?.ToString();
-            var deviceName = x.GetDictionaryValueOrDefault("deviceName")?.ToString();
-            var deviceSystemName = x.GetDictionaryValueOrDefault("deviceSystemName")?.ToString();
-            var operatingSystem = x.GetDictionaryValueOrDefault("operatingSystem")?.ToString();
-            var operatingSystemVersion = x.GetDictionaryValueOrDefault("operatingSystemVersion")?.ToString();
-            var dotNetVersion = x.GetDictionaryValueOrDefault("dotNetVersion")?.ToString();
-            var deviceAddress = x.GetDictionaryValueOrDefault("deviceAddress")?.ToString();
+            var applicationVersion = systemEnvironment.GetDictionaryValueOrDefault("applicationVersion")?.ToString();
+            var databaseId = systemEnvironment.GetDictionaryValueOrDefault("databaseId")?.ToString();
+            var deviceName = systemEnvironment.GetDictionaryValueOrDefault("deviceName")?.ToString();
+            var deviceSystemName = systemEnvironment.GetDictionaryValueOrDefault("deviceSystemName")?.ToString();
+            var operatingSystem = systemEnvironment.GetDictionaryValueOrDefault("operatingSystem")?.ToString();
+            var operatingSystemVersion = systemEnvironment.GetDictionaryValueOrDefault("operatingSystemVersion")?.ToString();
+            var dotNetVersion = systemEnvironment.GetDictionaryValueOrDefault("dotNetVersion")?.ToString();
+            var deviceAddress = systemEnvironment.GetDictionaryValueOrDefault("deviceAddress")?.ToString();
 
             var result = new SystemEnvironment();
 

@@ -30,8 +30,8 @@ namespace Oblatix.CyveTor.Shared.Screenshots.Caching.DayCache
         public Task<CaptureFile[]> GetScreenshotsInRangeAsync(int userId, string storageId, Interval<DateTime> range, CancellationToken cancellationToken)
         {
             var device = _screenshotDeviceService.GetDevice(userId, storageId);
-            var files = Directory.Exists(device.Directory) ? Directory.GetDirectories(device.Directory) : new string[0];
-            return Task.FromResult(files
+            var dayDirectories = Directory.Exists(device.Directory) ? Directory.GetDirectories(device.Directory) : new string[0];
+            return Task.FromResult(dayDirectories
                 .Select(a => (Path: a, IsDay: DateTime.TryParseExact(Path.GetFileName(a), CaptureDirectoryHelper.DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var day), Day: day))
                 .Where(a => a.IsDay && a.Day >= range.Start.Date && a.Day < range.End)
                 .SelectMany(a => Directory.GetFiles(a.Path).Select(file => CreateCaptureFile(device, a.Day, file)))
