@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Oblatix.CyveTor.Server.Handlers.Api;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.StartupServices;
 
@@ -16,14 +17,14 @@ namespace Oblatix.CyveTor.Server.Controllers.Api
 
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            Oblatix.CyveTor.Server.Handlers.Api.ApiHelper.MinSupportedApiVersion =
+            ApiHelper.MinSupportedApiVersion =
                 _appSettingsSnapshot.Get<int?>("api.minSupportedVersion")
                 ??
-                Oblatix.CyveTor.Server.Handlers.Api.ApiHelper.MinSupportedApiVersion;
-            Oblatix.CyveTor.Server.Handlers.Api.ApiHelper.MaxSupportedApiVersion =
+                ApiHelper.MinSupportedApiVersion;
+            ApiHelper.MaxSupportedApiVersion =
                 _appSettingsSnapshot.Get<int?>("api.maxSupportedVersion")
                 ??
-                Oblatix.CyveTor.Server.Handlers.Api.ApiHelper.MaxSupportedApiVersion;
+                ApiHelper.MaxSupportedApiVersion;
 
             return Task.FromResult(StartupServiceStartResult.Ready);
         }

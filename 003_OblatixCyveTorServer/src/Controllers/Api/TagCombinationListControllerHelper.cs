@@ -38,7 +38,7 @@ namespace Oblatix.CyveTor.Server.Controllers.Api
         {
             if (getAll == true)
             {
-                await _authorizer.AssertAuthorizationAsync(Security.Operation.EditTagCombinationLists, cancellationToken);
+                await _authorizer.AssertAuthorizationAsync(Operation.EditTagCombinationLists, cancellationToken);
             }
 
             TagCombinationListDocument tagCombinationListDocument = await _tagCombinationListService.GetAsync(cancellationToken);

@@ -1,6 +1,5 @@
 using System;
 using CyveTor.Server.Migrator.Migration.Target;
-using Change = Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Change;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 

@@ -12,15 +12,15 @@ namespace Oblatix.CyveTor.Server.Resources.V3
         /// Maps one stored environment to its response shape; the self link is keyed by the inner
         /// environment's id, so that id must be set. The timestamp is sent as its string form.
         /// </summary>
-        public static V3EnvironmentGetResource Create(IUris uris, TimelineEnvironment t) => new V3EnvironmentGetResource
+        public static V3EnvironmentGetResource Create(IUris uris, TimelineEnvironment timelineEnvironment) => new V3EnvironmentGetResource
         {
-            DeviceDisplayName = t.DeviceDisplayName,
-            UpdatedUtcTime = t.UpdatedUtcTime,
-            TimeStamp = t.Timestamp.ToString(),
-            Environment = t.Environment.ToDictionary(),
+            DeviceDisplayName = timelineEnvironment.DeviceDisplayName,
+            UpdatedUtcTime = timelineEnvironment.UpdatedUtcTime,
+            TimeStamp = timelineEnvironment.Timestamp.ToString(),
+            Environment = timelineEnvironment.Environment.ToDictionary(),
             Links = new[]
             {
-                V3Link.Create("self", uris.Environment(t.Environment.EnvironmentId))
+                V3Link.Create("self", uris.Environment(timelineEnvironment.Environment.EnvironmentId))
             }
         };
 

@@ -72,7 +72,7 @@ namespace Oblatix.CyveTor.Server.Resources.V3
         public static V3TimelineResource PartialCreate(int userId, ServerUser owner,
             Timeline timeline, TimelineEnvironment timelineEnvironment, string updateState)
         {
-            var result = new V3TimelineResource
+            return new V3TimelineResource
             {
                 TimelineKey = timeline.TimelineKey,
                 PublishKey = timeline.PublishKey,
@@ -92,7 +92,6 @@ namespace Oblatix.CyveTor.Server.Resources.V3
                         .ToArray()
                     : null
             };
-            return result;
         }
 
         /// <summary>

@@ -24,8 +24,8 @@ namespace Oblatix.CyveTor.Server.Resources.V3
         /// string throws from Version.Parse.
         /// </summary>
         public ChangeLogSchema CreateSchema() =>
-            ChangeLogSchemaHelper.Get(Name, Version == null ? (System.Version) null : System.Version.Parse(Version),
-                BaseSchema?.Name, BaseSchema?.Version == null ? (System.Version) null : System.Version.Parse(BaseSchema?.Version));
+            ChangeLogSchemaHelper.Get(Name, Version == null ? null : System.Version.Parse(Version),
+                BaseSchema?.Name, BaseSchema?.Version == null ? null : System.Version.Parse(BaseSchema?.Version));
 
         public string Name { get; set; }
 

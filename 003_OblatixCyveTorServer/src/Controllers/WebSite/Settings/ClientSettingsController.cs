@@ -41,8 +41,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings
 
             // Reads from a snapshot, so a save running at the same time does not change the values
             // returned by this call.
-            var s = _globalAppSettings.GetSnapshot();
-            var clientSettings = s.GetClientSettings();
+            var snapshot = _globalAppSettings.GetSnapshot();
+            var clientSettings = snapshot.GetClientSettings();
 
             return ClientSettingsGetViewModel.CreateFromResult(clientSettings);
         }

@@ -45,16 +45,16 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.General
                 .ToArray();
         }
 
-        private CultureInfo GetCultureInfo(string a)
+        private CultureInfo GetCultureInfo(string filePath)
         {
             try
             {
                 // An unknown culture name throws, which is caught below.
-                return CultureInfo.GetCultureInfo(Path.GetFileNameWithoutExtension(a));
+                return CultureInfo.GetCultureInfo(Path.GetFileNameWithoutExtension(filePath));
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, $"Culture for file '{a}' not found.");
+                _logger.LogError(ex, $"Culture for file '{filePath}' not found.");
                 return null;
             }
         }

@@ -74,9 +74,9 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.General
         /// changes whenever a reload happens. It is wrapped in double quotes, as HTTP ETag values
         /// require.
         /// </summary>
-        static private string CreateETag(string a, long c, DateTime d)
+        static private string CreateETag(string language, long length, DateTime lastWriteTimeUtc)
         {
-            return "\"" + HashHelper.GetHashAsBase64String(string.Join("\n", a, c, d.FormatIso8601())) + "\"";
+            return "\"" + HashHelper.GetHashAsBase64String(string.Join("\n", language, length, lastWriteTimeUtc.FormatIso8601())) + "\"";
         }
     }
 
