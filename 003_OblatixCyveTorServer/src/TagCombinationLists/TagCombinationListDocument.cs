@@ -29,13 +29,13 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
         /// blank line between groups. Example: {[]:["# c"], ["a"]:["x"]} gives ["# c", "", "a",
         /// "x"].
         /// </summary>
-        private static string[] GetUnparsedTagCombinations(Dictionary<string[], string[]> a)
+        private static string[] GetUnparsedTagCombinations(Dictionary<string[], string[]> tagCombinations)
         {
             var lines = new List<string>();
-            var commentLines = a.Where(s => s.Key.Length == 0).SelectMany(t => t.Value).Where(u => u != null && u.Trim() != "").Distinct().ToArray();
+            var commentLines = tagCombinations.Where(s => s.Key.Length == 0).SelectMany(t => t.Value).Where(u => u != null && u.Trim() != "").Distinct().ToArray();
             lines.AddRange(commentLines);
 
-            foreach (var b in a.Where(x => x.Key.Length > 0))
+            foreach (var tagCombination in tagCombinations.Where(x => x.Key.Length > 0))
             {
                 // No blank separator before the very first line.
                 if (lines.Count > 0)
@@ -43,7 +43,7 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
                     lines.Add("");
                 }
 
-                var tagCombinationLines = b.Key.Concat(b.Value).Distinct().ToArray();
+                var tagCombinationLines = tagCombination.Key.Concat(tagCombination.Value).Distinct().ToArray();
                 lines.AddRange(tagCombinationLines);
             }
 

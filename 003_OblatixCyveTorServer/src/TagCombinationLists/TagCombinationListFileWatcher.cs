@@ -42,10 +42,10 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
             // One-shot debounce: bursts of file events collapse into a single check one second
             // after the last one.
             _checkDelayedTimer = new Timer(TimeSpan.FromSeconds(1).TotalMilliseconds) { AutoReset = false };
-            _checkDelayedTimer.Elapsed += (a, s) => { Check(); };
+            _checkDelayedTimer.Elapsed += (sender, e) => { Check(); };
         }
 
-        private void CheckTimer_Elapsed(object a, System.Timers.ElapsedEventArgs s)
+        private void CheckTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             var watcherIsNull = _watcher == null;
             // _lastCheckTime is only advanced after a read or a confirmed no-change, so a failing
@@ -168,16 +168,16 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists
             }
         }
 
-        private void Watcher_Changed(object a, FileSystemEventArgs x)
+        private void Watcher_Changed(object sender, FileSystemEventArgs e)
         {
             CheckDelayed();
         }
 
-        private void Watcher_Error(object a, ErrorEventArgs x)
+        private void Watcher_Error(object sender, ErrorEventArgs e)
         {
             // After a watcher error, such as a buffer overflow, events may have been missed, so
             // the watcher is rebuilt and a check is scheduled.
-            ApplicationLog.WriteError(x.GetException());
+            ApplicationLog.WriteError(e.GetException());
             DisposeWatcher();
             CheckDelayed();
         }

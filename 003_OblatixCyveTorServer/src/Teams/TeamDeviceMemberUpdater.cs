@@ -71,11 +71,9 @@ namespace Oblatix.CyveTor.Server.Teams
 
             foreach (var teamMember in oldTeamMembers)
             {
-                var newTeamMember = teamMember;
-
-                if (newTeamMember.UserId == userId)
+                if (teamMember.UserId == userId)
                 {
-                    if (oldDeviceName.EqualsIgnoringCase(newTeamMember.DeviceName))
+                    if (oldDeviceName.EqualsIgnoringCase(teamMember.DeviceName))
                     {
                         oldDeviceNameFound = true;
 
@@ -85,13 +83,13 @@ namespace Oblatix.CyveTor.Server.Teams
                         }
                     }
 
-                    if (newDeviceName.EqualsIgnoringCase(newTeamMember.DeviceName))
+                    if (newDeviceName.EqualsIgnoringCase(teamMember.DeviceName))
                     {
                         newDeviceNameFound = true;
                     }
                 }
 
-                yield return newTeamMember;
+                yield return teamMember;
             }
 
             if (oldDeviceNameFound && !newDeviceNameFound)

@@ -30,9 +30,9 @@ namespace Oblatix.CyveTor.Server.Teams
             return resourceIds.Select(a => new { ResourceId = a, TeamId = ConvertToTeamId(a) }).Select(a => new { a.ResourceId, Team = a.TeamId != null ? teams.GetValueOrDefault(a.TeamId.Value) : null }).ToDictionary(a => a.ResourceId, a => a.Team == null ? "(unknown team)" : a.Team.Name);
         }
 
-        private int? ConvertToTeamId(string a)
+        private int? ConvertToTeamId(string resourceId)
         {
-            return int.TryParse(a, out var x) ? x : (int?)null;
+            return int.TryParse(resourceId, out var teamId) ? teamId : (int?)null;
         }
     }
 }

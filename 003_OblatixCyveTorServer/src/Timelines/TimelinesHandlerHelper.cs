@@ -53,6 +53,6 @@ namespace Oblatix.CyveTor.Server.Timelines
         /// </summary>
         public bool CanTimelineBeRepublished(Timeline timeline, int userId) =>
             timeline.OwnerId == userId && (timeline.LastUpdate == null ||
-                DateTime.UtcNow - timeline.LastUpdate.UpdatedUtcTime >= _globalAppSettings.GetSnapshot().Get<TimeSpan>("general.minRepublishTime"));
+                DateTime.UtcNow - timeline.LastUpdate.UpdatedUtcTime >= _globalAppSettings.GetSnapshot().GetGeneralMinRepublishTime());
     }
 }

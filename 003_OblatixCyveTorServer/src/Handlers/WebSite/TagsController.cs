@@ -125,7 +125,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
             // accepted.
             if (
                 sourceType != TagCombinationListSourceType.Manual &&
-                !(await _authorizationService.AuthorizeAsync(User, "IsNotCloud")).Succeeded)
+                !(await _authorizationService.AuthorizeAsync(User, AuthorizationPolicies.IsNotCloud)).Succeeded)
             {
                 throw new InvalidOperationException("Only manual tag type is supported.");
             }

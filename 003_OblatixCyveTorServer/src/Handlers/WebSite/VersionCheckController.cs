@@ -32,7 +32,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
         {
             // LatestVersion is null when no check result exists; when the known release is not
             // newer, the current version string is sent, so equal strings mean up to date.
-            var currentVersion = new VersionInfo
+            return new VersionInfo
             {
                 CurrentVersion = SystemInfo.Current.ApplicationVersionString,
                 LatestVersion = _latestVersionChecker.LatestVersion == null
@@ -43,7 +43,6 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
                 IsAdmin = (await _authorizer.GetAuthorizedOperationsAsync(cancellationToken))
                     .Any(a => a == Operation.EditSettings),
             };
-            return currentVersion;
         }
     }
 

@@ -29,9 +29,9 @@ public class AlertsController : Controller
   /// Falls back to 0 when RangeService cannot give a duration, so such days fall below any positive
   /// expected duration and produce an alert.
   /// </summary>
-  private int GetActiveDayDuration(GetActiveTimeDay a)
+  private int GetActiveDayDuration(GetActiveTimeDay day)
   {
-    return RangeService.GetDuration(Convert.ToInt32(a.ActiveAverageStartTime.TotalSeconds), Convert.ToInt32(a.ActiveAverageEndTime.TotalSeconds)) ?? 0;
+    return RangeService.GetDuration(Convert.ToInt32(day.ActiveAverageStartTime.TotalSeconds), Convert.ToInt32(day.ActiveAverageEndTime.TotalSeconds)) ?? 0;
   }
 
   [Authorize]

@@ -78,21 +78,18 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite.Personal
                 .OrderByDescending(a => a.Order)
                 .ToArray();
 
-            var currentUserViewModel = new AddTagViewModel
+            return new AddTagViewModel
             {
                 RecentTags = recentTagViewModels,
                 ServerTags = serverTags,
                 BillableLabel = TagLabels.Billable.TrimStart(':'),
             };
-            return currentUserViewModel;
         }
 
         private async Task<string[]> GetServerTagCombinationsAsync(CancellationToken cancellationToken)
         {
-            var serverTag = await _tagCombinationListService.GetAsync(cancellationToken);
-            var serverTags = await _tagCombinationListService.GetCurrentUserTagCombinationsAsync(serverTag, cancellationToken);
-            return serverTags;
-
+            var tagCombinationListDocument = await _tagCombinationListService.GetAsync(cancellationToken);
+            return await _tagCombinationListService.GetCurrentUserTagCombinationsAsync(tagCombinationListDocument, cancellationToken);
         }
     }
 

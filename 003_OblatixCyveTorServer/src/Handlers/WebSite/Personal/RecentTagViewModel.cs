@@ -31,10 +31,9 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite.Personal
       this.DisplayName = TagUtil.GetDisplayKey(tags);
     }
 
-    private string GetNotesDisplay(string displayName)
+    private string GetNotesDisplay(string notes)
     {
-      // The parameter holds the notes text, not the display name.
-      return string.IsNullOrEmpty(displayName) || displayName.Length <= 50 ? displayName : displayName.Substring(0, 50) + "...";
+      return string.IsNullOrEmpty(notes) || notes.Length <= 50 ? notes : notes.Substring(0, 50) + "...";
     }
   }
 }
