@@ -16,6 +16,7 @@ using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries;
+using Oblatix.CyveTor.Shared.Reporting.ReportQueries.ActiveTime;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.Tags;
 
 namespace Oblatix.CyveTor.Server.Mailing
@@ -28,201 +29,201 @@ namespace Oblatix.CyveTor.Server.Mailing
         private readonly ActiveDaysReport _activeDaysReport;
         private readonly RangeServiceProvider _rangeServiceProvider;
         private readonly Shared.Teams.TeamDatabase _teamDatabase;
-        private readonly Shared.Reporting.ReportQueries.Tags.TagReports _tagReports;
+        private readonly TagReports _tagReports;
         private readonly GlobalAppSettings _globalAppSettings;
         private readonly string _dateFormat;
 
-        private string FormatDouble(double? a, string c, bool d = false, string g = null, int i = 1)
+        private string FormatDouble(double? value, string decimalSeparator, bool showSign = false, string suffix = null, int decimals = 1)
         {
-            if (!a.HasValue)
+            if (!value.HasValue)
             {
                 return null;
             }
-            var j = new System.Globalization.NumberFormatInfo
+            var numberFormat = new System.Globalization.NumberFormatInfo
             {
-                NumberDecimalSeparator = c
+                NumberDecimalSeparator = decimalSeparator
             };
-            // Fixed-point output with exactly i decimals (default 1), rounding away extra digits;
-            // for example 12.345 with separator "," and i = 1 becomes "12,3".
-            var s = a.Value.ToString("0." + new string('0', i), j);
+            // Fixed-point output with exactly the given number of decimals (default 1), rounding
+            // away extra digits; for example 12.345 with separator "," and 1 decimal becomes "12,3".
+            var text = value.Value.ToString("0." + new string('0', decimals), numberFormat);
             // Only a strictly positive value gets "+"; negatives already carry "-" from ToString,
             // and zero is shown unsigned.
-            if (d && a.Value > 0.0)
+            if (showSign && value.Value > 0.0)
             {
-                s = "+" + s;
+                text = "+" + text;
             }
-            if (!string.IsNullOrEmpty(g))
+            if (!string.IsNullOrEmpty(suffix))
             {
-                s = s + g;
+                text = text + suffix;
             }
-            return s;
+            return text;
         }
-        private string FormatDuration(long? a, string c, bool d, bool g = false, bool i = false)
+        private string FormatDuration(long? seconds, string decimalSeparator, bool decimalHours, bool showSign = false, bool clockStyle = false)
         {
-            if (!a.HasValue)
+            if (!seconds.HasValue)
             {
                 return null;
             }
             // The input is a count of seconds, so 5400 becomes 1 h 30 min.
-            var j = TimeSpan.FromSeconds(a.Value);
-            // Decimal-hours output applies only when the 3.2 statistics format is on and i
-            // (clock-style output) is false; for example 5400 s gives "1.50h", or "+1.50h" when g
-            // requests a sign.
-            if (d && !i)
+            var duration = TimeSpan.FromSeconds(seconds.Value);
+            // Decimal-hours output applies only when the 3.2 statistics format is on and clockStyle
+            // is false; for example 5400 s gives "1.50h", or "+1.50h" when showSign requests a
+            // sign.
+            if (decimalHours && !clockStyle)
             {
-                return FormatDouble(j.TotalHours, c, g, "h", 2);
+                return FormatDouble(duration.TotalHours, decimalSeparator, showSign, "h", 2);
             }
             // Minutes and hours are taken as absolute values so a negative span shows as one
             // leading sign instead of "-1:-30".
-            var s = Math.Abs(j.Minutes);
+            var minutes = Math.Abs(duration.Minutes);
             // Hours come from TotalHours, so spans over a day are not wrapped; 93600 s gives
             // "26:00".
-            var t = string.Format("{0}:{1}", Math.Abs((int) j.TotalHours), s.ToString("D2"));
-            if (g)
+            var text = string.Format("{0}:{1}", Math.Abs((int) duration.TotalHours), minutes.ToString("D2"));
+            if (showSign)
             {
-                // When g is set, a positive value gets "+" and a negative one "-"; zero is shown
-                // unsigned.
-                t = a.Value > 0 ? "+" + t : a.Value < 0 ? "-" + t : t;
+                // When showSign is set, a positive value gets "+" and a negative one "-"; zero is
+                // shown unsigned.
+                text = seconds.Value > 0 ? "+" + text : seconds.Value < 0 ? "-" + text : text;
             }
-            return t;
+            return text;
         }
-        private string FormatTime(long? a, bool c)
+        private string FormatTime(long? secondsOfDay, bool hour24)
         {
-            if (!a.HasValue)
+            if (!secondsOfDay.HasValue)
             {
                 return null;
             }
             // The value is seconds since midnight.
-            var d = TimeSpan.FromSeconds(a.Value);
-            if (c)
+            var time = TimeSpan.FromSeconds(secondsOfDay.Value);
+            if (hour24)
             {
                 // The "hh\:mm" format reads only the hour and minute parts, so a value of 24 h or
                 // more loses its whole days.
-                return d.ToString("hh\\:mm");
+                return time.ToString("hh\\:mm");
             }
             // Ticks turn the span into a time on the minimal date so it can be shown as a 12-hour
             // clock with AM/PM; 30600 s gives "8:30 AM". A negative span makes the DateTime
             // constructor throw.
-            return new DateTime(d.Ticks).ToString("h:mm tt", System.Globalization.DateTimeFormatInfo.InvariantInfo);
+            return new DateTime(time.Ticks).ToString("h:mm tt", System.Globalization.DateTimeFormatInfo.InvariantInfo);
         }
         /// <summary>
         /// Lists at most five users with the most days, then rolls any others up into one summary
         /// line.
         /// </summary>
-        private string[] FormatUserNoOfDays(UserNoOfDays[] a)
+        private string[] FormatUserNoOfDays(UserNoOfDays[] users)
         {
-            var c = 5;
+            var maxListed = 5;
             // This query is deferred, so each Take/Skip/Count/Sum below sorts the input again; all
             // of them see the same order.
-            var d = from i in a
-                orderby i.NoOfDays descending
-                select i;
-            var g = (from r in d.Take(c)
-                select r.Name + " (" + FormatDays(r.NoOfDays, false, true) + ")").ToList();
+            var byDays = from user in users
+                orderby user.NoOfDays descending
+                select user;
+            var lines = (from user in byDays.Take(maxListed)
+                select user.Name + " (" + FormatDays(user.NoOfDays, false, true) + ")").ToList();
             // The summary line appears only when there are more than five users, so a list of
             // exactly five has no "0 other users" entry.
-            if (a.Length > c)
+            if (users.Length > maxListed)
             {
-                g.Add(string.Format("{0} other users ({1})", d.Skip(c).Count(), FormatDays(d.Skip(c).Sum(s => s.NoOfDays), false, true)));
+                lines.Add(string.Format("{0} other users ({1})", byDays.Skip(maxListed).Count(), FormatDays(byDays.Skip(maxListed).Sum(user => user.NoOfDays), false, true)));
             }
-            return g.ToArray();
+            return lines.ToArray();
         }
 
         /// <summary>
         /// Builds a dashboard deep link. The range and today's date use _dateFormat (M-d-yyyy).
-        /// teamId is added only when it is present and non-zero, so zero means all users. g is the
-        /// server base URL; a trailing slash is removed so the URL never has "//#".
+        /// teamId is added only when it is present and non-zero, so zero means all users. serverUrl
+        /// is the server base URL; a trailing slash is removed so the URL never has "//#".
         /// </summary>
-        private string GetUrl(string a, Tuple<DateTime, DateTime> c, int? d, string g)
+        private string GetUrl(string path, Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
             return
-                (g.TrimEnd('/') + "/#" + a + "?groupBy=2&from=" + ((c.Item1).ToString(_dateFormat)) + "&to=" + ((c.Item2).ToString(_dateFormat)) + "&dayDate=" + ((DateTime.Today).ToString(_dateFormat)) + (d.HasValue && d != 0 ? string.Format("&teamId={0}", d) : ""));
+                (serverUrl.TrimEnd('/') + "/#" + path + "?groupBy=2&from=" + range.Item1.ToString(_dateFormat) + "&to=" + range.Item2.ToString(_dateFormat) + "&dayDate=" + DateTime.Today.ToString(_dateFormat) + (teamId.HasValue && teamId != 0 ? string.Format("&teamId={0}", teamId) : ""));
         }
-        private string GetAttendanceUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetAttendanceUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/attendance", a, c, d);
+            return GetUrl("/analytics/attendance", range, teamId, serverUrl);
         }
-        private string GetOvertimeUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetOvertimeUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/overtime", a, c, d);
+            return GetUrl("/analytics/overtime", range, teamId, serverUrl);
         }
-        private string GetStartEndUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetStartEndUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/startEnd", a, c, d);
+            return GetUrl("/analytics/startEnd", range, teamId, serverUrl);
         }
-        private string GetDashboardUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetDashboardUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/dashboard", a, c, d);
+            return GetUrl("/analytics/dashboard", range, teamId, serverUrl);
         }
-        private string GetUsageUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetUsageUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/usage", a, c, d);
+            return GetUrl("/analytics/usage", range, teamId, serverUrl);
         }
-        private string GetWebSitesUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetWebSitesUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/groups/websites", a, c, d);
+            return GetUrl("/analytics/groups/websites", range, teamId, serverUrl);
         }
-        private string GetCategoriesUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetCategoriesUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/groups/categories", a, c, d);
+            return GetUrl("/analytics/groups/categories", range, teamId, serverUrl);
         }
-        private string GetApplicationsUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetApplicationsUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/groups/applications", a, c, d);
+            return GetUrl("/analytics/groups/applications", range, teamId, serverUrl);
         }
-        private string GetTagsUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetTagsUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/drill-down-tags", a, c, d);
+            return GetUrl("/analytics/drill-down-tags", range, teamId, serverUrl);
         }
-        private string GetTotalHoursUrl(Tuple<DateTime, DateTime> a, int? c, string d)
+        private string GetTotalHoursUrl(Tuple<DateTime, DateTime> range, int? teamId, string serverUrl)
         {
-            return GetUrl("/analytics/totalHours", a, c, d);
+            return GetUrl("/analytics/totalHours", range, teamId, serverUrl);
         }
-        private string FormatDays(int? a, bool c = false, bool d = false)
+        private string FormatDays(int? days, bool showSign = false, bool shortForm = false)
         {
             // The short form gives "3d"; the long form gives "3 days", or "1 day" for exactly 1 or
             // -1.
-            var g = d ? new[]
+            var units = shortForm ? new[]
             {
                 "d", "d"
             } : new[]
             {
                 " day", " days"
             };
-            if (!a.HasValue)
+            if (!days.HasValue)
             {
                 return null;
             }
             // The singular/plural choice uses the absolute value, so a trend of -1 reads "-1d" or
             // "-1 day".
-            var i = Math.Abs(a.Value) == 1 ? string.Format("{0}{1}", a, g[0]) : string.Format("{0}{1}", a, g[1]);
-            // The sign is added only for trends (c) and only above zero; negatives already carry
-            // "-".
-            if (c && a.Value > 0)
+            var text = Math.Abs(days.Value) == 1 ? string.Format("{0}{1}", days, units[0]) : string.Format("{0}{1}", days, units[1]);
+            // The sign is added only for trends (showSign) and only above zero; negatives already
+            // carry "-".
+            if (showSign && days.Value > 0)
             {
-                i = "+" + i;
+                text = "+" + text;
             }
-            return i;
+            return text;
         }
-        private string FormatUser(int? a)
+        private string FormatUser(int? users)
         {
-            if (!a.HasValue)
+            if (!users.HasValue)
             {
                 return null;
             }
             // Reached only with a value, so 0 and negatives take the plural form.
-            if (a == 1)
+            if (users == 1)
             {
                 return "1 user";
             }
-            return string.Format("{0} users", a);
+            return string.Format("{0} users", users);
         }
 
-        private string GetPeriodName(MailPeriod a)
+        private string GetPeriodName(MailPeriod period)
         {
             // This covers more period types than GetTitle, which throws on any type other than
             // these three.
-            switch (a.ReportType)
+            switch (period.ReportType)
             {
                 case MailReportType.Annual:
                     return "year";
@@ -237,16 +238,16 @@ namespace Oblatix.CyveTor.Server.Mailing
 
         private async Task<string> GetSubtitleAsync(int teamId, CancellationToken cancellationToken)
         {
-            var f = await GetTeamNameAsync(teamId, cancellationToken).ConfigureAwait(false);
-            return "Team: " + f;
+            var teamName = await GetTeamNameAsync(teamId, cancellationToken).ConfigureAwait(false);
+            return "Team: " + teamName;
         }
         /// <summary>
         /// The team must exist; a null result from the lookup would make the Name access throw.
         /// </summary>
         private async Task<string> GetTeamNameAsync(int teamId, CancellationToken cancellationToken)
         {
-            var t = await _teamDatabase.GetAsync(teamId, cancellationToken).ConfigureAwait(false);
-            return t.Name;
+            var team = await _teamDatabase.GetAsync(teamId, cancellationToken).ConfigureAwait(false);
+            return team.Name;
         }
         private async Task<string> GetSubjectAsync(MailPeriod period, string subjectTemplate, int? teamId, CancellationToken cancellationToken)
         {
@@ -254,78 +255,73 @@ namespace Oblatix.CyveTor.Server.Mailing
             // A team ID of 0 is treated the same as no team, matching the URL and subtitle checks.
             if (teamId.HasValue && teamId != 0)
             {
-                var a = period;
-                var c = subjectTemplate;
-                var d = MailReportSubjectTemplateHelper.TeamKeyword.Keyword;
-                var e = await GetTeamNameAsync(teamId.Value, cancellationToken).ConfigureAwait(false);
+                var teamName = await GetTeamNameAsync(teamId.Value, cancellationToken).ConfigureAwait(false);
                 // The team name is substituted before the range keyword. A team name that contains
                 // the range keyword text would therefore also be replaced.
-                text = GetTitle(a, c.Replace(d, e), false);
+                text = GetTitle(period, subjectTemplate.Replace(MailReportSubjectTemplateHelper.TeamKeyword.Keyword, teamName), false);
             }
             else
             {
                 text = GetTitle(period, subjectTemplate, false);
             }
-            var value = text;
             // The result is capped at 512 characters to keep a long team name or template within
             // bounds.
-            return value.Substring(0, Math.Min(value.Length, 512));
+            return text.Substring(0, Math.Min(text.Length, 512));
         }
 
         /// <summary>
-        /// d adds a line break between "week" and the dates for HTML use. Month and day names use
-        /// invariant culture, so the result is always in English.
+        /// htmlLineBreak adds a line break between "week" and the dates for HTML use. Month and day
+        /// names use invariant culture, so the result is always in English.
         /// </summary>
-        private string GetTitle(MailPeriod a, string c, bool d)
+        private string GetTitle(MailPeriod period, string subjectTemplate, bool htmlLineBreak)
         {
-            string text; const string b = "ddd, MMM dd, yyyy";
-            switch (a.ReportType)
+            string range; const string dayFormat = "ddd, MMM dd, yyyy";
+            switch (period.ReportType)
             {
                 case MailReportType.Annual:
-                    text = string.Format("year {0}", a.Current.Item1.Year);
+                    range = string.Format("year {0}", period.Current.Item1.Year);
                     break;
                 case MailReportType.Monthly:
                     // Example: "March, 2024".
-                    text = string.Format("{0}, {1}", a.Current.Item1.ToString("MMMM", System.Globalization.DateTimeFormatInfo.InvariantInfo), a.Current.Item1.Date.Year);
+                    range = string.Format("{0}, {1}", period.Current.Item1.ToString("MMMM", System.Globalization.DateTimeFormatInfo.InvariantInfo), period.Current.Item1.Date.Year);
                     break;
                 case MailReportType.Weekly:
                     // Both ends of the range are shown, e.g. "week Mon, Mar 04, 2024 - Sun, Mar
                     // 10, 2024".
-                    text = "week" + (d ? "<br/>" : " ") + a.Current.Item1.ToString(b, System.Globalization.DateTimeFormatInfo.InvariantInfo) + " - " + a.Current.Item2.ToString(b, System.Globalization.DateTimeFormatInfo.InvariantInfo);
+                    range = "week" + (htmlLineBreak ? "<br/>" : " ") + period.Current.Item1.ToString(dayFormat, System.Globalization.DateTimeFormatInfo.InvariantInfo) + " - " + period.Current.Item2.ToString(dayFormat, System.Globalization.DateTimeFormatInfo.InvariantInfo);
                     break;
                 default:
                     // This throws for any period type other than annual, monthly or weekly, even
                     // though GetPeriodName accepts others.
                     throw new ArgumentException("Mail type not recognized.");
             }
-            return c.Replace(MailReportSubjectTemplateHelper.RangeKeyword.Keyword, text);
+            return subjectTemplate.Replace(MailReportSubjectTemplateHelper.RangeKeyword.Keyword, range);
         }
 
-        private async Task<MailTemplateGroupItemViewModel[]> GetTopCategoriesAsync(string a, string c, int? d, string[] g, int i, string r, string s, IGlobalAppSettingsSnapshot t, CancellationToken u)
+        private async Task<MailTemplateGroupItemViewModel[]> GetTopCategoriesAsync(string from, string to, int? teamId, string[] userIds, int count, string keyFilter, string excludeFilter, IGlobalAppSettingsSnapshot settingsSnapshot, CancellationToken cancellationToken)
         {
-            var categoriesReportViewModels = await _topGroupsReportService.GetCategoriesReportAsync(a, c, d, g, i, r, s, u).ConfigureAwait(false);
+            var categoriesReportViewModels = await _topGroupsReportService.GetCategoriesReportAsync(from, to, teamId, userIds, count, keyFilter, excludeFilter, cancellationToken).ConfigureAwait(false);
             // A null report is turned into an empty list so the template always gets an array.
             if (categoriesReportViewModels == null)
             {
                 return new MailTemplateGroupItemViewModel[0];
             }
-            return (from j in categoriesReportViewModels
-                select new MailTemplateGroupItemViewModel(j, t.GetDisplayDecimalSeparator())).ToArray();
+            return (from viewModel in categoriesReportViewModels
+                select new MailTemplateGroupItemViewModel(viewModel, settingsSnapshot.GetDisplayDecimalSeparator())).ToArray();
         }
 
-        private async Task<MailTemplateGroupItemViewModel[]> GetTopGroupsAsync(int a, string c, string d, int? g, string[] i, int r, string s, string t, IGlobalAppSettingsSnapshot u, CancellationToken x)
+        private async Task<MailTemplateGroupItemViewModel[]> GetTopGroupsAsync(int reportGroupType, string from, string to, int? teamId, string[] userIds, int count, string keyFilter, string excludeFilter, IGlobalAppSettingsSnapshot settingsSnapshot, CancellationToken cancellationToken)
         {
-            // a is the report group type; the query carries the team filter that the group report
-            // uses.
-            var commonReportQuery = await _analyticsService.CreateReportQueryAsync(a, g, i, x).ConfigureAwait(false);
-            var groupReportViewModels = await _topGroupsReportService.GetReportAsync(a, c, d, r, s, t, commonReportQuery, x).ConfigureAwait(false);
+            // The query carries the team filter that the group report uses.
+            var commonReportQuery = await _analyticsService.CreateReportQueryAsync(reportGroupType, teamId, userIds, cancellationToken).ConfigureAwait(false);
+            var groupReportViewModels = await _topGroupsReportService.GetReportAsync(reportGroupType, from, to, count, keyFilter, excludeFilter, commonReportQuery, cancellationToken).ConfigureAwait(false);
             // A null report is turned into an empty list so the template always gets an array.
             if (groupReportViewModels == null)
             {
                 return new MailTemplateGroupItemViewModel[0];
             }
-            return (from j in groupReportViewModels
-                select new MailTemplateGroupItemViewModel(j, u.GetDisplayDecimalSeparator())).ToArray();
+            return (from viewModel in groupReportViewModels
+                select new MailTemplateGroupItemViewModel(viewModel, settingsSnapshot.GetDisplayDecimalSeparator())).ToArray();
         }
 
         /// <summary>
@@ -339,12 +335,12 @@ namespace Oblatix.CyveTor.Server.Mailing
             var requiredPresence = settingsSnapshot.GetWorkTimeRequiredPresence();
             var expectedWorkHours = settingsSnapshot.GetWorkTimeExpectedWorkHours();
             var dayStartShift = settingsSnapshot.GetDayStartShift();
-            var activeDaysResult = await _activeDaysReport.GetAsync(range.Item1.ToString(_dateFormat), range.Item2.ToString(_dateFormat), teamId, null, 2, null, null, cancellationToken).ConfigureAwait(false);
+            var activeDaysResult = await _activeDaysReport.GetAsync(range.Item1.ToString(_dateFormat), range.Item2.ToString(_dateFormat), teamId, null, ActiveDaysQueryType.ByUser, null, null, cancellationToken).ConfigureAwait(false);
             var expectedPresenceByUser = CustomWorkTimeSettingsHelper.GetExpectedPresenceByUser(settingsSnapshot);
             var expectedWorkHoursByUser = CustomWorkTimeSettingsHelper.GetExpectedWorkHoursByUser(settingsSnapshot);
             return DashboardViewModel.CreateFromResult(activeDaysResult, expectedWorkHours.Enabled ? (double?)expectedWorkHours.Hours : null, settingsSnapshot.GetGeneralFirstDayOfWeek(), WorkTimeSettingsExtensions.StartTimeSpanToSecondsWithDayStartShift(requiredPresence.StartTimeOfDay, dayStartShift), WorkTimeSettingsExtensions.EndTimeSpanToSecondsWithDayStartShift(requiredPresence.EndTimeOfDay, dayStartShift), dayStartShift, settingsSnapshot.GetWorkTimeActiveTime().Source, rangeService, expectedPresenceByUser, expectedWorkHoursByUser);
         }
-        public MailTemplateViewModelBuilder(TopGroupsReportService topGroupsReportService, AnalyticsService analyticsService, ActiveDaysReport activeDaysReport, RangeServiceProvider rangeServiceProvider, Shared.Teams.TeamDatabase teamDatabase, Shared.Reporting.ReportQueries.Tags.TagReports tagReports, GlobalAppSettings globalAppSettings)
+        public MailTemplateViewModelBuilder(TopGroupsReportService topGroupsReportService, AnalyticsService analyticsService, ActiveDaysReport activeDaysReport, RangeServiceProvider rangeServiceProvider, Shared.Teams.TeamDatabase teamDatabase, TagReports tagReports, GlobalAppSettings globalAppSettings)
         {
             _topGroupsReportService = topGroupsReportService;
             _analyticsService = analyticsService;
@@ -364,7 +360,7 @@ namespace Oblatix.CyveTor.Server.Mailing
         /// </summary>
         private async Task<MailTemplateGroupItemViewModel[]> GetTopTagsAsync(Tuple<DateTime, DateTime> dateRange, MailReportType reportType, int? teamId, IGlobalAppSettingsSnapshot appSettingsSnapshot, CancellationToken cancellationToken)
         {
-            Shared.Reporting.ReportQueries.TagReportTotalBy tagReportTotalBy;
+            TagReportTotalBy tagReportTotalBy;
             switch (reportType)
             {
                     case MailReportType.Annual:
@@ -403,7 +399,7 @@ namespace Oblatix.CyveTor.Server.Mailing
                     {
                         DisplayName = a.Key,
                         Percentage = Convert.ToInt32(size/(double) total*100.0),
-                        DisplayValue = FormatDuration(size, appSettingsSnapshot.GetDisplayDecimalSeparator(), appSettingsSnapshot.GetDisplayStatisticsTimeSpanFormat() == Shared.AppSettings.TimeSpanFormat.Threetwo)
+                        DisplayValue = FormatDuration(size, appSettingsSnapshot.GetDisplayDecimalSeparator(), appSettingsSnapshot.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo)
                     };
                 })
                 .Take(10)
@@ -435,7 +431,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             var multipleUsers = currDashbrd.NoOfAllUsers > 1 || prevDashbrd.NoOfAllUsers > 1;
 
             var serverUrl = settingsSnapshot.GetActualServerUrl();
-            var dto = new MailTemplateViewModel
+            var model = new MailTemplateViewModel
             {
                 ServerUrl = serverUrl,
                 DashboardUrl = GetDashboardUrl(mailPeriod.Current, teamId, serverUrl),
@@ -447,7 +443,6 @@ namespace Oblatix.CyveTor.Server.Mailing
                 Period = GetPeriodName(mailPeriod)
             };
 
-            var model = dto;
             // Only a real team (non-null, non-zero) gets a "Team: ..." subtitle.
             if (teamId != null && teamId != 0)
             {
@@ -467,7 +462,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             }
             // Alerts appear only if at least one work-time rule is on; each row inside also checks
             // its own setting.
-            if ((settingsSnapshot.GetWorkTimeRequiredPresence().Enabled || settingsSnapshot.GetWorkTimeExpectedWorkHours().Enabled))
+            if (settingsSnapshot.GetWorkTimeRequiredPresence().Enabled || settingsSnapshot.GetWorkTimeExpectedWorkHours().Enabled)
             {
                 templateTableViewModels.Add(GetWorktimeAlertsTable(mailPeriod, currDashbrd, prevDashbrd, teamId, multipleUsers, settingsSnapshot));
             }
@@ -477,24 +472,19 @@ namespace Oblatix.CyveTor.Server.Mailing
             model.Tables = (from a in templateTableViewModels
                 orderby a.Order
                 select a).ToArray();
-            var mailTemplateViewModel = model;
-            // model, mailTemplateViewModel and dto all refer to the same object, so setting Groups
-            // here changes the model returned below.
-            dto.Groups = new[]
+            model.Groups = new[]
             {
                 new MailTemplateGroupViewModel
                 {
-                    // The numbers 1 and 3 passed to GetTopGroupsAsync below are report group
-                    // types, paired with the application and website links.
                     Url = GetApplicationsUrl(mailPeriod.Current, teamId, serverUrl),
                     Name = "Applications",
-                    Items = await GetTopGroupsAsync(1, mailPeriod.Current.Item1.ToString(_dateFormat), mailPeriod.Current.Item2.ToString(_dateFormat), teamId, null, 10, null, null, settingsSnapshot, cancellationToken).ConfigureAwait(false)
+                    Items = await GetTopGroupsAsync(ReportGroupType.Application, mailPeriod.Current.Item1.ToString(_dateFormat), mailPeriod.Current.Item2.ToString(_dateFormat), teamId, null, 10, null, null, settingsSnapshot, cancellationToken).ConfigureAwait(false)
                 },
                 new MailTemplateGroupViewModel
                 {
                     Url = GetWebSitesUrl(mailPeriod.Current, teamId, serverUrl),
                     Name = "Websites",
-                    Items = await GetTopGroupsAsync(3, mailPeriod.Current.Item1.ToString(_dateFormat), mailPeriod.Current.Item2.ToString(_dateFormat), teamId, null, 10, null, null, settingsSnapshot, cancellationToken).ConfigureAwait(false)
+                    Items = await GetTopGroupsAsync(ReportGroupType.Website, mailPeriod.Current.Item1.ToString(_dateFormat), mailPeriod.Current.Item2.ToString(_dateFormat), teamId, null, 10, null, null, settingsSnapshot, cancellationToken).ConfigureAwait(false)
                 },
                 new MailTemplateGroupViewModel
                 {
@@ -510,22 +500,22 @@ namespace Oblatix.CyveTor.Server.Mailing
                 },
 
             };
-            return mailTemplateViewModel;
+            return model;
         }
 
         /// <summary>
         /// Attendance rows. Days rows are blank for a period whose attendance percentage is null;
         /// the percent row shows null through FormatDouble.
         /// </summary>
-        private MailTemplateTableViewModel GetAttendanceDetailsTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d, int? g, IGlobalAppSettingsSnapshot i)
+        private MailTemplateTableViewModel GetAttendanceDetailsTable(MailPeriod mailPeriod, DashboardViewModel current, DashboardViewModel previous, int? teamId, IGlobalAppSettingsSnapshot settingsSnapshot)
         {
-            var actualServerUrl = i.GetActualServerUrl();
-            var displayDecimalSeparator = i.GetDisplayDecimalSeparator();
+            var actualServerUrl = settingsSnapshot.GetActualServerUrl();
+            var displayDecimalSeparator = settingsSnapshot.GetDisplayDecimalSeparator();
             return new MailTemplateTableViewModel
             {
                 Title = "Attendance details",
-                TitleUrl = GetAttendanceUrl(a.Current, g, actualServerUrl),
-                Period = GetPeriodName(a),
+                TitleUrl = GetAttendanceUrl(mailPeriod.Current, teamId, actualServerUrl),
+                Period = GetPeriodName(mailPeriod),
                 Order = 1,
                 Rows = new[]
                 {
@@ -535,32 +525,32 @@ namespace Oblatix.CyveTor.Server.Mailing
                         // trend; in that case TrendOk is false, since a lifted comparison with
                         // null is false.
                         Title = "User attendance",
-                        Current = FormatDouble(c.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
-                        CurrentUrl = GetAttendanceUrl(a.Current, g, actualServerUrl),
-                        Previous = FormatDouble(d.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
-                        PreviousUrl = GetAttendanceUrl(a.Previous, g, actualServerUrl),
-                        Trend = FormatDouble(c.PercentWorkdaysWorked - d.PercentWorkdaysWorked, displayDecimalSeparator, true, "%"),
-                        TrendOk = c.PercentWorkdaysWorked - d.PercentWorkdaysWorked >= 0
+                        Current = FormatDouble(current.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
+                        CurrentUrl = GetAttendanceUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = FormatDouble(previous.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
+                        PreviousUrl = GetAttendanceUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = FormatDouble(current.PercentWorkdaysWorked - previous.PercentWorkdaysWorked, displayDecimalSeparator, true, "%"),
+                        TrendOk = current.PercentWorkdaysWorked - previous.PercentWorkdaysWorked >= 0
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Days worked",
-                        Current = c.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfWorkDaysWorked, false, true),
-                        CurrentUrl = GetAttendanceUrl(a.Current, g, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : FormatDays(d.NoOfWorkDaysWorked, false, true),
-                        PreviousUrl = GetAttendanceUrl(a.Previous, g, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfWorkDaysWorked - d.NoOfWorkDaysWorked, true, true),
-                        TrendOk = c.NoOfWorkDaysWorked - d.NoOfWorkDaysWorked >= 0
+                        Current = current.PercentWorkdaysWorked == null ? null : FormatDays(current.NoOfWorkDaysWorked, false, true),
+                        CurrentUrl = GetAttendanceUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.PercentWorkdaysWorked == null ? null : FormatDays(previous.NoOfWorkDaysWorked, false, true),
+                        PreviousUrl = GetAttendanceUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDays(current.NoOfWorkDaysWorked - previous.NoOfWorkDaysWorked, true, true),
+                        TrendOk = current.NoOfWorkDaysWorked - previous.NoOfWorkDaysWorked >= 0
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Days absent",
-                        Current = c.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfWorkDaysNotWorked, false, true),
-                        CurrentUrl = GetAttendanceUrl(a.Current, g, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : FormatDays(d.NoOfWorkDaysNotWorked, false, true),
-                        PreviousUrl = GetAttendanceUrl(a.Previous, g, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfWorkDaysNotWorked - d.NoOfWorkDaysNotWorked, true, true),
-                        TrendOk = c.NoOfWorkDaysNotWorked - d.NoOfWorkDaysNotWorked <= 0
+                        Current = current.PercentWorkdaysWorked == null ? null : FormatDays(current.NoOfWorkDaysNotWorked, false, true),
+                        CurrentUrl = GetAttendanceUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.PercentWorkdaysWorked == null ? null : FormatDays(previous.NoOfWorkDaysNotWorked, false, true),
+                        PreviousUrl = GetAttendanceUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDays(current.NoOfWorkDaysNotWorked - previous.NoOfWorkDaysNotWorked, true, true),
+                        TrendOk = current.NoOfWorkDaysNotWorked - previous.NoOfWorkDaysNotWorked <= 0
                     }
                 }
             };
@@ -570,116 +560,110 @@ namespace Oblatix.CyveTor.Server.Mailing
         /// Total hours always appear. The overtime rows appear only when expected work hours are
         /// enabled. Rows are then sorted by Order, so "Overtime %" (0) comes before the total (2).
         /// </summary>
-        private MailTemplateTableViewModel GetWorktimeDetailsTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d, int? g, IGlobalAppSettingsSnapshot i)
+        private MailTemplateTableViewModel GetWorktimeDetailsTable(MailPeriod mailPeriod, DashboardViewModel current, DashboardViewModel previous, int? teamId, IGlobalAppSettingsSnapshot settingsSnapshot)
         {
-            var actualServerUrl = i.GetActualServerUrl();
-            var displayDecimalSeparator = i.GetDisplayDecimalSeparator();
-            var statTimespanFormat = i.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo;
-            var a1 = new List<MailTemplateTableRowViewModel>();
-            var list = a1;
+            var actualServerUrl = settingsSnapshot.GetActualServerUrl();
+            var displayDecimalSeparator = settingsSnapshot.GetDisplayDecimalSeparator();
+            var statTimespanFormat = settingsSnapshot.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo;
+            var list = new List<MailTemplateTableRowViewModel>();
             var workTotal = new MailTemplateTableRowViewModel
             {
                 Title = "Total work hours",
-                Current = c.PercentWorkdaysWorked == null ? null : FormatDuration(c.ActualWorkTime, displayDecimalSeparator, statTimespanFormat),
-                CurrentUrl = GetTotalHoursUrl(a.Current, g, actualServerUrl),
-                Previous = d.PercentWorkdaysWorked == null ? null : FormatDuration(d.ActualWorkTime, displayDecimalSeparator, statTimespanFormat),
-                PreviousUrl = GetTotalHoursUrl(a.Previous, g, actualServerUrl),
-                Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDuration(c.ActualWorkTime - d.ActualWorkTime, displayDecimalSeparator, statTimespanFormat, true),
-                TrendOk = (c.ActualWorkTime - d.ActualWorkTime) >= 0L,
+                Current = current.PercentWorkdaysWorked == null ? null : FormatDuration(current.ActualWorkTime, displayDecimalSeparator, statTimespanFormat),
+                CurrentUrl = GetTotalHoursUrl(mailPeriod.Current, teamId, actualServerUrl),
+                Previous = previous.PercentWorkdaysWorked == null ? null : FormatDuration(previous.ActualWorkTime, displayDecimalSeparator, statTimespanFormat),
+                PreviousUrl = GetTotalHoursUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDuration(current.ActualWorkTime - previous.ActualWorkTime, displayDecimalSeparator, statTimespanFormat, true),
+                TrendOk = (current.ActualWorkTime - previous.ActualWorkTime) >= 0L,
                 Order = 2
             };
             list.Add(workTotal);
-            var a2 = a1;
             // A period with no attendance percentage shows blanks here, as in the other tables.
-            if (i.GetWorkTimeExpectedWorkHours().Enabled)
+            if (settingsSnapshot.GetWorkTimeExpectedWorkHours().Enabled)
             {
-                var end = new[]
+                list.AddRange(new[]
                 {
                     new MailTemplateTableRowViewModel
                     {
                         // PercentHoursWorked of 100 means hours met exactly, so 112.5 is shown as
                         // "+12.5%".
                         Title = "Overtime %",
-                        Current = c.PercentWorkdaysWorked == null ? null : (c.PercentHoursWorked == null ? null : FormatDouble(c.PercentHoursWorked - 100, displayDecimalSeparator, true, "%")),
-                        CurrentUrl = GetOvertimeUrl(a.Current, g, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : (d.PercentHoursWorked == null ? null : FormatDouble(d.PercentHoursWorked - 100, displayDecimalSeparator, true, "%")),
-                        PreviousUrl = GetOvertimeUrl(a.Previous, g, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : (c.PercentHoursWorked == null || d.PercentHoursWorked == null ? null : FormatDouble(c.PercentHoursWorked - d.PercentHoursWorked, displayDecimalSeparator, true, "%")),
-                        TrendOk = c.PercentHoursWorked - d.PercentHoursWorked >= 0.0,
+                        Current = current.PercentWorkdaysWorked == null ? null : (current.PercentHoursWorked == null ? null : FormatDouble(current.PercentHoursWorked - 100, displayDecimalSeparator, true, "%")),
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.PercentWorkdaysWorked == null ? null : (previous.PercentHoursWorked == null ? null : FormatDouble(previous.PercentHoursWorked - 100, displayDecimalSeparator, true, "%")),
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : (current.PercentHoursWorked == null || previous.PercentHoursWorked == null ? null : FormatDouble(current.PercentHoursWorked - previous.PercentHoursWorked, displayDecimalSeparator, true, "%")),
+                        TrendOk = current.PercentHoursWorked - previous.PercentHoursWorked >= 0.0,
                         Order = 0
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Overtime Total",
-                        Current = c.PercentWorkdaysWorked == null ? null : FormatDuration(c.Overtime, displayDecimalSeparator, statTimespanFormat, true),
-                        CurrentUrl = GetOvertimeUrl(a.Current, g, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : FormatDuration(d.Overtime, displayDecimalSeparator, statTimespanFormat, true),
-                        PreviousUrl = GetOvertimeUrl(a.Previous, g, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDuration(c.Overtime - d.Overtime, displayDecimalSeparator, statTimespanFormat, true),
-                        TrendOk = c.Overtime - d.Overtime >= 0L,
+                        Current = current.PercentWorkdaysWorked == null ? null : FormatDuration(current.Overtime, displayDecimalSeparator, statTimespanFormat, true),
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.PercentWorkdaysWorked == null ? null : FormatDuration(previous.Overtime, displayDecimalSeparator, statTimespanFormat, true),
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDuration(current.Overtime - previous.Overtime, displayDecimalSeparator, statTimespanFormat, true),
+                        TrendOk = current.Overtime - previous.Overtime >= 0L,
                         Order = 1
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Expected work hours",
-                        Current = c.PercentWorkdaysWorked == null ? null : FormatDuration(c.RequiredWorkTime, displayDecimalSeparator, statTimespanFormat),
-                        CurrentUrl = GetOvertimeUrl(a.Current, g, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : FormatDuration(d.RequiredWorkTime, displayDecimalSeparator, statTimespanFormat),
-                        PreviousUrl = GetOvertimeUrl(a.Previous, g, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDuration(c.RequiredWorkTime - d.RequiredWorkTime, displayDecimalSeparator, statTimespanFormat, true),
-                        TrendOk = c.RequiredWorkTime - d.RequiredWorkTime >= 0L,
+                        Current = current.PercentWorkdaysWorked == null ? null : FormatDuration(current.RequiredWorkTime, displayDecimalSeparator, statTimespanFormat),
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.PercentWorkdaysWorked == null ? null : FormatDuration(previous.RequiredWorkTime, displayDecimalSeparator, statTimespanFormat),
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDuration(current.RequiredWorkTime - previous.RequiredWorkTime, displayDecimalSeparator, statTimespanFormat, true),
+                        TrendOk = current.RequiredWorkTime - previous.RequiredWorkTime >= 0L,
                         Order = 3
                     }
-                };
-                a2.AddRange(end);
+                });
             }
             return new MailTemplateTableViewModel
             {
                 Title = "Worktime details",
-                TitleUrl = GetOvertimeUrl(a.Current, g, actualServerUrl),
-                Period = GetPeriodName(a),
+                TitleUrl = GetOvertimeUrl(mailPeriod.Current, teamId, actualServerUrl),
+                Period = GetPeriodName(mailPeriod),
                 Rows = (from row in list orderby row.Order select row).ToArray(),
                 Order = 2
             };
         }
 
         /// <summary>
-        /// Alert rows count days that broke a work-time rule. i (multiple users) adds user counts
-        /// and the per-user top-five breakdown.
+        /// Alert rows count days that broke a work-time rule. multipleUsers adds user counts and
+        /// the per-user top-five breakdown.
         /// </summary>
-        private MailTemplateTableViewModel GetWorktimeAlertsTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d, int? g, bool i, IGlobalAppSettingsSnapshot r)
+        private MailTemplateTableViewModel GetWorktimeAlertsTable(MailPeriod mailPeriod, DashboardViewModel current, DashboardViewModel previous, int? teamId, bool multipleUsers, IGlobalAppSettingsSnapshot settingsSnapshot)
         {
             var list = new List<MailTemplateTableRowViewModel>();
-            var requiredPresence = r.GetWorkTimeRequiredPresence();
-            var expectedWorkHours = r.GetWorkTimeExpectedWorkHours();
-            var dayStartShift = r.GetDayStartShift();
-            var actualServerUrl = r.GetActualServerUrl();
-            var displayDecimalSeparator = r.GetDisplayDecimalSeparator();
-            var statTimespanFormat = r.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo;
-            var flag = r.GetDisplayHourFormat() == DisplayHourFormat.Everything;
+            var requiredPresence = settingsSnapshot.GetWorkTimeRequiredPresence();
+            var expectedWorkHours = settingsSnapshot.GetWorkTimeExpectedWorkHours();
+            var dayStartShift = settingsSnapshot.GetDayStartShift();
+            var actualServerUrl = settingsSnapshot.GetActualServerUrl();
+            var displayDecimalSeparator = settingsSnapshot.GetDisplayDecimalSeparator();
+            var statTimespanFormat = settingsSnapshot.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo;
+            var displayHhmm = settingsSnapshot.GetDisplayHourFormat() == DisplayHourFormat.Everything;
             if (expectedWorkHours.Enabled)
             {
-                var a2 = list;
-                var end = new MailTemplateTableRowViewModel
+                list.Add(new MailTemplateTableRowViewModel
                 {
                     Title = "Worktime less than expected",
-                    Subtitle = !r.CanUpdateWorkTimeCustomWorkTime() && r.GetWorkTimeCustomWorkTime().Count != 0 ? null : ("EXPECTED: " + FormatDuration(WorkTimeSettingsExtensions.ExpectedWorkHoursToSeconds(expectedWorkHours.Hours), displayDecimalSeparator, statTimespanFormat)),
-                    Current = c.PercentWorkdaysWorked == null ? null : (FormatDays(c.NoOfWorkedLessThanRequiredTimeDays) + (i ? " (" + FormatUser(c.NoOfWorkedLessThanRequiredTimeUsers) + ")" : "")),
-                    CurrentSubInfo = i ? FormatUserNoOfDays(c.WorkedLessThanRequiredTimeDaysByUsers) : null,
-                    CurrentUrl = GetOvertimeUrl(a.Current, g, actualServerUrl),
-                    Previous = d.PercentWorkdaysWorked == null ? null : (FormatDays(d.NoOfWorkedLessThanRequiredTimeDays) + (i ? " (" + FormatUser(d.NoOfWorkedLessThanRequiredTimeUsers) + ")" : "")),
-                    PreviousSubInfo = i ? FormatUserNoOfDays(d.WorkedLessThanRequiredTimeDaysByUsers) : null,
-                    PreviousUrl = GetOvertimeUrl(a.Previous, g, actualServerUrl),
-                    Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfWorkedLessThanRequiredTimeDays - d.NoOfWorkedLessThanRequiredTimeDays, true, true),
-                    TrendOk = c.NoOfWorkedLessThanRequiredTimeDays - d.NoOfWorkedLessThanRequiredTimeDays <= 0,
+                    Subtitle = !settingsSnapshot.CanUpdateWorkTimeCustomWorkTime() && settingsSnapshot.GetWorkTimeCustomWorkTime().Count != 0 ? null : ("EXPECTED: " + FormatDuration(WorkTimeSettingsExtensions.ExpectedWorkHoursToSeconds(expectedWorkHours.Hours), displayDecimalSeparator, statTimespanFormat)),
+                    Current = current.PercentWorkdaysWorked == null ? null : (FormatDays(current.NoOfWorkedLessThanRequiredTimeDays) + (multipleUsers ? " (" + FormatUser(current.NoOfWorkedLessThanRequiredTimeUsers) + ")" : "")),
+                    CurrentSubInfo = multipleUsers ? FormatUserNoOfDays(current.WorkedLessThanRequiredTimeDaysByUsers) : null,
+                    CurrentUrl = GetOvertimeUrl(mailPeriod.Current, teamId, actualServerUrl),
+                    Previous = previous.PercentWorkdaysWorked == null ? null : (FormatDays(previous.NoOfWorkedLessThanRequiredTimeDays) + (multipleUsers ? " (" + FormatUser(previous.NoOfWorkedLessThanRequiredTimeUsers) + ")" : "")),
+                    PreviousSubInfo = multipleUsers ? FormatUserNoOfDays(previous.WorkedLessThanRequiredTimeDaysByUsers) : null,
+                    PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                    Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDays(current.NoOfWorkedLessThanRequiredTimeDays - previous.NoOfWorkedLessThanRequiredTimeDays, true, true),
+                    TrendOk = current.NoOfWorkedLessThanRequiredTimeDays - previous.NoOfWorkedLessThanRequiredTimeDays <= 0,
                     AlignVertical = true
-                };
-                a2.Add(end);
+                });
             }
             if (requiredPresence.Enabled)
             {
-                var a3 = list;
-                var end = new[]
+                list.AddRange(new[]
                 {
                     new MailTemplateTableRowViewModel
                     {
@@ -687,39 +671,38 @@ namespace Oblatix.CyveTor.Server.Mailing
                         // day-start shift, in 24-hour form only when the hour format is
                         // "Everything".
                         Title = "Late arrival",
-                        Subtitle = !r.CanUpdateWorkTimeCustomWorkTime() && r.GetWorkTimeCustomWorkTime().Count != 0 ? null : ("EXPECTED: " + FormatTime(WorkTimeSettingsExtensions.StartTimeSpanToSecondsWithDayStartShift(requiredPresence.StartTimeOfDay, dayStartShift), flag)),
-                        Current = c.PercentWorkdaysWorked == null ? null : (FormatDays(c.NoOfLateArrivalDays) + (i ? " (" + FormatUser(c.NoOfLateArrivalUsers) + ")" : "")),
-                        CurrentSubInfo = i ? FormatUserNoOfDays(c.LateArrivalDaysByUsers) : null,
-                        CurrentUrl = GetOvertimeUrl(a.Current, g, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : (FormatDays(d.NoOfLateArrivalDays) + (i ? " (" + FormatUser(d.NoOfLateArrivalUsers) + ")" : "")),
-                        PreviousSubInfo = i ? FormatUserNoOfDays(d.LateArrivalDaysByUsers) : null,
-                        PreviousUrl = GetOvertimeUrl(a.Previous, g, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfLateArrivalDays - d.NoOfLateArrivalDays, true, true),
-                        TrendOk = c.NoOfLateArrivalDays - d.NoOfLateArrivalDays <= 0,
+                        Subtitle = !settingsSnapshot.CanUpdateWorkTimeCustomWorkTime() && settingsSnapshot.GetWorkTimeCustomWorkTime().Count != 0 ? null : ("EXPECTED: " + FormatTime(WorkTimeSettingsExtensions.StartTimeSpanToSecondsWithDayStartShift(requiredPresence.StartTimeOfDay, dayStartShift), displayHhmm)),
+                        Current = current.PercentWorkdaysWorked == null ? null : (FormatDays(current.NoOfLateArrivalDays) + (multipleUsers ? " (" + FormatUser(current.NoOfLateArrivalUsers) + ")" : "")),
+                        CurrentSubInfo = multipleUsers ? FormatUserNoOfDays(current.LateArrivalDaysByUsers) : null,
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.PercentWorkdaysWorked == null ? null : (FormatDays(previous.NoOfLateArrivalDays) + (multipleUsers ? " (" + FormatUser(previous.NoOfLateArrivalUsers) + ")" : "")),
+                        PreviousSubInfo = multipleUsers ? FormatUserNoOfDays(previous.LateArrivalDaysByUsers) : null,
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDays(current.NoOfLateArrivalDays - previous.NoOfLateArrivalDays, true, true),
+                        TrendOk = current.NoOfLateArrivalDays - previous.NoOfLateArrivalDays <= 0,
                         AlignVertical = true
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Early leave",
-                        Subtitle = !r.CanUpdateWorkTimeCustomWorkTime() && r.GetWorkTimeCustomWorkTime().Count != 0 ? null : ("EXPECTED: " + FormatTime(WorkTimeSettingsExtensions.EndTimeSpanToSecondsWithDayStartShift(requiredPresence.EndTimeOfDay, dayStartShift), flag)),
-                        Current = c.PercentWorkdaysWorked == null ? null : (FormatDays(c.NoOfEarlyLeaveDays) + (i ? " (" + FormatUser(c.NoOfEarlyLeaveUsers) + ")" : "")),
-                        CurrentSubInfo = i ? FormatUserNoOfDays(c.EarlyLeaveDaysByUsers) : null,
-                        CurrentUrl = GetOvertimeUrl(a.Current, g, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : (FormatDays(d.NoOfEarlyLeaveDays) + (i ? " (" + FormatUser(d.NoOfEarlyLeaveUsers) + ")" : "")),
-                        PreviousSubInfo = i ? FormatUserNoOfDays(d.EarlyLeaveDaysByUsers) : null,
-                        PreviousUrl = GetOvertimeUrl(a.Previous, g, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfEarlyLeaveDays - d.NoOfEarlyLeaveDays, true, true),
-                        TrendOk = c.NoOfEarlyLeaveDays - d.NoOfEarlyLeaveDays <= 0,
+                        Subtitle = !settingsSnapshot.CanUpdateWorkTimeCustomWorkTime() && settingsSnapshot.GetWorkTimeCustomWorkTime().Count != 0 ? null : ("EXPECTED: " + FormatTime(WorkTimeSettingsExtensions.EndTimeSpanToSecondsWithDayStartShift(requiredPresence.EndTimeOfDay, dayStartShift), displayHhmm)),
+                        Current = current.PercentWorkdaysWorked == null ? null : (FormatDays(current.NoOfEarlyLeaveDays) + (multipleUsers ? " (" + FormatUser(current.NoOfEarlyLeaveUsers) + ")" : "")),
+                        CurrentSubInfo = multipleUsers ? FormatUserNoOfDays(current.EarlyLeaveDaysByUsers) : null,
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.PercentWorkdaysWorked == null ? null : (FormatDays(previous.NoOfEarlyLeaveDays) + (multipleUsers ? " (" + FormatUser(previous.NoOfEarlyLeaveUsers) + ")" : "")),
+                        PreviousSubInfo = multipleUsers ? FormatUserNoOfDays(previous.EarlyLeaveDaysByUsers) : null,
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, teamId, actualServerUrl),
+                        Trend = current.PercentWorkdaysWorked == null || previous.PercentWorkdaysWorked == null ? null : FormatDays(current.NoOfEarlyLeaveDays - previous.NoOfEarlyLeaveDays, true, true),
+                        TrendOk = current.NoOfEarlyLeaveDays - previous.NoOfEarlyLeaveDays <= 0,
                         AlignVertical = true
                     }
-                };
-                a3.AddRange(end);
+                });
             }
             return new MailTemplateTableViewModel
             {
                 Title = "Worktime alerts",
-                TitleUrl = GetDashboardUrl(a.Current, g, r.GetActualServerUrl()),
-                Period = GetPeriodName(a),
+                TitleUrl = GetDashboardUrl(mailPeriod.Current, teamId, settingsSnapshot.GetActualServerUrl()),
+                Period = GetPeriodName(mailPeriod),
                 Rows = list.ToArray(),
                 Order = 3
             };
@@ -736,7 +719,7 @@ namespace Oblatix.CyveTor.Server.Mailing
             var displayHhmm = settingsSnapshot.GetDisplayHourFormat() == DisplayHourFormat.Everything;
             var displayDecimalSeparator = settingsSnapshot.GetDisplayDecimalSeparator();
             var statTimespanFormat = settingsSnapshot.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo;
-            var model = new MailTemplateTableViewModel
+            return new MailTemplateTableViewModel
             {
                 Title = "Average workday",
                 TitleUrl = GetDashboardUrl(rangeType.Current, teamId, actualServerUrl),
@@ -808,25 +791,24 @@ namespace Oblatix.CyveTor.Server.Mailing
                     }
                 }
             };
-            return model;
         }
 
         /// <summary>
         /// Shows one named person per category for each period, with trends turned off. A missing
         /// person gives a null name and a one-element array holding null.
         /// </summary>
-        private MailTemplateTableViewModel GetTopAchieversTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d, int? g, IGlobalAppSettingsSnapshot i)
+        private MailTemplateTableViewModel GetTopAchieversTable(MailPeriod mailPeriod, DashboardViewModel current, DashboardViewModel previous, int? teamId, IGlobalAppSettingsSnapshot settingsSnapshot)
         {
-            var actualServerUrl = i.GetActualServerUrl();
-            var displayHhmm = i.GetDisplayHourFormat() == DisplayHourFormat.Everything;
-            var displayDecimalSeparator = i.GetDisplayDecimalSeparator();
-            var statTimespanFormat = i.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo;
+            var actualServerUrl = settingsSnapshot.GetActualServerUrl();
+            var displayHhmm = settingsSnapshot.GetDisplayHourFormat() == DisplayHourFormat.Everything;
+            var displayDecimalSeparator = settingsSnapshot.GetDisplayDecimalSeparator();
+            var statTimespanFormat = settingsSnapshot.GetDisplayStatisticsTimeSpanFormat() == TimeSpanFormat.Threetwo;
             return new MailTemplateTableViewModel
             {
                 TrendEnabled = false,
                 Title = "Top achievers",
-                TitleUrl = GetDashboardUrl(a.Current, g, actualServerUrl),
-                Period = GetPeriodName(a),
+                TitleUrl = GetDashboardUrl(mailPeriod.Current, teamId, actualServerUrl),
+                Period = GetPeriodName(mailPeriod),
                 Order = 5,
                 Rows = new[]
                 {
@@ -835,66 +817,66 @@ namespace Oblatix.CyveTor.Server.Mailing
                         // On-the-job and away values are durations; the earliest and latest values
                         // are clock times in seconds from midnight.
                         Title = "Most on the job",
-                        Current = c.MostOnTheJob?.Name,
+                        Current = current.MostOnTheJob?.Name,
                         CurrentSubInfo = new[]
                         {
-                            FormatDuration(c.MostOnTheJob?.Value, displayDecimalSeparator, statTimespanFormat)
+                            FormatDuration(current.MostOnTheJob?.Value, displayDecimalSeparator, statTimespanFormat)
                         },
-                        CurrentUrl = GetTotalHoursUrl(a.Current, g, actualServerUrl),
-                        Previous = d.MostOnTheJob?.Name,
+                        CurrentUrl = GetTotalHoursUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.MostOnTheJob?.Name,
                         PreviousSubInfo = new[]
                         {
-                            FormatDuration(d.MostOnTheJob?.Value, displayDecimalSeparator, statTimespanFormat)
+                            FormatDuration(previous.MostOnTheJob?.Value, displayDecimalSeparator, statTimespanFormat)
                         },
-                        PreviousUrl = GetTotalHoursUrl(a.Previous, g, actualServerUrl)
+                        PreviousUrl = GetTotalHoursUrl(mailPeriod.Previous, teamId, actualServerUrl)
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Least away",
-                        Current = c.LeastAway?.Name,
+                        Current = current.LeastAway?.Name,
                         CurrentSubInfo = new[]
                         {
-                            FormatDuration(c.LeastAway?.Value, displayDecimalSeparator, statTimespanFormat)
+                            FormatDuration(current.LeastAway?.Value, displayDecimalSeparator, statTimespanFormat)
                         },
-                        CurrentUrl = GetUsageUrl(a.Current, g, actualServerUrl),
-                        Previous = d.LeastAway?.Name,
+                        CurrentUrl = GetUsageUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.LeastAway?.Name,
                         PreviousSubInfo = new[]
                         {
-                            FormatDuration(d.LeastAway?.Value, displayDecimalSeparator, statTimespanFormat)
+                            FormatDuration(previous.LeastAway?.Value, displayDecimalSeparator, statTimespanFormat)
                         },
-                        PreviousUrl = GetUsageUrl(a.Previous, g, actualServerUrl)
+                        PreviousUrl = GetUsageUrl(mailPeriod.Previous, teamId, actualServerUrl)
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Earliest person",
-                        Current = c.EarliestPerson?.Name,
+                        Current = current.EarliestPerson?.Name,
                         CurrentSubInfo = new[]
                         {
-                            FormatTime(c.EarliestPerson?.Value, displayHhmm)
+                            FormatTime(current.EarliestPerson?.Value, displayHhmm)
                         },
-                        CurrentUrl = GetStartEndUrl(a.Current, g, actualServerUrl),
-                        Previous = d.EarliestPerson?.Name,
+                        CurrentUrl = GetStartEndUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.EarliestPerson?.Name,
                         PreviousSubInfo = new[]
                         {
-                            FormatTime(d.EarliestPerson?.Value, displayHhmm)
+                            FormatTime(previous.EarliestPerson?.Value, displayHhmm)
                         },
-                        PreviousUrl = GetStartEndUrl(a.Previous, g, actualServerUrl)
+                        PreviousUrl = GetStartEndUrl(mailPeriod.Previous, teamId, actualServerUrl)
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = "Latest to go home",
-                        Current = c.LatestToGoHome?.Name,
+                        Current = current.LatestToGoHome?.Name,
                         CurrentSubInfo = new[]
                         {
-                            FormatTime(c.LatestToGoHome?.Value, displayHhmm)
+                            FormatTime(current.LatestToGoHome?.Value, displayHhmm)
                         },
-                        CurrentUrl = GetStartEndUrl(a.Current, g, actualServerUrl),
-                        Previous = d.LatestToGoHome?.Name,
+                        CurrentUrl = GetStartEndUrl(mailPeriod.Current, teamId, actualServerUrl),
+                        Previous = previous.LatestToGoHome?.Name,
                         PreviousSubInfo = new[]
                         {
-                            FormatTime(d.LatestToGoHome?.Value, displayHhmm)
+                            FormatTime(previous.LatestToGoHome?.Value, displayHhmm)
                         },
-                        PreviousUrl = GetStartEndUrl(a.Previous, g, actualServerUrl)
+                        PreviousUrl = GetStartEndUrl(mailPeriod.Previous, teamId, actualServerUrl)
                     }
                 }
             };

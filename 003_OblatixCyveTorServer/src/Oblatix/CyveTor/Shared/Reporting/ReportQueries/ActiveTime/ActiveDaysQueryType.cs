@@ -1,7 +1,7 @@
 namespace Oblatix.CyveTor.Shared.Reporting.ReportQueries.ActiveTime
 {
     /// <summary>
-    /// How ActiveDaysReport groups its days; callers pass the number or the name.
+    /// How ActiveDaysReport groups its days.
     /// </summary>
     public static class ActiveDaysQueryType
     {
