@@ -15,12 +15,12 @@ namespace Oblatix.CyveTor.Server.Mailing
             _globalAppSettings = globalAppSettings;
         }
 
-        public string GetServerUrlAsync() => _globalAppSettings.GetSnapshot().GetActualServerUrl().TrimEnd('/');
+        public string GetServerUrl() => _globalAppSettings.GetSnapshot().GetActualServerUrl().TrimEnd('/');
 
         /// <summary>
         /// Type 0 opens the registration page, 1 the password reset page, each with the secret.
         /// </summary>
         public string GetSetPasswordUrl(string secret, int type) =>
-            GetServerUrlAsync() + (type == 0 ? "/#/completeRegistration" : "/#/resetPassword") + "?secret=" + Uri.EscapeDataString(secret);
+            GetServerUrl() + (type == 0 ? "/#/completeRegistration" : "/#/resetPassword") + "?secret=" + Uri.EscapeDataString(secret);
     }
 }

@@ -138,25 +138,25 @@ namespace Oblatix.CyveTor.Server.Mailing
             return hasDataForLastMonth && lastSentEnoughTimeAgo;
         }
 
-        private bool ShouldSendWeeklyMail(EmailReportState? state, bool isWeeklySelected, Tuple<Date, Date>? activeTimeRange, DayOfWeek firstDays)
+        private bool ShouldSendWeeklyMail(EmailReportState? state, bool isWeeklySelected, Tuple<Date, Date>? activeTimeRange, DayOfWeek firstDayOfWeek)
         {
             if (!isWeeklySelected)
             {
                 return false;
             }
 
-            var thisWeekStartDate = Date.Today.WeekStartDate(firstDays);
+            var thisWeekStartDate = Date.Today.WeekStartDate(firstDayOfWeek);
             // Due when the current week starts later than the week of the last send, using the
             // configured first day of week.
             var lastSendEnoughTimeAgo = state?.WeeklyLastSent.HasValue != true ||
                                             (thisWeekStartDate > new Date(state!.WeeklyLastSent!.Value)
-                                                             .WeekStartDate(firstDays) && Date.Today.Year >= state!.WeeklyLastSent!.Value.Year);
+                                                             .WeekStartDate(firstDayOfWeek) && Date.Today.Year >= state!.WeeklyLastSent!.Value.Year);
             // Data must start in an earlier week or an earlier year, so the previous week has
             // tracked time.
-            var lastPeriodFirstWeekStartDate = activeTimeRange != null &&
+            var hasDataForLastWeek = activeTimeRange != null &&
                                                     (activeTimeRange.Item1.Year < Date.Today.Year ||
-                                                     activeTimeRange.Item1.WeekStartDate(firstDays) < Date.Today.WeekStartDate(firstDays));
-            return lastSendEnoughTimeAgo && lastPeriodFirstWeekStartDate;
+                                                     activeTimeRange.Item1.WeekStartDate(firstDayOfWeek) < Date.Today.WeekStartDate(firstDayOfWeek));
+            return lastSendEnoughTimeAgo && hasDataForLastWeek;
         }
         
         private Mail[] GenerateMailMessages(string fromEmail, string? fromDisplayName, string[] recipientEmails, IMailTemplateViewModel template)
@@ -225,9 +225,9 @@ namespace Oblatix.CyveTor.Server.Mailing
             var mailMessagesWithMailReports = await GenerateMailMessagesWithMailReportAsync(activeTimeRange, cancellationToken).ConfigureAwait(false);
 
             Dictionary<string, EmailReportState> statesWithSameId = new Dictionary<string, EmailReportState>();
-            foreach (var mm in mailMessagesWithMailReports)
+            foreach (var mailWithReport in mailMessagesWithMailReports)
             {
-                var sendingTime = mm.Item2.TimeOfDay;
+                var sendingTime = mailWithReport.Item2.TimeOfDay;
                 // Mails are skipped until the configured time of day is reached, compared to the
                 // minute with seconds dropped. A skipped mail leaves its state untouched, so a
                 // later run sends it.
@@ -238,7 +238,7 @@ namespace Oblatix.CyveTor.Server.Mailing
 
                 try
                 {
-                    await _mailSender.SendAsync(mm.Item1, false, cancellationToken).ConfigureAwait(false);
+                    await _mailSender.SendAsync(mailWithReport.Item1, false, cancellationToken).ConfigureAwait(false);
                 }
                 catch (MailSendException e)
                 {
@@ -253,26 +253,22 @@ namespace Oblatix.CyveTor.Server.Mailing
                     }
                 }
 
-                if (!statesWithSameId.ContainsKey(mm.Item2.Id))
+                if (!statesWithSameId.ContainsKey(mailWithReport.Item2.Id))
                 {
-                    statesWithSameId.Add(mm.Item2.Id, mm.Item3 ?? new EmailReportState { Id = mm.Item2.Id });
+                    statesWithSameId.Add(mailWithReport.Item2.Id, mailWithReport.Item3 ?? new EmailReportState { Id = mailWithReport.Item2.Id });
                 }
 
                 // The first sent mail for a report Id stores its state object here; later types
                 // for that Id update the same object, so Weekly, Monthly and Annual stamps all
                 // land in one entry.
-                SetMailReportSettingLastSavedDate(statesWithSameId![mm.Item2.Id], mm.Item4, DateTime.Now);
+                SetMailReportSettingLastSavedDate(statesWithSameId[mailWithReport.Item2.Id], mailWithReport.Item4, DateTime.Now);
 
                 atLeastOnelastSavedChanged = true;
             }
             //something has been sent
             if (atLeastOnelastSavedChanged)
             {
-                var condensedList = statesWithSameId.Values.Select(a =>
-                {
-                    var state = a;
-                    return states.SingleOrDefault(c => c.Id == state.Id);
-                });
+                var condensedList = statesWithSameId.Values.Select(a => states.SingleOrDefault(c => c.Id == a.Id));
                 // Replaces each stored state whose Id was updated with the updated copy, leaving
                 // states of reports that sent nothing as they were.
                 states.RemoveRange(condensedList);
@@ -291,9 +287,9 @@ namespace Oblatix.CyveTor.Server.Mailing
         private string GetFromMailAddressFromSettings()
         {
             var snapshot = _globalAppSettings.GetSnapshot();
-            // With SMTP provider 0 the configured From address is used, otherwise the account
-            // username; an empty value falls back to a fixed no-reply address.
-            var username = snapshot.GetEmailSmtpProviderId() == 0 ? snapshot.GetEmailFromAddress() : snapshot.GetEmailUsername();
+            // With the custom SMTP provider the configured From address is used, otherwise the
+            // account username; an empty value falls back to a fixed no-reply address.
+            var username = snapshot.GetEmailSmtpProviderId() == PredefinedSmtpProviderDic.Custom ? snapshot.GetEmailFromAddress() : snapshot.GetEmailUsername();
             return string.IsNullOrEmpty(username) ? "noreply@mailer.example" : username;
         }
 
@@ -330,7 +326,7 @@ namespace Oblatix.CyveTor.Server.Mailing
         /// Report types are listed annual first, then monthly, then weekly; each is checked on its
         /// own, so one run can send several.
         /// </summary>
-        private MailReportType[] GetReportTypes(EmailReportState? state, EmailReport report, Tuple<Date,Date>? activeTimeRange, DayOfWeek firstDays)
+        private MailReportType[] GetReportTypes(EmailReportState? state, EmailReport report, Tuple<Date,Date>? activeTimeRange, DayOfWeek firstDayOfWeek)
         {
             var reportTypes = new List<MailReportType>();
             if (ShouldSendAnnualMail(state, report.IsYearlySelected, activeTimeRange))
@@ -343,7 +339,7 @@ namespace Oblatix.CyveTor.Server.Mailing
                 reportTypes.Add(MailReportType.Monthly);
             }
 
-            if (ShouldSendWeeklyMail(state, report.IsWeeklySelected, activeTimeRange, firstDays))
+            if (ShouldSendWeeklyMail(state, report.IsWeeklySelected, activeTimeRange, firstDayOfWeek))
             {
                 reportTypes.Add(MailReportType.Weekly);
             }
@@ -372,7 +368,7 @@ namespace Oblatix.CyveTor.Server.Mailing
         {
             var model = new MailTestTemplateViewModel
             {
-                ServerUrl = _mailUrlBuilder.GetServerUrlAsync(),
+                ServerUrl = _mailUrlBuilder.GetServerUrl(),
                 Subject = "Cyvetor Server test email"
             };
 

@@ -29,7 +29,7 @@ namespace Oblatix.CyveTor.Server.Settings
                 .Update("display.language", "en")
                 .Update("email.authEnabled", false)
                 .Update("email.fromDisplayName", "CyveTor Report")
-                .Update("email.smtpProviderId", 0)
+                .Update("email.smtpProviderId", PredefinedSmtpProviderDic.Custom)
                 .Update("email.sslEnabled", false)
                 .Update("emailReporting.reports", new EmailReport[0])
                 .Update("emailReportingState.reports", new EmailReportState[0])
