@@ -14,7 +14,6 @@ using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
-using WorkTimeCustomWorkTime = Oblatix.CyveTor.Server.Settings.CustomWorkTimeSettings;
 
 namespace Oblatix.CyveTor.Server.Users
 {
@@ -93,7 +92,7 @@ namespace Oblatix.CyveTor.Server.Users
     {
         using var profiler = Profiler.Task("UserService.UpdateNameFromActiveDirectory");
 
-        var windowsUser = this._windowsUserFinder.FindBySecurityId(user.UserKey);
+        var windowsUser = _windowsUserFinder.FindBySecurityId(user.UserKey);
 
         // A user not found by security id is left unchanged rather than treated as an error.
         if (windowsUser == null)
@@ -114,7 +113,7 @@ namespace Oblatix.CyveTor.Server.Users
 
         // When the directory returns no name, the stored display name is kept and only the
         // username is refreshed.
-        await this._userDatabase.SaveAsync(user.Update(windowsUser.Username, displayName ?? user.DisplayName), cancellationToken).ConfigureAwait(false);
+        await _userDatabase.SaveAsync(user.Update(windowsUser.Username, displayName ?? user.DisplayName), cancellationToken).ConfigureAwait(false);
     }
 
         public async Task RenameDuplicateUsernamesAsync(CancellationToken cancellationToken)
@@ -178,8 +177,7 @@ namespace Oblatix.CyveTor.Server.Users
 	{
 		using(Profiler.Task("UserService.GetOrCreateUserAsync"))
 		{
-			IDisposable lockDisposable = await _getOrCreateUserLock.LockAsync(UserTypeAndKey.Format(userSource.UserType, userSource.UserKey), cancellationToken).ConfigureAwait(false);
-			using(lockDisposable)
+			using(await _getOrCreateUserLock.LockAsync(UserTypeAndKey.Format(userSource.UserType, userSource.UserKey), cancellationToken).ConfigureAwait(false))
 			{
 				ServerUser[] users = await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(userSource.UserType, userSource.UserKey), cancellationToken).ConfigureAwait(false);
 				var user = users.SingleOrDefault();
@@ -233,14 +231,13 @@ namespace Oblatix.CyveTor.Server.Users
 			var cyveTorUser = (CyveTorUser)user;
 			if (string.IsNullOrEmpty(cyveTorUser.LockSecret) || string.IsNullOrEmpty(cyveTorUser.Username) || !cyveTorUser.ValidateEmail()) 
 			{
-				throw new System.ArgumentException("CreateUser arguments are invalid or misssing.");
+				throw new ArgumentException("CreateUser arguments are invalid or misssing.");
 			}
 			
 			var securedSecret = Crypto.Sha256Hash(cyveTorUser.LockSecret);
 			var newUser = ServerUser.CreateNew("CyveTor", cyveTorUser.UserKey, cyveTorUser.Username, 
-				cyveTorUser.DisplayName, null, null, null, securedSecret, 1, null);
-			var saveResult = await _userDatabase.SaveAsync(newUser, cancellationToken).ConfigureAwait(false);
-			return saveResult;
+				cyveTorUser.DisplayName, null, null, null, securedSecret, ServerRole.RegularUser.ServerRoleId, null);
+			return await _userDatabase.SaveAsync(newUser, cancellationToken).ConfigureAwait(false);
 		}
 	}
 
@@ -255,13 +252,13 @@ namespace Oblatix.CyveTor.Server.Users
 		{
 			// SingleOrDefault throws if more than one undeleted user shares the type and key, so
 			// the pair must stay unique among undeleted users.
-			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
 			if (serverUser != null)
 			{
 				// The secret is stored only as its SHA-256, as CreateUserAsync stores it; UnlockUserAsync
 				// compares the hash.
 				ServerUser lockedUser = serverUser.Lock(Crypto.Sha256Hash(cyveTorUser.LockSecret));
-				return await _userDatabase.SaveAsync(lockedUser, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+				return await _userDatabase.SaveAsync(lockedUser, cancellationToken).ConfigureAwait(false);
 			}
 			// An unknown or deleted user yields null rather than an exception, so callers must
 			// treat null as "not found".
@@ -279,7 +276,7 @@ namespace Oblatix.CyveTor.Server.Users
 		{
 			// This lookup ignores the caller's token and always runs to completion, while the save
 			// below still honours cancellation.
-			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), CancellationToken.None).ConfigureAwait(false)).SingleOrDefault();
 			// The stored lock secret is a SHA-256 hash, so the given secret is hashed before the
 			// ordinal string comparison; a user that was never locked has no lock secret and always
 			// gets null here.
@@ -290,8 +287,8 @@ namespace Oblatix.CyveTor.Server.Users
 				string passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
 				string accessTokenHash = SecretProtector.Protect(cyveTorUser.Token);
 				string cookieSecretHash = SecretHasher.Hash(cyveTorUser.CookieSecret);
-				ServerUser serverUser2 = serverUser.Unlock(passwordHash, accessTokenHash, cookieSecretHash);
-				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+				ServerUser unlockedUser = serverUser.Unlock(passwordHash, accessTokenHash, cookieSecretHash);
+				return await _userDatabase.SaveAsync(unlockedUser, cancellationToken).ConfigureAwait(false);
 			}
 			return null;
 		}
@@ -303,13 +300,13 @@ namespace Oblatix.CyveTor.Server.Users
 		using IDisposable disposable = Profiler.Task("UserService.ForgetPasswordAsync");
 		if (!string.IsNullOrEmpty(cyveTorUser.PasswordResetSecret) && cyveTorUser.PasswordResetDate.HasValue)
 		{
-			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
 			// Locked accounts cannot start a reset: a non-empty stored lock secret makes this
 			// return null.
 			if (serverUser != null && string.IsNullOrEmpty(serverUser.LockSecret))
 			{
-				ServerUser serverUser2 = serverUser.ForgetPassword(SecretProtector.Protect(cyveTorUser.PasswordResetSecret), cyveTorUser.PasswordResetDate.Value);
-				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+				ServerUser userWithResetSecret = serverUser.ForgetPassword(SecretProtector.Protect(cyveTorUser.PasswordResetSecret), cyveTorUser.PasswordResetDate.Value);
+				return await _userDatabase.SaveAsync(userWithResetSecret, cancellationToken).ConfigureAwait(false);
 			}
 			return null;
 		}
@@ -321,7 +318,7 @@ namespace Oblatix.CyveTor.Server.Users
 		using IDisposable disposable = Profiler.Task("UserService.ResetPasswordAsync");
 		if (!string.IsNullOrEmpty(cyveTorUser.PasswordResetSecret) && !string.IsNullOrEmpty(cyveTorUser.Password) && !string.IsNullOrEmpty(cyveTorUser.Token) && !string.IsNullOrEmpty(cyveTorUser.CookieSecret))
 		{
-			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).SingleOrDefault();
+			ServerUser serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
 			// A reset is only accepted when a prior ForgetPasswordAsync stored a reset secret and
 			// the supplied one matches it after unprotecting.
 			if (serverUser != null && serverUser.PasswordResetSecret != null && SecretProtector.Unprotect(serverUser.PasswordResetSecret) == cyveTorUser.PasswordResetSecret)
@@ -329,8 +326,8 @@ namespace Oblatix.CyveTor.Server.Users
 				string passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
 				string accessTokenHash = SecretProtector.Protect(cyveTorUser.Token);
 				string cookieSecretHash = SecretHasher.Hash(cyveTorUser.CookieSecret);
-				ServerUser serverUser2 = serverUser.ResetPassword(passwordHash, accessTokenHash, cookieSecretHash);
-				return await _userDatabase.SaveAsync(serverUser2, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+				ServerUser resetUser = serverUser.ResetPassword(passwordHash, accessTokenHash, cookieSecretHash);
+				return await _userDatabase.SaveAsync(resetUser, cancellationToken).ConfigureAwait(false);
 			}
 			return null;
 		}
@@ -422,30 +419,30 @@ namespace Oblatix.CyveTor.Server.Users
     {
         using (Profiler.Task("UserService.RemoveAllUserReferences"))
         {
-            await this.DeleteUserTimelinesAsync(userId, cancellationToken).ConfigureAwait(false);
+            await DeleteUserTimelinesAsync(userId, cancellationToken).ConfigureAwait(false);
 
-            await this._serverRoleDatabase.RemoveUserFromAllServerRolesAsync(userId, cancellationToken);
+            await _serverRoleDatabase.RemoveUserFromAllServerRolesAsync(userId, cancellationToken);
             
             // Every team is scanned, but only teams that list the user are rewritten.
-            foreach (var team in await this._teamDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false))
+            foreach (var team in await _teamDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false))
             {
                 if (team.Members.Any(a => a.UserId == userId) == false)
                 {
                     continue;
                 }
 
-                await this._teamDatabase.SaveAsync(team.RemoveMember(userId), cancellationToken).ConfigureAwait(false);
+                await _teamDatabase.SaveAsync(team.RemoveMember(userId), cancellationToken).ConfigureAwait(false);
             }
             
-            await this.RemoveUserFromCustomWorkDaysAsync(userId, cancellationToken).ConfigureAwait(false);
+            await RemoveUserFromCustomWorkTimeAsync(userId, cancellationToken).ConfigureAwait(false);
             
-            await this._screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(userId.ToString(), cancellationToken).ConfigureAwait(false);
+            await _screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(userId.ToString(), cancellationToken).ConfigureAwait(false);
 
             // The user record is deleted after its timelines, roles, teams, work-time settings and
             // screenshots.
-            await this._userDatabase.DeleteAsync(userId, cancellationToken).ConfigureAwait(false);
+            await _userDatabase.DeleteAsync(userId, cancellationToken).ConfigureAwait(false);
 
-            using var globalAppSettingsUpdater = await this._globalAppSettings
+            using var globalAppSettingsUpdater = await _globalAppSettings
                 .GetUpdaterAsync(
                     new[]
                     {
@@ -484,15 +481,15 @@ namespace Oblatix.CyveTor.Server.Users
         /// Removes custom work-time entries from the settings and commits only when at least one
         /// entry was removed.
         /// </summary>
-        private async Task RemoveUserFromCustomWorkDaysAsync(int userId, CancellationToken cancellationToken)
+        private async Task RemoveUserFromCustomWorkTimeAsync(int userId, CancellationToken cancellationToken)
         {
-            IGlobalAppSettingsSnapshot globalAppSettings = _globalAppSettings.GetSnapshot();
+            IGlobalAppSettingsSnapshot snapshot = _globalAppSettings.GetSnapshot();
 
             IGlobalAppSettingsUpdater globalAppSettingsUpdater;
 
             // With OpenID Connect and multitenancy on, the updater is taken from the current
             // scope; otherwise the global scope is edited.
-            if (globalAppSettings.AuthenticationType() == "OpenIdConnect" && globalAppSettings.Get<bool>("multitenancy.enabled"))
+            if (snapshot.AuthenticationType() == "OpenIdConnect" && snapshot.Get<bool>("multitenancy.enabled"))
             {
                 globalAppSettingsUpdater = await _globalAppSettings.GetUpdaterAsync(CancellationToken.None);
             }
@@ -503,10 +500,10 @@ namespace Oblatix.CyveTor.Server.Users
 
             using (globalAppSettingsUpdater)
             {
-                List<WorkTimeCustomWorkTime> customWorkTime = globalAppSettingsUpdater.GetWorkTimeCustomWorkTime();
+                List<CustomWorkTimeSettings> customWorkTime = globalAppSettingsUpdater.GetWorkTimeCustomWorkTime();
 
                 // Only the entries that belong to this user are removed.
-                WorkTimeCustomWorkTime[] deletedItems = customWorkTime.Where(a => a.OwnerId == userId).ToArray();
+                CustomWorkTimeSettings[] deletedItems = customWorkTime.Where(a => a.OwnerId == userId).ToArray();
 
                 if (deletedItems.Any())
                 {
