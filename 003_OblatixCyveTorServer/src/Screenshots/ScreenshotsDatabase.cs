@@ -217,23 +217,22 @@ namespace Oblatix.CyveTor.Server.Screenshots
         /// <summary>
         /// A null dto maps to a null document so callers can test for a missing record.
         /// </summary>
-        private ScreenshotDocument DtoToDocument(ScreenshotDocumentDto a)
+        private ScreenshotDocument DtoToDocument(ScreenshotDocumentDto dto)
         {
-            if (a == null)
+            if (dto == null)
             {
                 return null;
             }
 
-            var document = ScreenshotDocument.Create(a.UserId, a.EnvironmentId, a.StorageId, a.ScreenshotTime, a.Sequence);
-            document.SetUpdatedUtcTime(a.UpdatedUtcTime);
+            var document = ScreenshotDocument.Create(dto.UserId, dto.EnvironmentId, dto.StorageId, dto.ScreenshotTime, dto.Sequence);
+            document.SetUpdatedUtcTime(dto.UpdatedUtcTime);
             return document;
         }
 
-        private async Task<ScreenshotDocumentDto> GetDocumentAsync(string s, CancellationToken token)
+        private async Task<ScreenshotDocumentDto> GetDocumentAsync(string computedId, CancellationToken token)
         {
-            var documents = await _documentDatabase.GetAsync<ScreenshotDocumentDto>(DocumentQuery.All.WithIds(s), token).ConfigureAwait(false);
-            var dto = documents.FirstOrDefault();
-            return dto;
+            var documents = await _documentDatabase.GetAsync<ScreenshotDocumentDto>(DocumentQuery.All.WithIds(computedId), token).ConfigureAwait(false);
+            return documents.FirstOrDefault();
         }
     }
 }

@@ -45,44 +45,44 @@ namespace Oblatix.CyveTor.Server.Screenshots
             CancellationToken cancellationToken)
         {
             ScreenshotDocument[] screenshotDocuments;
-            DeviceCaptureDirectory[] captureDirsByStorageId;
+            DeviceCaptureDirectory[] captureDirectories;
 
             // A null list means every user, so all documents and all device folders are read.
             if (userIds == null)
             {
                 screenshotDocuments = await _screenshotsDatabase.GetAllAsync(cancellationToken)
                     .ConfigureAwait(false);
-                captureDirsByStorageId = await _screenshotDeviceService.GetDevicesAsync(cancellationToken)
+                captureDirectories = await _screenshotDeviceService.GetDevicesAsync(cancellationToken)
                     .ConfigureAwait(false);
             }
             else
             {
-                var yieldedDocuments = new List<ScreenshotDocument>();
+                var documents = new List<ScreenshotDocument>();
                 // Users are queried 100 ids at a time, so 250 ids take three calls of 100, 100 and
                 // 50.
                 foreach (var batch in userIds.Batch(100))
                 {
-                    yieldedDocuments.AddRange(
+                    documents.AddRange(
                         await _screenshotsDatabase.GetByUsersAsync(batch, cancellationToken).ConfigureAwait(false));
                 }
 
-                screenshotDocuments = yieldedDocuments.ToArray();
+                screenshotDocuments = documents.ToArray();
                 // User ids must be integer strings, since int.Parse throws FormatException
                 // otherwise.
-                captureDirsByStorageId = await _screenshotDeviceService
+                captureDirectories = await _screenshotDeviceService
                     .GetDevicesAsync(userIds.Select(int.Parse).Cast<int?>().ToArray(), cancellationToken)
                     .ConfigureAwait(false);
             }
             
             // Pairs come from documents and from folders, so a pair shows up even when only one of
             // them exists.
-            var result = GetAllScreenshotEnvironmentData(screenshotDocuments, captureDirsByStorageId);
-            var viewModels = result.Select(a =>
+            var result = GetAllScreenshotEnvironmentData(screenshotDocuments, captureDirectories);
+            return result.Select(a =>
                 {
                     // Folders are matched on the user id as text. With no folder, Dir is empty and
                     // Usage is 0.
                     var dir =
-                        captureDirsByStorageId.FirstOrDefault(i =>
+                        captureDirectories.FirstOrDefault(i =>
                             i.UserId.ToString() == a.UserId && i.StorageId == a.StorageId);
                     // With no document, DatabaseId, DeviceSystemName and both times stay null.
                     var document =
@@ -96,7 +96,7 @@ namespace Oblatix.CyveTor.Server.Screenshots
                         Dir = dir?.Directory ?? string.Empty,
                         DeviceSystemName = document?.EnvironmentId == null
                             ? null
-                            : getDeviceSystemName.Invoke(document.EnvironmentId),
+                            : getDeviceSystemName(document.EnvironmentId),
                         ScreenshotTime = document?.ScreenshotTime,
                         UpdatedUtcTime = document?.UpdatedUtcTime,
                         Username = allUsers.ContainsKey(int.Parse(a.UserId))
@@ -106,8 +106,6 @@ namespace Oblatix.CyveTor.Server.Screenshots
                     };
                 })
                 .ToArray();
-
-            return viewModels;
         }
 
         /// <summary>
@@ -117,9 +115,9 @@ namespace Oblatix.CyveTor.Server.Screenshots
         public async Task DeleteScreenshotsAsync(CancellationToken cancellationToken)
         {
             var screenshotDocuments = await _screenshotsDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
-            var captureDirsByStorageId =
+            var captureDirectories =
                 await _screenshotDeviceService.GetDevicesAsync(cancellationToken).ConfigureAwait(false);
-            var result = GetAllScreenshotEnvironmentData(screenshotDocuments, captureDirsByStorageId);
+            var result = GetAllScreenshotEnvironmentData(screenshotDocuments, captureDirectories);
 
             using (await _updateLock.LockAsync("ScreenshotDocuments", cancellationToken).ConfigureAwait(false))
             {
@@ -149,9 +147,9 @@ namespace Oblatix.CyveTor.Server.Screenshots
 
             using (await _updateLock.LockAsync(environmentId, cancellationToken).ConfigureAwait(false))
             {
-                foreach (var a in screenshotEnvironmentData)
+                foreach (var screenshotEnvironmentDataItem in screenshotEnvironmentData)
                 {
-                    await DeleteScreenshotsFolderAndDocumentAsync(a.UserId, a.StorageId, environmentId, cancellationToken)
+                    await DeleteScreenshotsFolderAndDocumentAsync(screenshotEnvironmentDataItem.UserId, screenshotEnvironmentDataItem.StorageId, environmentId, cancellationToken)
                         .ConfigureAwait(false);
                 }
             }
@@ -166,10 +164,10 @@ namespace Oblatix.CyveTor.Server.Screenshots
             var screenshotDocuments =
                 (await _screenshotsDatabase.GetByUserAsync(userId, cancellationToken).ConfigureAwait(false))
                 .ToArray();
-            var captureDirsByStorageId =
+            var captureDirectories =
                 (await _screenshotDeviceService.GetDevicesAsync(new int?[] {int.Parse(userId)}, cancellationToken)
                     .ConfigureAwait(false)).ToArray();
-            var screenshotEnvironmentData = GetAllScreenshotEnvironmentData(screenshotDocuments, captureDirsByStorageId);
+            var screenshotEnvironmentData = GetAllScreenshotEnvironmentData(screenshotDocuments, captureDirectories);
 
             using (await _updateLock.LockAsync(userId, cancellationToken).ConfigureAwait(false))
             {

@@ -35,7 +35,7 @@ public class SharedReportDto
     /// <summary>
     /// A null report gives a null DTO; a null timestamp is stored as null text.
     /// </summary>
-    public static SharedReportDto CreateFromDto(SharedReport report)
+    public static SharedReportDto CreateFromSharedReport(SharedReport report)
     {
         if (report == null)
         {

@@ -21,7 +21,7 @@ public class SharedReportSaved
     /// <summary>
     /// The report id, taken from whichever side is present.
     /// </summary>
-    public int TeamId => SharedReportBeforeSave?.Id ?? SharedReportAfterSave.Id;
+    public int SharedReportId => SharedReportBeforeSave?.Id ?? SharedReportAfterSave.Id;
 
     public SharedReport SharedReportBeforeSave { get; }
 

@@ -11,7 +11,7 @@ public class SharedReportSavedObserver : IObserver<SharedReportSaved>
     public void OnNext(SharedReportSaved value)
     {
         var change = value.SharedReportBeforeSave == null ? "created" : value.SharedReportAfterSave == null ? "deleted" : "updated";
-        ApplicationLog.WriteInfo("Shared report {0} {1}", value.TeamId, change);
+        ApplicationLog.WriteInfo("Shared report {0} {1}", value.SharedReportId, change);
     }
 
     public void OnError(Exception error)

@@ -45,7 +45,7 @@ public class SharedReportsDatabase
             documentConfiguration: documentConfiguration,
             idFromDto: Convert.ToInt32,
             dtoToDocument: a => a.CreateSharedReport(),
-            documentToDto: SharedReportDto.CreateFromDto,
+            documentToDto: SharedReportDto.CreateFromSharedReport,
             idToString: Convert.ToString,
             idFromDocument: a => a.Id,
             timestampFromDocument: a => a.Timestamp,
